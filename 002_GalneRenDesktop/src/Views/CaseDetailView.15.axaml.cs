@@ -1,0 +1,216 @@
+#pragma warning disable 1591
+
+using System;
+using Avalonia;
+using Avalonia.Automation;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Avalonia.Media;
+using GalneRen.Desktop.Localization;
+using GalneRen.Desktop.ViewModels;
+
+namespace GalneRen.Desktop.Views
+{
+    public partial class CaseDetailView : UserControl
+    {
+        private partial class XamlClosure_6
+        {
+            /// <summary>
+            /// Builds one case file entry row. Row visuals and bindings resolve against the row's
+            /// own data context, but command paths start with "DataContext.", so they depend on the
+            /// binding source those paths reach.
+            /// </summary>
+            public static object Build_19(IServiceProvider serviceProvider)
+            {
+                var root = new Border();
+                root.Classes.Add("row");
+                root.Margin = new Thickness(0, 0, 0, 6);
+
+                var content = new StackPanel { Spacing = 6 };
+                root.Child = content;
+
+                // Column order is badge, details, open button, more button. The star column lets
+                // the details shrink while the badge and both buttons keep their natural width.
+                var header = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto,Auto") };
+                content.Children.Add(header);
+
+                var titleBadge = new Border
+                {
+                    CornerRadius = new CornerRadius(7),
+                    Padding = new Thickness(8, 4, 8, 4),
+                    Margin = new Thickness(0, 0, 10, 0),
+                    VerticalAlignment = VerticalAlignment.Center
+                };
+                Grid.SetColumn(titleBadge, 0);
+                BindResource(titleBadge, Border.BackgroundProperty, "BrandSoft");
+                header.Children.Add(titleBadge);
+
+                var titleText = new TextBlock { FontSize = 11 };
+                titleText.Bind(TextBlock.TextProperty, new Binding("Title"));
+                BindResource(titleText, TextBlock.ForegroundProperty, "Brand");
+                titleBadge.Child = titleText;
+
+                // Clipping keeps the trimmed subtitle and meta text inside the star column when
+                // the row is narrower than its content.
+                var details = new StackPanel
+                {
+                    Spacing = 2,
+                    VerticalAlignment = VerticalAlignment.Center,
+                    ClipToBounds = true
+                };
+                Grid.SetColumn(details, 1);
+                header.Children.Add(details);
+
+                // The subtitle takes the remaining width, so it is trimmed with an ellipsis before
+                // the signed badge in the Auto column is pushed out.
+                var subtitleRow = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
+                details.Children.Add(subtitleRow);
+
+                var subtitleText = new TextBlock
+                {
+                    FontWeight = FontWeight.SemiBold,
+                    TextTrimming = TextTrimming.CharacterEllipsis,
+                    VerticalAlignment = VerticalAlignment.Center
+                };
+                Grid.SetColumn(subtitleText, 0);
+                subtitleText.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+                BindResource(subtitleText, TextBlock.ForegroundProperty, "TextPrimary");
+                subtitleRow.Children.Add(subtitleText);
+
+                var signedBadge = new Border
+                {
+                    CornerRadius = new CornerRadius(6),
+                    Padding = new Thickness(6, 1, 6, 1),
+                    Margin = new Thickness(8, 0, 0, 0),
+                    VerticalAlignment = VerticalAlignment.Center
+                };
+                Grid.SetColumn(signedBadge, 1);
+                BindResource(signedBadge, Border.BackgroundProperty, "BrandSoft");
+                // Visibility comes straight from "Detail", so the badge shows only when that value
+                // converts to true.
+                signedBadge.Bind(Visual.IsVisibleProperty, new Binding("Detail"));
+                subtitleRow.Children.Add(signedBadge);
+
+                var signedText = new TextBlock { FontSize = 10 };
+                BindTranslation(serviceProvider, signedText, TextBlock.TextProperty, "CaseFile_Signed");
+                BindResource(signedText, TextBlock.ForegroundProperty, "Brand");
+                signedBadge.Child = signedText;
+
+                var metaText = new TextBlock
+                {
+                    FontSize = 12,
+                    TextTrimming = TextTrimming.CharacterEllipsis
+                };
+                metaText.Bind(TextBlock.TextProperty, new Binding("Meta"));
+                BindResource(metaText, TextBlock.ForegroundProperty, "TextMuted");
+                details.Children.Add(metaText);
+
+                var notesText = new TextBlock
+                {
+                    FontSize = 12,
+                    TextTrimming = TextTrimming.CharacterEllipsis
+                };
+                notesText.Bind(TextBlock.TextProperty, new Binding("Notes"));
+                // The notes line is hidden rather than left as an empty line when "HasNotes" is
+                // false, so the row does not keep a blank gap.
+                notesText.Bind(Visual.IsVisibleProperty, new Binding("HasNotes"));
+                BindResource(notesText, TextBlock.ForegroundProperty, "Brand");
+                details.Children.Add(notesText);
+
+                var openButton = new Button
+                {
+                    Margin = new Thickness(10, 0, 6, 0),
+                    CornerRadius = new CornerRadius(8),
+                    Padding = new Thickness(12, 5, 12, 5),
+                    VerticalAlignment = VerticalAlignment.Center
+                };
+                Grid.SetColumn(openButton, 2);
+                BindTranslation(serviceProvider, openButton, ContentControl.ContentProperty, "Common_Open");
+                // The command parameter is bound to the row's own data context, so the command
+                // receives the entry that was clicked.
+                openButton.Bind(Button.CommandProperty, new Binding("DataContext.OpenCommand"));
+                openButton.Bind(Button.CommandParameterProperty, new Binding());
+                header.Children.Add(openButton);
+
+                // The button shows only dots, so the tooltip and automation name carry its meaning
+                // for screen readers and hover.
+                var moreButton = new Button
+                {
+                    Content = "•••",
+                    FontSize = 12,
+                    CornerRadius = new CornerRadius(8),
+                    Padding = new Thickness(12, 5, 12, 5),
+                    VerticalAlignment = VerticalAlignment.Center
+                };
+                Grid.SetColumn(moreButton, 3);
+                BindTranslation(serviceProvider, moreButton, ToolTip.TipProperty, "CaseFile_MoreActions");
+                BindTranslation(serviceProvider, moreButton, AutomationProperties.NameProperty, "CaseFile_MoreActions");
+                header.Children.Add(moreButton);
+
+                var actionsFlyout = new MenuFlyout();
+                // A null visibility path leaves that item always visible. Rename and edit are the
+                // only items hidden, by "RenameVisible" and "NotesEmpty".
+                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "CaseFile_Evidence", "DataContext.EvidenceCommand", null));
+                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "CaseFile_Rename", "DataContext.RenameCommand", "RenameVisible"));
+                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "Common_Edit", "DataContext.EditNotesCommand", "NotesEmpty"));
+                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "Detail_RevealInFinder", "DataContext.RevealInFinderCommand", null));
+                // The separator keeps delete apart from the other actions.
+                actionsFlyout.Items.Add(new Separator());
+                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "Common_Delete", "DataContext.DeleteFileCommand", null));
+                moreButton.Flyout = actionsFlyout;
+
+                var evidenceExpander = new Expander { HorizontalAlignment = HorizontalAlignment.Stretch };
+                // The header shows the bare evidence count, with no label text.
+                evidenceExpander.Bind(HeaderedContentControl.HeaderProperty, new Binding("Evidence.Count"));
+                evidenceExpander.Bind(Visual.IsVisibleProperty, new Binding("ShowEvidence"));
+                content.Children.Add(evidenceExpander);
+
+                var evidenceList = new ItemsControl
+                {
+                    ItemTemplate = new FuncDataTemplate<CaseFileEntryRow>((_, _) => (Control)Build_20(serviceProvider))
+                };
+                evidenceList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Evidence"));
+                evidenceExpander.Content = evidenceList;
+
+                return root;
+            }
+
+            private static MenuItem CreateMenuItem(IServiceProvider serviceProvider, string headerKey, string commandPath, string visibilityPath)
+            {
+                var item = new MenuItem();
+                BindTranslation(serviceProvider, item, MenuItem.HeaderProperty, headerKey);
+                // The visibility binding is added only when a path is given. Without one,
+                // IsVisible keeps its default.
+                if (visibilityPath != null)
+                    item.Bind(Visual.IsVisibleProperty, new Binding(visibilityPath));
+                item.Bind(MenuItem.CommandProperty, new Binding(commandPath));
+                // An empty binding passes the row's data context as the parameter, the same as the
+                // open button.
+                item.Bind(MenuItem.CommandParameterProperty, new Binding());
+                return item;
+            }
+
+            private static void BindResource(Control target, AvaloniaProperty property, string resourceKey)
+            {
+                // Binding to the resource observable, rather than reading the resource once, lets
+                // the brush follow resource changes such as theme switches.
+                target.Bind(property, target.GetResourceObservable(resourceKey));
+            }
+
+            private static void BindTranslation(IServiceProvider serviceProvider, AvaloniaObject target, AvaloniaProperty property, string key)
+            {
+                // The translation extension may return either a binding or a fixed value. A
+                // binding keeps the text tracking language changes, and any other value is set
+                // once.
+                var value = new TrExtension { Key = key }.ProvideValue(serviceProvider);
+                if (value is IBinding binding)
+                    target.Bind(property, binding);
+                else
+                    target.SetValue(property, value);
+            }
+        }
+    }
+}

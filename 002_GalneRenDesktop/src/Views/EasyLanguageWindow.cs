@@ -1,0 +1,31 @@
+using System.Diagnostics.CodeAnalysis;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using GalneRen.Desktop.Localization;
+using GalneRen.Desktop.ViewModels;
+
+namespace GalneRen.Desktop.Views;
+
+public class EasyLanguageWindow : Window
+{
+    public EasyLanguageWindow()
+    {
+        this.InitializeComponent();
+        GalneRen.Desktop.Services.TabNavigation.Enable(this);
+        DataContextChanged += (_, _) =>
+        {
+            if (DataContext is IEditorDialog dlg) dlg.RequestClose += Close;
+        };
+    }
+
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.0.0")]
+    [ExcludeFromCodeCoverage]
+    public void InitializeComponent(bool loadXaml = true)
+    {
+        if (loadXaml)
+        {
+            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Avalonia.Controls;
+using GalneRen.Desktop.ViewModels;
+
+namespace GalneRen.Desktop.Views;
+
+public partial class TemplateTextsView : UserControl
+{
+    public TemplateTextsView()
+    {
+        // Must run before Attach, which needs SplitLayout and ListSplitter set here.
+        InitializeComponent();
+        // MRU-15 — persistenter Splitter zwischen Vorlagenliste und Editor.
+        ResizableColumn.Attach(SplitLayout, ListSplitter, "templates.list");
+    }
+}

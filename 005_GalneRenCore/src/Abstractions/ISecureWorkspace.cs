@@ -1,0 +1,9 @@
+namespace GalneRen.Core.Abstractions;
+
+public interface ISecureWorkspace
+{
+    /// <summary>
+    /// Directory for temporary files produced during work.
+    /// </summary>
+    string GetScratchDirectory();
+}

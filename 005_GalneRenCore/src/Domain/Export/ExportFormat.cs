@@ -1,0 +1,15 @@
+namespace GalneRen.Core.Domain.Export;
+
+/// <summary>
+/// Pdf = 0 is the default format; explicit numbers keep each format stable.
+/// </summary>
+public enum ExportFormat
+{
+    Pdf = 0,
+    Docx = 1,
+    Xlsx = 2,
+    Csv = 3,
+    Json = 4,
+    Png = 5,
+    Ink = 6
+}

@@ -1,0 +1,10 @@
+namespace GalneRen.Client.Core;
+
+/// <summary>
+/// Where backups may be written.
+/// </summary>
+public enum BackupDestinationScope
+{
+    LocalDeviceOnly,
+    AnyLocation
+}
