@@ -39,13 +39,13 @@ public static class ErrorText
     public static string KeyOf(SyncErrorKind kind) => kind switch
     {
         SyncErrorKind.Network => "Err_Network",
-        SyncErrorKind.AuthRequired => "Err_AuthRequired",
+        SyncErrorKind.AuthenticationRequired => "Err_AuthRequired",
         SyncErrorKind.WrongServer => "Err_WrongServer",
-        SyncErrorKind.ClientTooOld => "Err_ClientVersion",
+        SyncErrorKind.ClientVersionUnsupported => "Err_ClientVersion",
         SyncErrorKind.DeviceNotAuthorized => "Err_DeviceNotAuthorized",
-        SyncErrorKind.SeatLimitReached => "Err_SeatUnavailable",
+        SyncErrorKind.SeatUnavailable => "Err_SeatUnavailable",
         SyncErrorKind.LicenseUnavailable => "Err_LicenseUnavailable",
-        SyncErrorKind.AccessDenied or SyncErrorKind.Revoked => "Err_AccessDenied",
+        SyncErrorKind.AccessDenied or SyncErrorKind.Forbidden => "Err_AccessDenied",
         SyncErrorKind.NotFound => "Err_NotFound",
         SyncErrorKind.StorageFull => "Err_StorageFull",
         _ => "Err_Server",
