@@ -137,7 +137,7 @@ public sealed class EffectiveLicenseCalculator
         {
             LicenseSourceKind.AdminGrant
                 or LicenseSourceKind.Trial
-                or LicenseSourceKind.Promotion
+                or LicenseSourceKind.Promotional
                 or LicenseSourceKind.GooglePlaySubscription
                 or LicenseSourceKind.GooglePlayOneTime
                 or LicenseSourceKind.UnclassifiedPlay => true,

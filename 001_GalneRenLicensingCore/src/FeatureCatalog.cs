@@ -37,7 +37,7 @@ public static class FeatureCatalog
             LicenseSourceKind.Organization => OrganizationSet,
             LicenseSourceKind.AdminGrant => ProfessionalSet,
             LicenseSourceKind.Trial => ProfessionalSet,
-            LicenseSourceKind.Promotion => ProfessionalSet,
+            LicenseSourceKind.Promotional => ProfessionalSet,
             LicenseSourceKind.GooglePlaySubscription => ProfessionalSet,
             LicenseSourceKind.GooglePlayOneTime => ProfessionalSet,
             LicenseSourceKind.UnclassifiedPlay => ProfessionalSet,

@@ -21,15 +21,15 @@ public sealed class LeaseFactory
         var now = _clock.GetUtcNow();
 
         return new LicenseLease(
-            leaseId: leaseId,
-            userId: license.UserId,
-            deviceId: deviceId,
-            organizationId: license.OrganizationId,
-            plan: FeatureCatalog.PlanName(license.Plan),
-            features: license.FeatureWireNames,
-            issuedAtUtc: now,
-            renewAfterUtc: now + LicensingLimits.GraceWarning,
-            graceUntilUtc: now + LicensingLimits.GraceExpiry,
-            licenseRevision: license.LicenseRevision);
+            LeaseId: leaseId,
+            UserId: license.UserId,
+            DeviceId: deviceId,
+            OrganizationId: license.OrganizationId,
+            Plan: FeatureCatalog.PlanName(license.Plan),
+            Features: license.FeatureWireNames,
+            IssuedAtUtc: now,
+            WarningAtUtc: now + LicensingLimits.GraceWarning,
+            ExpiresAtUtc: now + LicensingLimits.GraceExpiry,
+            LicenseRevision: license.LicenseRevision);
     }
 }

@@ -2,6 +2,8 @@ using GalneRen.Licensing.Contracts;
 
 namespace GalneRen.Licensing.Core;
 
+// Repeats GraceLevel, built from GraceEvaluator.cs.
+#if false
 /// <summary>
 /// Urgent is declared after Expired, so ordinal comparisons do not follow severity.
 /// </summary>
@@ -12,6 +14,7 @@ public enum GraceLevel
     Expired,
     Urgent,
 }
+#endif
 
 public static class AssertionAudiences
 {

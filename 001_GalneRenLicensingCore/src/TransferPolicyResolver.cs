@@ -16,15 +16,15 @@ public static class TransferPolicyResolver
     {
         return kind switch
         {
-            LicenseSourceKind.Stripe => TransferPolicy.PermanentBinding,
-            LicenseSourceKind.RevenueCat => TransferPolicy.PermanentBinding,
+            LicenseSourceKind.Stripe => TransferPolicy.PermanentUserBinding,
+            LicenseSourceKind.RevenueCatWeb => TransferPolicy.PermanentUserBinding,
             LicenseSourceKind.GooglePlay => TransferPolicy.UserToUserTransferable,
-            LicenseSourceKind.Grant => TransferPolicy.Revocable,
-            LicenseSourceKind.Organization => TransferPolicy.OrgOnly,
+            LicenseSourceKind.AdminGrant => TransferPolicy.Revocable,
+            LicenseSourceKind.Organization => TransferPolicy.OrganizationReassignable,
             LicenseSourceKind.Promotional => TransferPolicy.Revocable,
-            LicenseSourceKind.AppStore => TransferPolicy.PermanentBinding,
+            LicenseSourceKind.AppleAppStore => TransferPolicy.PermanentUserBinding,
             LicenseSourceKind.Family => TransferPolicy.FamilyShared,
-            _ => TransferPolicy.PermanentBinding,
+            _ => TransferPolicy.PermanentUserBinding,
         };
     }
 
@@ -41,6 +41,6 @@ public static class TransferPolicyResolver
     /// </summary>
     public static bool IsPermanentlyBound(LicenseSourceKind kind)
     {
-        return For(kind) == TransferPolicy.PermanentBinding;
+        return For(kind) == TransferPolicy.PermanentUserBinding;
     }
 }

@@ -32,7 +32,21 @@ public enum LicenseFeature
     ServerSync = 1,
     LocalAi = 2,
     AdvancedExport = 3,
-    OrganizationMember = 4
+    OrganizationMember = 4,
+    AiAssistant = 5,
+    AiChat = 6,
+    Pro = 7,
+    Scheduling = 8,
+    Templates = 9,
+    TextSnippetsPro = 10,
+    OwnChecker = 11,
+    Registration = 12,
+    DocumentationRateAgreements = 13,
+    ManagedConfidentiality = 14,
+    PremiumSelfKnowledge = 15,
+    AdvancedInsights = 16,
+    ActiveBehaviorTraining = 17,
+    MultipleProfiles = 18
 }
 
 public enum SubscriptionState
@@ -58,7 +72,14 @@ public enum LicenseSourceKind
     OrganizationSeat = 4,
     Promotional = 5,
     Development = 6,
-    Paddle = 7
+    Paddle = 7,
+    Organization = 8,
+    AdminGrant = 9,
+    Trial = 10,
+    GooglePlaySubscription = 11,
+    GooglePlayOneTime = 12,
+    UnclassifiedPlay = 13,
+    Family = 14
 }
 
 public enum DevicePlatform
@@ -86,5 +107,8 @@ public enum TransferPolicy
     OrganizationReassignable = 1,
     ProductPolicy = 2,
     AdminPolicy = 3,
-    DebugOnly = 4
+    DebugOnly = 4,
+    UserToUserTransferable = 5,
+    Revocable = 6,
+    FamilyShared = 7
 }

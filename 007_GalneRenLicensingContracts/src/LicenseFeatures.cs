@@ -1,5 +1,7 @@
 namespace GalneRen.Licensing.Contracts;
 
+// Repeats LicenseFeature, built from Enums.cs.
+#if false
 /// <summary>
 /// Lizenzrelevante Funktionen.
 /// </summary>
@@ -15,6 +17,7 @@ public enum LicenseFeature
     /// </summary>
     OrganizationMember
 }
+#endif
 
 /// <summary>
 /// Stabile Drahtnamen der lizenzrelevanten Funktionen.
@@ -30,6 +33,20 @@ public static class LicenseFeatureNames
     public const string LocalAi = "local_ai";
     public const string AdvancedExport = "advanced_export";
     public const string OrganizationMember = "organization_member";
+    public const string AiAssistant = "ai_assistant";
+    public const string AiChat = "ai_chat";
+    public const string Pro = "pro";
+    public const string Scheduling = "scheduling";
+    public const string Templates = "templates";
+    public const string TextSnippetsPro = "text_snippets_pro";
+    public const string OwnChecker = "own_checker";
+    public const string Registration = "registration";
+    public const string DocumentationRateAgreements = "documentation_rate_agreements";
+    public const string ManagedConfidentiality = "managed_confidentiality";
+    public const string PremiumSelfKnowledge = "premium_self_knowledge";
+    public const string AdvancedInsights = "advanced_insights";
+    public const string ActiveBehaviorTraining = "active_behavior_training";
+    public const string MultipleProfiles = "multiple_profiles";
 
     /// <summary>
     /// Liefert den Drahtnamen einer Funktion.
@@ -42,6 +59,20 @@ public static class LicenseFeatureNames
         LicenseFeature.LocalAi => LocalAi,
         LicenseFeature.AdvancedExport => AdvancedExport,
         LicenseFeature.OrganizationMember => OrganizationMember,
+        LicenseFeature.AiAssistant => AiAssistant,
+        LicenseFeature.AiChat => AiChat,
+        LicenseFeature.Pro => Pro,
+        LicenseFeature.Scheduling => Scheduling,
+        LicenseFeature.Templates => Templates,
+        LicenseFeature.TextSnippetsPro => TextSnippetsPro,
+        LicenseFeature.OwnChecker => OwnChecker,
+        LicenseFeature.Registration => Registration,
+        LicenseFeature.DocumentationRateAgreements => DocumentationRateAgreements,
+        LicenseFeature.ManagedConfidentiality => ManagedConfidentiality,
+        LicenseFeature.PremiumSelfKnowledge => PremiumSelfKnowledge,
+        LicenseFeature.AdvancedInsights => AdvancedInsights,
+        LicenseFeature.ActiveBehaviorTraining => ActiveBehaviorTraining,
+        LicenseFeature.MultipleProfiles => MultipleProfiles,
         _ => feature.ToString().ToLowerInvariant()
     };
 }
