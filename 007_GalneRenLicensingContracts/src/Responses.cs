@@ -16,10 +16,14 @@ public sealed record ServerInfoResponse(
     int MaxDevicesPerUser,
     int GraceWarningHours,
     int GraceExpiryHours,
-    IReadOnlyList<VerificationKey> VerificationKeys);
+    IReadOnlyList<VerificationKey> VerificationKeys)
+{
+    /// <summary>True when the server speaks the API version this client's requests use (/api/v1).</summary>
+    public bool Compatible => string.Equals(ApiVersion, "v1", StringComparison.OrdinalIgnoreCase);
+}
 
 /// <summary>Request body for creating a standalone account.</summary>
-public sealed record StandaloneCreateRequest(string DisplayHint, string Platform, string AppVersion);
+public sealed record StandaloneCreateRequest(string? DisplayHint, string Platform, string AppVersion);
 
 /// <summary>Response from creating a standalone account. The client must store the recovery code locally.</summary>
 public sealed record StandaloneCreateResponse(Guid FokusUserId, string RecoveryCode);

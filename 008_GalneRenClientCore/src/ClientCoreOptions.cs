@@ -27,7 +27,8 @@ public enum SetupLinkConsentOutcome
 {
     Confirmed = 0,
     Cancelled = 1,
-    Invalid = 2
+    Invalid = 2,
+    HostNotTrusted = 3
 }
 
 public enum SecureStoreReadStatus

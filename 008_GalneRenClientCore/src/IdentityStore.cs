@@ -59,7 +59,7 @@ public sealed class StandaloneUserIdentityProvider : IUserIdentityProvider
         }
 
         var response = await _api.CreateStandaloneAsync(new(
-            Email: null,
+            DisplayHint: null,
             Platform: _options.Value.Platform,
             AppVersion: _options.Value.AppVersion), ct);
 

@@ -15,4 +15,4 @@ public sealed record LicenseDeletionStatus(
     LicenseDeletionProgress Progress,
     DateTimeOffset? ExpectedByUtc,
     DateTimeOffset? CompletedAtUtc,
-    bool Offline);
+    bool Interrupted = false);

@@ -15,6 +15,8 @@ public enum LicenseDeletionProgress
     Unknown
 }
 
+// Repeats ILicenseIdentityDeletionService, built from LicenseIdentityDeletionService.cs.
+#if false
 /// <summary>
 /// Deletes the license identity; the flag confirms the user knows an active store subscription
 /// exists.
@@ -29,3 +31,4 @@ public interface ILicenseIdentityDeletionService
 
     Task<bool> ConfirmDeletionCompletedAsync(CancellationToken ct = default);
 }
+#endif

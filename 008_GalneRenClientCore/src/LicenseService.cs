@@ -113,10 +113,10 @@ public sealed class LicenseService : ILicenseService
             var device = await _deviceKeys.GetOrCreateAsync(ct);
             var response = await ValidateOrRegisterAsync(identity, device, forceProviderRefresh, ct);
             var now = _clock.GetUtcNow();
-            var grace = Timer.ResolveGrace(response.Lease, response.GraceStartedUtc, now);
+            var grace = GraceEvaluator.Evaluate(response.Lease.IssuedAtUtc, now);
 
             // A grace level judged a hard rejection returns None without storing the new lease.
-            if (Timer.IsHardRejection(grace.Level))
+            if (grace.Level == GraceLevel.Expired)
             {
                 // Clear the lease for anonymous devices, and one delivered for a
                 // different or not-yet-resolved identity. A matching stale profile
@@ -129,7 +129,7 @@ public sealed class LicenseService : ILicenseService
                 return Current = LicenseStatus.None();
             }
 
-            await _cache.StoreAsync(response.Lease, grace, response.GraceStartedUtc, now, ct);
+            await _cache.SaveAsync(response.LeaseToken, info.VerificationKeys, ct);
             return Current = FromLease(response.Lease, grace, offline: false);
         }
         catch (LicensingApiException exception) when (exception.IsProviderUnavailable)
@@ -289,5 +289,6 @@ public sealed class LicenseService : ILicenseService
             Grace: grace.Level,
             WarningAtUtc: grace.WarningAtUtc,
             ExpiresAtUtc: grace.ExpiresAtUtc,
-            OfflineFallback: offline);
+            Offline: offline,
+            Error: null);
 }

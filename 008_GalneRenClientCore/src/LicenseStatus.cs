@@ -19,7 +19,7 @@ public sealed record LicenseStatus(
     /// <summary>
     /// Premium is active while the license has not lapsed and at least one feature is listed.
     /// </summary>
-    public bool PremiumActive => Grace != GraceLevel.Lapsed && Features.Count > 0;
+    public bool PremiumActive => Grace != GraceLevel.Expired && Features.Count > 0;
 
     /// <summary>
     /// Whether one named feature is unlocked.
@@ -27,14 +27,14 @@ public sealed record LicenseStatus(
     public bool Has(LicenseFeature feature) => PremiumActive && Features.Contains(LicenseFeatureNames.ToWireName(feature));
 
     /// <summary>
-    /// State for a client with no user id yet; HasIdentity is false and Grace is Lapsed, so
+    /// State for a client with no user id yet; HasIdentity is false and Grace is Expired, so
     /// PremiumActive and every Has check are false.
     /// </summary>
     public static LicenseStatus NoIdentity() => new(
         HasIdentity: false,
         Plan: "none",
         Features: Array.Empty<string>(),
-        Grace: GraceLevel.Lapsed,
+        Grace: GraceLevel.Expired,
         WarningAtUtc: null,
         ExpiresAtUtc: null,
         Offline: false,
@@ -48,7 +48,7 @@ public sealed record LicenseStatus(
         HasIdentity: true,
         Plan: "none",
         Features: Array.Empty<string>(),
-        Grace: GraceLevel.Lapsed,
+        Grace: GraceLevel.Expired,
         WarningAtUtc: null,
         ExpiresAtUtc: null,
         Offline: false,

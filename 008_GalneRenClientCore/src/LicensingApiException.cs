@@ -10,6 +10,13 @@ namespace GalneRen.Client.Core;
 /// <summary>A non-successful licensing API response.</summary>
 public sealed class LicensingApiException : Exception
 {
+    public LicensingApiException(int statusCode, string code, string? detail)
+        : base(detail ?? code)
+    {
+        StatusCode = statusCode;
+        Code = code;
+    }
+
     public int StatusCode { get; }
 
     public string Code { get; }

@@ -18,8 +18,8 @@ public static class ManageSubscriptionPolicy
 
     /// <summary>True when the store entitlement is active or in its grace period.</summary>
     public static bool StoreEntitlementActive(StoreSubscriptionState state)
-        => state is StoreSubscriptionState.Active
-            or StoreSubscriptionState.GracePeriod;
+        => state is StoreSubscriptionState.ActiveRenewing
+            or StoreSubscriptionState.ActiveCancelled;
 
     /// <summary>
     /// VISIBLE when (1) the user is licensed on the professional plan, OR (2) the store

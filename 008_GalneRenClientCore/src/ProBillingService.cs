@@ -65,7 +65,7 @@ public sealed class ProBillingService : IProBillingService
         var identity = await _identityProvider.GetCurrentAsync(ct);
         // Only account identities are accepted; any other source is refused before a device key is
         // created or a challenge requested.
-        if (identity is null || identity.Source != IdentitySource.Account)
+        if (identity is null || identity.Source != IdentitySource.Standalone)
             return null;
 
         var device = await _deviceKeys.GetOrCreateAsync(ct);

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 namespace GalneRen.Client.Core;
 
 /// <summary>
-/// Outcome of a setup-link consent run; Url and Host are null only for InvalidUrl, and Info is set
+/// Outcome of a setup-link consent run; Url and Host are null only for Invalid, and Info is set
 /// once discovery has run.
 /// </summary>
 public sealed record SetupLinkConsentResult<TInfo>(
@@ -72,7 +72,7 @@ public static class SetupLinkConsent
         var host = HostOf(url);
         if (host is null)
         {
-            return new(SetupLinkConsentOutcome.InvalidUrl, null, null, null);
+            return new(SetupLinkConsentOutcome.Invalid, null, null, null);
         }
 
         // HostOf returned a host, so url is non-null here; discovery gets the trimmed text, not
