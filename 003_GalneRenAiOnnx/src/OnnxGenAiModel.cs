@@ -56,7 +56,7 @@ public sealed class OnnxGenAiModel : ILocalAiModel
 
     private AiModelState IdleState(OnnxModelInfo info)
         => _downloads.IsComplete(info)
-            ? new AiModelState(AiModelStatus.Idle, info.DisplayName)
+            ? new AiModelState(AiModelStatus.NotPrepared, info.DisplayName)
             : NotDownloadedState(info);
 
     /// <summary>
@@ -64,8 +64,8 @@ public sealed class OnnxGenAiModel : ILocalAiModel
     /// "3.2".
     /// </summary>
     private static AiModelState NotDownloadedState(OnnxModelInfo info)
-        => new(AiModelStatus.Idle, info.DisplayName,
-            Detail: AiStrings.Format("Ai_Onnx_NeedsDownload", (info.TotalBytes / 1e9).ToString("0.0")));
+        => new(AiModelStatus.NotPrepared, info.DisplayName,
+            Message: AiStrings.Format("Ai_Onnx_NeedsDownload", (info.TotalBytes / 1e9).ToString("0.0")));
 
     /// <summary>Publishes whichever model the provider currently selects before it is prepared.</summary>
     private OnnxModelInfo RefreshStateForCurrentInfo()
@@ -166,19 +166,19 @@ public sealed class OnnxGenAiModel : ILocalAiModel
 
             if (!_downloads.IsComplete(info))
             {
-                SetState(new AiModelState(AiModelStatus.Preparing, info.DisplayName));
+                SetState(new AiModelState(AiModelStatus.Downloading, info.DisplayName));
                 // Progress<T> posts each report to the context captured here, so both the caller's
                 // progress and the state updates arrive there.
                 var dlProgress = new Progress<double>(p =>
                 {
                     progress?.Report(p);
-                    SetState(new AiModelState(AiModelStatus.Preparing, info.DisplayName, Progress: p));
+                    SetState(new AiModelState(AiModelStatus.Downloading, info.DisplayName, Progress: p));
                 });
                 await _downloads.DownloadAsync(info, dlProgress, ct).ConfigureAwait(false);
             }
 
             // Progress 1 marks the download as done while the model is still loading.
-            SetState(new AiModelState(AiModelStatus.Loading, info.DisplayName, Progress: 1));
+            SetState(new AiModelState(AiModelStatus.Preparing, info.DisplayName, Progress: 1));
             var directory = _downloads.ModelDirectory(info);
             // Model construction is CPU and IO heavy, so it runs off the calling thread.
             var client = await Task.Run(() => new OnnxGenAiChatClient(directory), ct).ConfigureAwait(false);
@@ -189,7 +189,7 @@ public sealed class OnnxGenAiModel : ILocalAiModel
         }
         catch (Exception ex)
         {
-            SetState(new AiModelState(AiModelStatus.Error, info.DisplayName, ErrorText: ex.Message));
+            SetState(new AiModelState(AiModelStatus.Failed, info.DisplayName, Message: ex.Message));
             return null;
         }
         finally

@@ -4,7 +4,7 @@ namespace GalneRen.Core.Services.Ai;
 public enum AiModelStatus
 {
     /// <summary>Not set up yet. Opening the chat is always safe — nothing builds a model by itself.</summary>
-    NotReady,
+    NotPrepared,
 
     /// <summary>Fetching the model over the network.</summary>
     Downloading,
@@ -19,5 +19,5 @@ public enum AiModelStatus
     Unavailable,
 
     /// <summary>It could not be prepared. The app keeps working without it.</summary>
-    Error,
+    Failed,
 }

@@ -1,5 +1,7 @@
 namespace GalneRen.Core.Services.Ai;
 
+// Repeats AiModelStatus and AiChatRole, built from AiModelStatus.cs and AiChatRole.cs.
+#if false
 /// <summary>
 /// Availability and download state of the AI model.
 /// </summary>
@@ -32,6 +34,8 @@ public enum AiChatRole
     /// <summary>The AI assistant.</summary>
     Assistant,
 }
+
+#endif
 
 /// <summary>
 /// One earlier chat turn.

@@ -9,5 +9,5 @@ public interface ILocalTextGenerator
     /// <summary>Produces a draft text from fixed <paramref name="instructions"/> and the given
     /// <paramref name="content"/>, both already assembled. Callers must have checked
     /// <see cref="IsAvailable"/>.</summary>
-    Task<string> GenerateAsync(string instructions, string content, int maxOutputTokens = 700, CancellationToken ct = default);
+    Task<string> GenerateAsync(string instructions, string content, int maxTokens = 700, CancellationToken ct = default);
 }
