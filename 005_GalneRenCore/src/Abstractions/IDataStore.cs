@@ -233,8 +233,3 @@ public interface IDataStore
     /// assignments. Confirmation is the caller's responsibility.</summary>
     Task DeletePersonCascadeAsync(Guid personId, CancellationToken ct = default);
 }
-
-/// <summary>
-/// Route is a navigation target inside the app, not a file path.
-/// </summary>
-public sealed record SearchHit(string Title, string Subtitle, string Route);

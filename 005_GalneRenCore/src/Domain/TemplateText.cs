@@ -43,6 +43,6 @@ public sealed class TemplateText : EntityBase
     /// server-managed.
     /// </summary>
     public bool IsSystem => Scope == TemplateScope.System;
-    /// <summary>Team/Shared kommen vom Server.</summary>
-    public bool IsServerManaged => Scope is TemplateScope.Team or TemplateScope.Shared;
+    /// <summary>Team/Organization kommen vom Server.</summary>
+    public bool IsServerManaged => Scope is TemplateScope.Team or TemplateScope.Organization;
 }

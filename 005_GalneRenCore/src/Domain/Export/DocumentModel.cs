@@ -2,7 +2,6 @@ namespace GalneRen.Core.Domain.Export;
 
 using System;
 using System.Collections.Generic;
-using GalneRen.Core.Domain.Archive;
 
 public sealed class DocumentModel
 {

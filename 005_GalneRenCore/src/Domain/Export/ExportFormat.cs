@@ -11,5 +11,11 @@ public enum ExportFormat
     Csv = 3,
     Json = 4,
     Png = 5,
-    Ink = 6
+    Ink = 6,
+    /// <summary>A filled PDF form kept as the source of a document.</summary>
+    FormPdf = 7,
+    /// <summary>A rich note's source (JSON), kept beside its rendered files.</summary>
+    RichNote = 8,
+    Xml = 9,
+    Zip = 10
 }

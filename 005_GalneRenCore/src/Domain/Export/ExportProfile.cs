@@ -20,7 +20,7 @@ public sealed record ExportProfile
     public IReadOnlyList<ExportFormat> Formats { get; init; } = [ExportFormat.Pdf];
 
     /// <summary>Which preset <see cref="FileNameTemplate"/> expands from.</summary>
-    public FileNameScheme FileNameScheme { get; init; } = FileNameScheme.Standard;
+    public FileNameScheme FileNameScheme { get; init; } = FileNameScheme.PrivacyFriendly;
 
     /// <summary>The resolved <c>{Token}</c> template for generated file names.</summary>
     public string FileNameTemplate { get; init; } = "";

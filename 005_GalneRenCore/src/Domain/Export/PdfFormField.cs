@@ -1,27 +1,6 @@
 namespace GalneRen.Core.Domain.Export;
 
 /// <summary>
-/// How a <see cref="PdfFormField"/> is rendered.
-/// </summary>
-public enum PdfFormFieldKind
-{
-    /// <summary>
-    /// A single-line or <see cref="PdfFormField.Multiline"/> text field.
-    /// </summary>
-    Text,
-
-    /// <summary>
-    /// A checkbox toggle.
-    /// </summary>
-    Checkbox,
-
-    /// <summary>
-    /// A choice (combo box) field offering <see cref="PdfFormField.Options"/>.
-    /// </summary>
-    Dropdown,
-}
-
-/// <summary>
 /// A named, drawable PDF form field description.
 /// </summary>
 /// <param name="Name">Stable field name, e.g. <c>"ActionPlan.Behaviors"</c>.</param>

@@ -66,15 +66,3 @@ public sealed record EInvoice
     /// </summary>
     public decimal GrossTotal => NetTotal + TaxTotal;
 }
-
-public enum EInvoiceTaxMode
-{
-    /// <summary>Umsatzsteuer ausgewiesen, 19 %.</summary>
-    Standard,
-
-    /// <summary>Umsatzsteuer ausgewiesen, ermäßigt 7 %.</summary>
-    Reduced,
-
-    /// <summary>Keine USt.</summary>
-    PlatformOnly
-}
