@@ -174,7 +174,7 @@ public static class DeadlineRadar
 
         // For the whole approval period, entries are bounded by the approval dates, and each bound
         // is applied only when set. Other period kinds take their window from today.
-        if (kase.QuotaPeriod == QuotaPeriod.WholePeriod)
+        if (kase.QuotaPeriod == QuotaPeriod.Total)
         {
             periodStart = kase.ApprovalPeriodStart;
             periodEnd = kase.ApprovalPeriodEnd;

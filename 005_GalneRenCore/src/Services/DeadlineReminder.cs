@@ -1,4 +1,3 @@
-using GalneRen.Core.Models;
 
 namespace GalneRen.Core.Services;
 

@@ -1,6 +1,5 @@
 namespace GalneRen.Core.Services.Casework;
 
-using GalneRen.Core.I18n;
 
 public sealed record EasyLanguageItem(string Text, string Responsible, DateOnly? DueDate);
 /// <summary>

@@ -2,7 +2,6 @@ namespace GalneRen.Core.Services.Casework;
 
 using GalneRen.Core.Domain;
 using GalneRen.Core.Domain.Export;
-using GalneRen.Core.I18n;
 using Microsoft.Extensions.AI;
 
 public sealed record EasyLanguageInput

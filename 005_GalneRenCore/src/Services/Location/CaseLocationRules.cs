@@ -55,7 +55,7 @@ public static class CaseLocationRules
         return age <= MaxFixAge && age >= -MaxFixAge;
     }
 
-    public static bool IsActive(CaseStatus status) => status is CaseStatus.Neu or CaseStatus.InBearbeitung;
+    public static bool IsActive(CaseStatus status) => status is CaseStatus.Active;
 
     private static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
 }

@@ -479,7 +479,7 @@ public static class ActivityReportBuilder
         var period = request.Period;
         if (period.IsTotal)
         {
-            if (context.QuotaPeriod == QuotaPeriod.None)
+            if (context.QuotaPeriod == QuotaPeriod.Total)
                 return approved;
             if (context.CaseStart is not { } from)
                 return null;
@@ -501,7 +501,7 @@ public static class ActivityReportBuilder
             window = window with { End = ended };
         // With no quota period the approved minutes are shown in full, without scaling to the
         // window.
-        return context.QuotaPeriod == QuotaPeriod.None
+        return context.QuotaPeriod == QuotaPeriod.Total
             ? approved
             : Scale(approved, context.QuotaPeriod, window);
     }

@@ -1,5 +1,4 @@
 using GalneRen.Core.Domain;
-using GalneRen.Core.Interfaces;
 
 namespace GalneRen.Core.Services.Reporting;
 

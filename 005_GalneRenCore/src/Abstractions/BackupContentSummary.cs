@@ -1,0 +1,4 @@
+namespace GalneRen.Core.Abstractions;
+
+/// <summary>Der Inhalt einer Sicherung als lesbares Dokument.</summary>
+public sealed record BackupContentSummary(string Text);

@@ -1,0 +1,4 @@
+namespace GalneRen.Core.Abstractions;
+
+/// <summary>Ein Kalender des Systemkalenders.</summary>
+public sealed record CalendarInfo(string Id, string Name);
