@@ -81,17 +81,17 @@ public static class FamilyMapRenderer
         {
             Color color = edge.Kind switch
             {
-                FamilyMapEdgeKind.Institution => Institution,
-                FamilyMapEdgeKind.Authority => Primary,
+                FamilyMapEdgeKind.Network => Institution,
+                FamilyMapEdgeKind.Care => Primary,
                 _ => palette.Text,
             };
-            bool throughLine = edge.Kind is FamilyMapEdgeKind.Partner or FamilyMapEdgeKind.OtherParentPosition or FamilyMapEdgeKind.CO_Parent;
+            bool throughLine = edge.Kind is FamilyMapEdgeKind.Partnership or FamilyMapEdgeKind.SeparatedPartnership or FamilyMapEdgeKind.Cohabitation;
             double thickness = throughLine ? 2.2 : 1.6;
             DashStyle? dash = edge.Kind switch
             {
-                FamilyMapEdgeKind.Institution => new DashStyle([5, 4], 0),
-                FamilyMapEdgeKind.CO_Parent => new DashStyle([3, 2], 0),
-                FamilyMapEdgeKind.Authority => new DashStyle([1, 1.5], 0),
+                FamilyMapEdgeKind.Network => new DashStyle([5, 4], 0),
+                FamilyMapEdgeKind.Cohabitation => new DashStyle([3, 2], 0),
+                FamilyMapEdgeKind.Care => new DashStyle([1, 1.5], 0),
                 _ => null,
             };
             Pen pen = new(new SolidColorBrush(color), thickness, dash);
@@ -103,7 +103,7 @@ public static class FamilyMapRenderer
             }
 
             // Two short solid strokes across the middle segment mark this kind, which still reads in greyscale.
-            if (edge.Kind == FamilyMapEdgeKind.OtherParentPosition && edge.Points.Count >= 2)
+            if (edge.Kind == FamilyMapEdgeKind.SeparatedPartnership && edge.Points.Count >= 2)
             {
                 // This picks the middle segment, or the earlier of two middle segments. 4 points
                 // make 3 segments, so mid is 1 and the marks land on the 1–2 segment. With at
@@ -123,8 +123,8 @@ public static class FamilyMapRenderer
         {
             Color color = node.Shape switch
             {
-                FamilyMapShape.Mother => Mother,
-                FamilyMapShape.Father => Father,
+                FamilyMapShape.Circle => Mother,
+                FamilyMapShape.Square => Father,
                 FamilyMapShape.Institution => Institution,
                 _ => Primary,
             };
@@ -136,10 +136,10 @@ public static class FamilyMapRenderer
             Rect bounds = new(node.X, node.Y, node.Width, node.Height);
             switch (node.Shape)
             {
-                case FamilyMapShape.Mother:
+                case FamilyMapShape.Circle:
                     ctx.DrawEllipse(fill, nodeStroke, bounds);
                     break;
-                case FamilyMapShape.Father:
+                case FamilyMapShape.Square:
                     ctx.DrawRectangle(fill, nodeStroke, bounds, 0);
                     break;
                 case FamilyMapShape.Institution:
@@ -158,7 +158,7 @@ public static class FamilyMapRenderer
                 // For an ellipse, 0.1464 of the width (half of 1 minus 1/√2) puts the cross ends
                 // on the outline at 45 degrees. For example, a 100-unit circle gets ends at 14.64
                 // and 85.36. Other shapes use 4% so the ends sit just inside the corners.
-                double inset = node.Shape == FamilyMapShape.Mother ? 0.1464 : 0.04;
+                double inset = node.Shape == FamilyMapShape.Circle ? 0.1464 : 0.04;
                 Pen cross = new(new SolidColorBrush(palette.Caption), 1.4);
                 ctx.DrawLine(cross, new Point(node.X + (node.Width * inset), node.Y + (node.Height * inset)), new Point(node.X + (node.Width * (1 - inset)), node.Y + (node.Height * (1 - inset))));
                 ctx.DrawLine(cross, new Point(node.X + (node.Width * (1 - inset)), node.Y + (node.Height * inset)), new Point(node.X + (node.Width * inset), node.Y + (node.Height * (1 - inset))));
