@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace GalneRen.Desktop.Views;
 
-public class OnboardingWindow : Window
+public partial class OnboardingWindow : Window
 {
     public OnboardingWindow()
     {
