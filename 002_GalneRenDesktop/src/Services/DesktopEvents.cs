@@ -1,21 +1,22 @@
 namespace GalneRen.Desktop.Services;
 
-/// <summary>
-/// App-wide notifications between parts that do not hold each other: stored data changed (the
-/// shell reloads its current section and badges), the support check changed (open support windows
-/// re-check what they may show), and the privacy cover went up (views hide what they show).
-/// </summary>
+/// <summary>App-wide notices between services and open windows.</summary>
 public static class DesktopEvents
 {
-    public static event Action? DataChanged;
-
+    /// <summary>Raised after the support policy or the server connection changed, so an open
+    /// support window re-checks whether requests are still allowed. Raised on the calling thread.</summary>
     public static event Action? SupportAvailabilityChanged;
 
-    public static event Action? PrivacyCoverEngaged;
+    public static void RaiseSupportAvailabilityChanged() => SupportAvailabilityChanged?.Invoke();
+
+    /// <summary>Raised after stored data changed (an editor saved, a sync pulled), so the shell
+    /// reloads its current section and badges. Raised on the calling thread.</summary>
+    public static event Action? DataChanged;
 
     public static void RaiseDataChanged() => DataChanged?.Invoke();
 
-    public static void RaiseSupportAvailabilityChanged() => SupportAvailabilityChanged?.Invoke();
+    /// <summary>Raised when the lock or privacy cover goes up, so views hide what they show.</summary>
+    public static event Action? PrivacyCoverEngaged;
 
     public static void RaisePrivacyCoverEngaged() => PrivacyCoverEngaged?.Invoke();
 }

@@ -21,7 +21,7 @@ public sealed partial class AppointmentEditorViewModel : ViewModelBase, IEditorD
     private readonly bool _isNew;
     private readonly List<CaseOption> _cases;
 
-    private readonly AppointmentSeriesService _series = new();
+    private readonly AppointmentSeriesService _series;
     private AppointmentSeries? _editingSeries;
 
     public Task DefaultsLoaded { get; }
@@ -90,6 +90,47 @@ public sealed partial class AppointmentEditorViewModel : ViewModelBase, IEditorD
     [ObservableProperty] private bool _canDelete;
 
     public event Action? RequestClose;
+
+    /// <summary>
+    /// Opens a new appointment (<paramref name="existing"/> null) or an existing one;
+    /// <paramref name="cases"/> are the cases offered, in list order. An occurrence of a series
+    /// loads its series and offers the scopes of a series edit.
+    /// </summary>
+    public AppointmentEditorViewModel(IDataStore store, List<CaseOption> cases, Appointment? existing = null)
+    {
+        _store = store;
+        _cases = cases;
+        _isNew = existing is null;
+        _entity = existing ?? new Appointment { Date = DateOnly.FromDateTime(DateTime.Today) };
+        _series = new AppointmentSeriesService(store, App.Services!.GetRequiredService<IClock>());
+        HeaderText = _isNew ? Localizer.T("Editor_NewAppointment") : Localizer.T("Editor_EditAppointment");
+        CaseNames = cases.Select(c => c.Name).ToArray();
+        Kinds = DomainLabels.AppointmentKinds;
+        Frequencies = [Localizer.T("Appt_RepeatDaily"), Localizer.T("Appt_RepeatWeekly"), Localizer.T("Appt_RepeatMonthly")];
+        EndModes = [Localizer.T("Appt_RepeatEndModeDate"), Localizer.T("Appt_RepeatEndModeCount")];
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        Weekdays = new ObservableCollection<EditorWeekdayOption>(
+            new[] { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday, DayOfWeek.Saturday, DayOfWeek.Sunday }
+                .Select(d => new EditorWeekdayOption(d, culture.DateTimeFormat.GetAbbreviatedDayName(d))));
+        foreach (var day in Weekdays) day.PropertyChanged += (_, _) => UpdateRepeatSummary();
+
+        _caseIndex = Math.Max(0, cases.FindIndex(c => c.Id == _entity.CaseId));
+        _kindIndex = (int)_entity.Kind;
+        _date = EditorHelpers.ToDto(_entity.Date);
+        _start = _isNew ? null : _entity.PlannedStart.ToTimeSpan();
+        _end = _isNew ? null : _entity.PlannedEnd.ToTimeSpan();
+        _location = _entity.Location ?? "";
+        _reminder = _entity.ReminderMinutesBefore?.ToString() ?? "";
+        _endByDate = true;
+        _canDelete = !_isNew && _entity.SeriesId is null;
+
+        DefaultsLoaded = _isNew ? ApplyDefaultReminderAsync() : Task.CompletedTask;
+        if (_entity.SeriesId is { } seriesId)
+        {
+            ScopeOptions = [Localizer.T("Appt_SeriesScopeSingle"), Localizer.T("Appt_SeriesScopeFollowing"), Localizer.T("Appt_SeriesScopeEntire")];
+            _ = LoadSeriesAsync(seriesId);
+        }
+    }
 
     public string HeaderText { get; }
     public string[] CaseNames { get; }
@@ -391,7 +432,7 @@ public sealed partial class AppointmentEditorViewModel : ViewModelBase, IEditorD
         Error = block switch
         {
             AppointmentDeleteBlock.Signed => Localizer.T("Appt_DeleteBlockedSigned"),
-            AppointmentDeleteBlock.Time => Localizer.T("Appt_DeleteBlockedTime"),
+            AppointmentDeleteBlock.TimeRecorded => Localizer.T("Appt_DeleteBlockedTime"),
             _ => Localizer.T("Appt_DeleteBlockedDocumented"),
         };
     }

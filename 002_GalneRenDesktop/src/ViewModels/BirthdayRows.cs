@@ -42,7 +42,7 @@ public static class BirthdayRows
     public static async Task<IReadOnlyList<BirthdayEntry>> LoadAsync(IDataStore store, DateOnly today)
     {
         // Keying by Id throws on a duplicate case Id.
-        var cases = (await store.GetCasesAsync()).Where(c => c.Status is CaseStatus.Active or CaseStatus.NeedsReview)
+        var cases = (await store.GetCasesAsync(includeArchived: false)).Where(c => c.Status is CaseStatus.Active or CaseStatus.Paused)
             .ToDictionary(c => c.Id);
         var persons = await store.Persons.AllAsync();
         return BirthdayPlanner.All(persons, cases, today);

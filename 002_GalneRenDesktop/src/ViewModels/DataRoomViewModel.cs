@@ -524,7 +524,7 @@ public sealed partial class DataRoomViewModel : ViewModelBase
             notice = Describe(ex);
             // Only lost connectivity or a switched-off data room falls back to offline; other
             // errors keep the browser with a notice.
-            if (ex.Kind == SyncErrorKind.Unreachable || ex.Code == "dataroom_unavailable")
+            if (ex.Kind == SyncErrorKind.Network || ex.Code == "dataroom_unavailable")
             {
                 await ShowOfflineListAsync();
             }
@@ -570,7 +570,7 @@ public sealed partial class DataRoomViewModel : ViewModelBase
     private static string Describe(SyncApiException ex) => ex switch
     {
         _ when ex.Code == "dataroom_unavailable" => Localization.Localizer.T("DataRoom_Unavailable"),
-        { Kind: SyncErrorKind.Unreachable } => Localization.Localizer.T("DataRoom_OfflineHint"),
+        { Kind: SyncErrorKind.Network } => Localization.Localizer.T("DataRoom_OfflineHint"),
         { Kind: SyncErrorKind.NotFound } => Localization.Localizer.T("DataRoom_NotFound"),
         _ => Localization.Localizer.T("DataRoom_Error")
     };

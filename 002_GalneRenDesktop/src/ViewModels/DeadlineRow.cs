@@ -59,10 +59,10 @@ public sealed record DeadlineRow(Guid CaseId, string Title, string Detail,
 
         var title = alert.Kind switch
         {
-            DeadlineKind.PeriodEnds => string.Format(Localization.Localizer.T("Deadline_ApprovalEndingFormat"), Days(alert.DaysLeft)),
-            DeadlineKind.PeriodOverdue => string.Format(Localization.Localizer.T("Deadline_ApprovalEndedFormat"), Math.Abs(alert.DaysLeft ?? 0)),
-            DeadlineKind.MeetingDue => string.Format(Localization.Localizer.T("Deadline_MeetingFormat"), Days(alert.DaysLeft)),
-            DeadlineKind.ReviewOverdue => alert.DaysLeft is { } left && left < 0
+            DeadlineKind.ApprovalEnding => string.Format(Localization.Localizer.T("Deadline_ApprovalEndingFormat"), Days(alert.DaysLeft)),
+            DeadlineKind.ApprovalEnded => string.Format(Localization.Localizer.T("Deadline_ApprovalEndedFormat"), Math.Abs(alert.DaysLeft ?? 0)),
+            DeadlineKind.ReviewUpcoming => string.Format(Localization.Localizer.T("Deadline_MeetingFormat"), Days(alert.DaysLeft)),
+            DeadlineKind.ReviewDue => alert.DaysLeft is { } left && left < 0
                 ? string.Format(Localization.Localizer.T("Deadline_ReviewOverdueFormat"), Math.Abs(left))
                 : string.Format(Localization.Localizer.T("Deadline_ReviewDueFormat"), Days(alert.DaysLeft)),
             DeadlineKind.QuotaHigh => string.Format(Localization.Localizer.T("Deadline_QuotaHighFormat"), Percent(alert)),
@@ -70,7 +70,7 @@ public sealed record DeadlineRow(Guid CaseId, string Title, string Detail,
             _ => string.Format(Localization.Localizer.T("Deadline_QuotaForecastFormat"), alert.ProjectedExhaustion?.ToString("d", culture) ?? string.Empty),
         };
 
-        var detail = alert.Kind is DeadlineKind.QuotaHigh or DeadlineKind.QuotaExceeded or DeadlineKind.QuotaProjected
+        var detail = alert.Kind is DeadlineKind.QuotaHigh or DeadlineKind.QuotaExceeded or DeadlineKind.QuotaForecast
             ? $"{alert.CaseAlias} · {hours}"
             : $"{alert.CaseAlias} · {date}";
 

@@ -136,7 +136,7 @@ public sealed partial class DesktopLockViewModel : ViewModelBase
         try
         {
             var settings = await _store.GetSettingsAsync();
-            return settings.ServerBinding == ServerBindingState.Server;
+            return settings.ServerBinding == ServerBindingState.Bound;
         }
         catch
         {

@@ -204,7 +204,7 @@ public sealed partial class LicenseViewModel : ViewModelBase, IEditorDialog, IUn
     {
         // Checkout may only start from a loaded snapshot that reports it available; a second click
         // while busy is ignored.
-        if (IsBusy || _snapshot is not { Availability: ProCheckoutAvailability.Available }) return;
+        if (IsBusy || _snapshot is not { Availability: ProPurchaseAvailability.Allowed }) return;
 
         IsBusy = true;
         FeedbackText = "";
@@ -579,7 +579,7 @@ public sealed partial class LicenseViewModel : ViewModelBase, IEditorDialog, IUn
 
             switch (check.State)
             {
-                case RecoveryCodeState.Active:
+                case RecoveryCodeState.Current:
                     if (!string.IsNullOrEmpty(check.Code))
                     {
                         // The single display commit — only after proof AND a current slot.
@@ -589,13 +589,13 @@ public sealed partial class LicenseViewModel : ViewModelBase, IEditorDialog, IUn
                         RecoveryNoticeText = "";
                         return;
                     }
-                    // An Active state without a code falls through to End and the "none" feedback,
+                    // A Current state without a code falls through to End and the "none" feedback,
                     // the same as an unmatched state.
                     break;
                 case RecoveryCodeState.Stale:
                     OfferRotation("License_RecoveryStale");
                     return;
-                case RecoveryCodeState.Error:
+                case RecoveryCodeState.Unknown:
                     OfferRotation("License_RecoveryUnverified");
                     return;
                 case RecoveryCodeState.Missing:
@@ -635,6 +635,40 @@ public sealed partial class LicenseViewModel : ViewModelBase, IEditorDialog, IUn
         _revealSession.End();
     }
 
+    /// <summary>
+    /// Takes a loaded snapshot into the panel: plan and status, who manages the subscription, the
+    /// personal panel or the organisation's view, the ID, and which purchase and own-Pro actions
+    /// are offered.
+    /// </summary>
+    private void Apply(ProAccountSnapshot snapshot)
+    {
+        _snapshot = snapshot;
+        PlanText = Localizer.T(ProStatusPresentation.PlanKey(snapshot.Effective));
+        StatusText = Localizer.T(ProStatusPresentation.StatusKey(snapshot.Personal));
+        ManagedText = ProStatusPresentation.ManagedByKey(snapshot.Billing) is { } managedKey ? Localizer.T(managedKey) : "";
+        OrgHintText = snapshot.Availability switch
+        {
+            ProPurchaseAvailability.OrganizationSeat => Localizer.T("License_OrgSeat"),
+            ProPurchaseAvailability.OrganizationUnreachable => Localizer.T("License_OrgUnreachable"),
+            _ => "",
+        };
+        ShowPersonal = snapshot.Availability is ProPurchaseAvailability.Allowed or ProPurchaseAvailability.OrganizationUnreachable;
+        IdText = snapshot.PersonalUserId?.ToString() ?? "";
+        HasId = snapshot.PersonalUserId is not null;
+        IdUnavailable = snapshot.IdentityUnavailable;
+        CanSubscribe = ShowPersonal && ProStatusPresentation.CanSubscribe(snapshot.Availability, snapshot.Personal, snapshot.Billing);
+        CheckoutUnavailable = ShowPersonal && !snapshot.Personal.PremiumActive && snapshot.Billing?.CheckoutAvailable == false;
+        CanManage = ProStatusPresentation.CanManageSubscription(snapshot.Billing);
+        ShowOwnProUse = snapshot.OwnProLinkOffered;
+        ShowOwnProHint = snapshot.OwnProLinkOffered;
+        OwnProNoticeText = snapshot.OwnProLinkError switch
+        {
+            null => "",
+            "pro.link_cooldown" => Localizer.T("License_OwnProLinkCooldown"),
+            var code => Localizer.T(ProStatusPresentation.ErrorKey(code)),
+        };
+    }
+
     private async Task ReloadQuietlyAsync()
     {
         try
@@ -658,8 +692,8 @@ public sealed partial class LicenseViewModel : ViewModelBase, IEditorDialog, IUn
             // A cancelled watch gets no reload or feedback.
             if (outcome == CheckoutPollOutcome.Cancelled) return;
             await ReloadQuietlyAsync();
-            // Any outcome other than Completed or Cancelled is reported as a timeout.
-            if (outcome == CheckoutPollOutcome.Completed)
+            // Any outcome other than Activated or Cancelled is reported as a timeout.
+            if (outcome == CheckoutPollOutcome.Activated)
                 SetFeedback("License_PurchaseSuccess", error: false);
             else
                 SetFeedback("License_WaitTimedOut", error: false);

@@ -167,7 +167,7 @@ public sealed partial class PlanningViewModel : ViewModelBase, IDesktopSection
         var caseName = CaseName(a.CaseId);
         var location = string.IsNullOrEmpty(a.Location) ? "" : $" · {a.Location}";
         var cancelled = a.State == AppointmentState.Cancelled ? $" · {Localizer.T("Planning_Cancelled")}" : "";
-        var running = a.State == AppointmentState.InProgress && a.ActualStart is { } since
+        var running = a.State == AppointmentState.Running && a.ActualStart is { } since
             ? $" · {string.Format(Localizer.T("Appt_RunningSince"), since.LocalDateTime.ToString("HH:mm", System.Globalization.CultureInfo.CurrentCulture))}"
             : "";
         var now = _clock.Now;
@@ -182,8 +182,8 @@ public sealed partial class PlanningViewModel : ViewModelBase, IDesktopSection
             Meta = $"{Localizer.T("Planning_TypeAppointment")}{location}{cancelled}{running}",
             TypeLabel = Localizer.T("Planning_TypeAppointment"),
             CanStart = AppointmentWorkflow.CanStart(a) && a.Date <= _clock.Today,
-            IsRunning = a.State == AppointmentState.InProgress,
-            CanFollowUp = a.State is AppointmentState.Completed or AppointmentState.NoShow
+            IsRunning = a.State == AppointmentState.Running,
+            CanFollowUp = a.State is AppointmentState.Completed or AppointmentState.Ended
                           || a.State == AppointmentState.Planned && over,
             IsOverdue = AppointmentWorkflow.IsOverdue(a, now.LocalDateTime)
         };

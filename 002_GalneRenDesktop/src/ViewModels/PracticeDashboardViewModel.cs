@@ -59,7 +59,7 @@ public sealed partial class PracticeDashboardViewModel : ViewModelBase, IDesktop
     public async Task ActivateAsync()
     {
         // Unlicensed users return before any data is read, so the constructor defaults stay shown.
-        IsLicensed = IsEnabled(ProFeature.PracticeInsights);
+        IsLicensed = IsEnabled(ProFeature.PracticeDashboard);
         if (!IsLicensed)
         {
             return;
@@ -74,7 +74,7 @@ public sealed partial class PracticeDashboardViewModel : ViewModelBase, IDesktop
     }
 
     [RelayCommand]
-    private Task ShowUpsell() => DesktopProGate.ShowAsync(ProFeature.PracticeInsights);
+    private Task ShowUpsell() => DesktopProGate.ShowAsync(ProFeature.PracticeDashboard);
 
     [RelayCommand]
     private async Task PreviousMonth()
@@ -169,10 +169,10 @@ public sealed partial class PracticeDashboardViewModel : ViewModelBase, IDesktop
         HasTopCases = TopCases.Count > 0;
 
         OpenSignatures = await OpenSignatureCounter.CountAsync(_store, today);
-        var alerts = await DeadlineRow.EvaluateAsync(_store, await _store.GetCasesAsync(), today);
+        var alerts = await DeadlineRow.EvaluateAsync(_store, await _store.GetCasesAsync(includeArchived: false), today);
         // Only the three quota kinds are counted, not other deadline alerts.
         QuotaWarnings = alerts.Count(a =>
-            a.Kind is DeadlineKind.FourteenDayQuota or DeadlineKind.NinetyDayQuota or DeadlineKind.SevenMonthQuota);
+            a.Kind is DeadlineKind.QuotaHigh or DeadlineKind.QuotaExceeded or DeadlineKind.QuotaForecast);
     }
 
     private async Task<(PracticeMonthFigures Figures, IReadOnlyList<PracticeCaseHours> Cases)> FiguresAsync(
@@ -198,7 +198,7 @@ public sealed partial class PracticeDashboardViewModel : ViewModelBase, IDesktop
             try
             {
                 var report = await _reports.BuildAsync(new ActivityReportRequest(
-                    ActivityReportScope.Case, ReportPeriod.Month(month), caseId));
+                    ActivityReportScope.Case, ReportPeriod.Month(month), caseId, null));
                 drafts.Add(await _reports.BuildInvoiceDraftAsync(report, includeAmounts));
             }
             catch (InvalidOperationException)

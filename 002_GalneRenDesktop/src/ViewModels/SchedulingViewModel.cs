@@ -109,7 +109,7 @@ public sealed partial class SchedulingViewModel : ViewModelBase
         Cases.Clear();
         // When locked, only the preselected case is listed. If the store does not have it, Cases
         // stays empty and the index becomes -1.
-        foreach (var entry in (await _store.GetCasesAsync())
+        foreach (var entry in (await _store.GetCasesAsync(includeArchived: false))
             .Where(entry => !CaseLocked || entry.Id == preselectedCase)
             .OrderBy(entry => entry.Alias, StringComparer.CurrentCultureIgnoreCase))
         {
@@ -268,13 +268,13 @@ public sealed partial class SchedulingViewModel : ViewModelBase
         var request = new SchedulingRequest(
             From: DateOnly.FromDateTime(From.LocalDateTime),
             Until: DateOnly.FromDateTime(Until.LocalDateTime),
-            WorkdayStart: dayStart,
-            WorkdayEnd: dayEnd,
-            TotalMinutes: DurationOptions[Math.Clamp(SelectedDurationIndex, 0, DurationOptions.Length - 1)],
+            DayStart: dayStart,
+            DayEnd: dayEnd,
+            DurationMinutes: DurationOptions[Math.Clamp(SelectedDurationIndex, 0, DurationOptions.Length - 1)],
             Participants: AvailabilityBoard.ParticipantsWithPractitioner(selected),
-            GranularityMinutes: 30,
-            MinimumMinutes: 0,
-            Days: IncludeWeekend
+            StepMinutes: 30,
+            BufferMinutes: 0,
+            Weekdays: IncludeWeekend
                 ? new HashSet<DayOfWeek>(Enum.GetValues<DayOfWeek>())
                 : null);
 

@@ -411,7 +411,7 @@ public sealed partial class ServerConnectViewModel(IServerConnectSession sync) :
                 // A blocked license gate also clears IsConnected. Because of that,
                 // RefreshChangeServer hides the change-server action, and the user has to connect
                 // again.
-                if (_sync.LastLicenseGate != SyncLicenseGate.None)
+                if (_sync.LastLicenseGate != GalneRen.App.Services.LicenseGateResult.Ok)
                 {
                     // The license gate blocked the sync: no signed-in state is kept.
                     IsAuthenticated = false;

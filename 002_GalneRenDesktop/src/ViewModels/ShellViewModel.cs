@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Domain;
-using GalneRen.Core.Enums;
 using GalneRen.Core.Localization;
 using GalneRen.Core.Services;
 using GalneRen.Desktop.Localization;
@@ -455,7 +454,7 @@ public sealed partial class ShellViewModel : ViewModelBase
             var running = await store.GetRunningAppointmentAsync();
             string? alias = null;
             // An empty case id means the appointment has no case. The title then falls back to the
-            // appointment's own title.
+            // appointment's kind.
             if (running is not null && running.CaseId != Guid.Empty)
             {
                 var c = await store.Cases.GetAsync(running.CaseId);
@@ -466,8 +465,8 @@ public sealed partial class ShellViewModel : ViewModelBase
                 HasRunning = running is not null;
                 _runningId = running?.Id ?? Guid.Empty;
                 _runningCaseId = running?.CaseId ?? Guid.Empty;
-                RunningTitle = running is null ? "" : (alias ?? running.Title);
-                _runningStart = running?.StartedAt;
+                RunningTitle = running is null ? "" : (alias ?? DomainLabels.Kind(running.Kind));
+                _runningStart = running?.ActualStart;
                 TickRunning();
                 // The timer is created once. Removing the handler before adding it keeps exactly
                 // one handler across repeated refreshes.

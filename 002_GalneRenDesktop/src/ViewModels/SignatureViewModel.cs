@@ -18,6 +18,11 @@ public interface ISignaturePadDialog
     Func<byte[]>? RenderImage { set; }
     /// <summary>Empties the pad.</summary>
     Action? ClearPad { set; }
+    /// <summary>Whether the pad holds ink; the view keeps it in step with the pad.</summary>
+    bool HasInk { get; set; }
+
+    /// <summary>Asks the view to close the dialog.</summary>
+    event Action? RequestClose;
 
     ICommand ClearCommand { get; }
     ICommand CancelCommand { get; }

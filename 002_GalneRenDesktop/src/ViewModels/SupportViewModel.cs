@@ -108,7 +108,7 @@ public sealed partial class SupportViewModel : ObservableObject
 
     public bool HasMessage => Message.Length > 0;
     public bool IsSent => Outcome == SupportSendOutcome.Sent;
-    public bool ShowFallback => Outcome is SupportSendOutcome.MaintainerKeyMissing or SupportSendOutcome.FeatureMissing;
+    public bool ShowFallback => Outcome is SupportSendOutcome.Rejected or SupportSendOutcome.ServerError;
 
     public string Reference => Draft?.Reference ?? string.Empty;
 

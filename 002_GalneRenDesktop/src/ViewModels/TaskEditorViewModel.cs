@@ -37,6 +37,28 @@ public sealed partial class TaskEditorViewModel : ViewModelBase, IEditorDialog
 
     public event Action? RequestClose;
 
+    /// <summary>
+    /// <paramref name="cases"/> starts with the "no case" entry (Guid.Empty), which is index 0; a
+    /// task linked to a case missing from the list shows that entry.
+    /// </summary>
+    public TaskEditorViewModel(IDataStore store, List<CaseOption> cases, WorkTask? existing = null)
+    {
+        _store = store;
+        _cases = cases;
+        _entity = existing ?? new WorkTask();
+        HeaderText = existing == null ? Localizer.T("Editor_NewTask") : Localizer.T("Editor_EditTask");
+        CaseNames = cases.Select(c => c.Name).ToArray();
+        Priorities = DomainLabels.Priorities;
+        _title = _entity.Title;
+        _description = _entity.Description ?? "";
+        _caseIndex = _entity.CaseId is { } id ? Math.Max(0, cases.FindIndex(c => c.Id == id)) : 0;
+        _hasDue = _entity.DueDate is not null;
+        _due = EditorHelpers.ToDto(_entity.DueDate ?? default);
+        _priorityIndex = (int)_entity.Priority;
+        _error = "";
+        _canDelete = existing != null;
+    }
+
     [RelayCommand]
     private void Cancel() => RequestClose?.Invoke();
 
@@ -50,7 +72,7 @@ public sealed partial class TaskEditorViewModel : ViewModelBase, IEditorDialog
         bool yes = await new ConfirmWindow(
             Localizer.T("Task_Delete"), Localizer.T("Task_DeleteConfirm"),
             Localizer.T("Common_Delete"), Localizer.T("Common_Cancel"),
-            destructive: true).ShowDialog<bool>(owner);
+            danger: true).ShowDialog<bool>(owner);
         if (!yes) return;
         await _store.Tasks.DeleteAsync(_entity.Id);
         RequestClose?.Invoke();

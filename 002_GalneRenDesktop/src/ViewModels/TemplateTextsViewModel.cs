@@ -69,11 +69,11 @@ public sealed partial class TemplateTextsViewModel : ViewModelBase, IDesktopSect
     public string[] Categories { get; }
     public string[] FilterCategories { get; }
 
-    public bool CanEditForm => IsNew || Selected?.Model.Scope == TemplateScope.User;
+    public bool CanEditForm => IsNew || Selected?.Model.Scope == TemplateScope.Personal;
     public bool IsReadOnlySelection => IsEditing && !CanEditForm;
     public bool IsSystemSelection => Selected?.Model.Scope == TemplateScope.System;
-    public bool CanHide => Selected?.Model is { Hidden: false, Scope: not TemplateScope.User };
-    public bool CanUnhide => Selected?.Model is { Hidden: true, Scope: not TemplateScope.User };
+    public bool CanHide => Selected?.Model is { Hidden: false, Scope: not TemplateScope.Personal };
+    public bool CanUnhide => Selected?.Model is { Hidden: true, Scope: not TemplateScope.Personal };
 
     public async Task ActivateAsync()
     {
@@ -134,10 +134,10 @@ public sealed partial class TemplateTextsViewModel : ViewModelBase, IDesktopSect
         {
             // Ausgeblendete, nicht eigene Schnipsel gesondert anzeigen
             visible.AddRange(_all.Where(t =>
-                t.IsActive && t.Hidden && t.Scope != TemplateScope.User && MatchesQuery(t)));
+                t.IsActive && t.Hidden && t.Scope != TemplateScope.Personal && MatchesQuery(t)));
             // Eigene deaktivierte Schnipsel
             visible.AddRange(_all.Where(t =>
-                !t.IsActive && t.Scope == TemplateScope.User && OwnedByCurrentUser(t) && MatchesQuery(t)));
+                !t.IsActive && t.Scope == TemplateScope.Personal && OwnedByCurrentUser(t) && MatchesQuery(t)));
         }
         // Titles and duplicate flags are computed over the normally visible set plus the extra
         // hidden and inactive entries, so both sets share one naming.
@@ -192,7 +192,7 @@ public sealed partial class TemplateTextsViewModel : ViewModelBase, IDesktopSect
         IsNew = true;
         BeginEdit(new TemplateText
         {
-            Scope = TemplateScope.User,
+            Scope = TemplateScope.Personal,
             OwnerUserId = _context.UserId,
         });
     }
@@ -202,7 +202,7 @@ public sealed partial class TemplateTextsViewModel : ViewModelBase, IDesktopSect
     {
         if (!IsLicensed) return;
         // Only user-scoped snippets are ever written from the form.
-        if (_editingModel is null || _editingModel.Scope != TemplateScope.User)
+        if (_editingModel is null || _editingModel.Scope != TemplateScope.Personal)
             return;
         if (string.IsNullOrWhiteSpace(EditTitle))
         {
@@ -238,7 +238,7 @@ public sealed partial class TemplateTextsViewModel : ViewModelBase, IDesktopSect
     [RelayCommand]
     private async Task Delete()
     {
-        if (_editingModel is null || _editingModel.Scope != TemplateScope.User)
+        if (_editingModel is null || _editingModel.Scope != TemplateScope.Personal)
             return;
         // The server copy is removed first, and only if the snippet was synced.
         if (_editingModel.ServerId is { } serverId)
@@ -256,7 +256,7 @@ public sealed partial class TemplateTextsViewModel : ViewModelBase, IDesktopSect
         // A row passed from the list takes precedence over the current selection.
         var model = (row ?? Selected)?.Model;
         // User snippets are deactivated instead of hidden. See the ShowHidden branch in Reload.
-        if (model is null || model.Scope == TemplateScope.User)
+        if (model is null || model.Scope == TemplateScope.Personal)
             return;
         model.Hidden = !model.Hidden;
         await _store.TemplateTexts.UpsertAsync(model);

@@ -90,6 +90,55 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
 
     public event Action RequestClose;
 
+    /// <summary>
+    /// Opens <paramref name="entry"/>, or a new entry when it is null. A draft (built from an
+    /// appointment, not yet stored) is edited like a new entry. <paramref name="cases"/> start
+    /// with the "no case" entry; <paramref name="currentUserId"/> marks whose entries are one's
+    /// own, so a colleague's entry opens read-only.
+    /// </summary>
+    public TimeEditorViewModel(IDataStore store, List<CaseOption> cases, IEnumerable<ActivityType> activities,
+        WorkTimeEntry entry, Guid? currentUserId, bool asDraft = false, string titleOverride = null)
+    {
+        _store = store;
+        _cases = cases;
+        _activities = SortedActivities(activities);
+        _isNew = entry is null || asDraft;
+        _entity = entry ?? new WorkTimeEntry { Date = DateOnly.FromDateTime(DateTime.Today) };
+        _original = Snapshot(_entity);
+        _currentUserId = currentUserId;
+        var clock = App.Services!.GetRequiredService<IClock>();
+        _locks = new TimeEntryLockService(store);
+        _signatures = new ClientSignatureService(store, clock);
+        _measures = new List<CaseMeasure>();
+        HeaderText = titleOverride ?? Localizer.T(_isNew ? "Editor_NewTime" : "Editor_EditTime");
+        CaseNames = cases.Select(c => c.Name).ToArray();
+        ActivityOptions = _activities.Select(DomainLabels.Activity).ToArray();
+        ContactModeOptions = [Localizer.T("ContactMode_0"), Localizer.T("ContactMode_1"), Localizer.T("ContactMode_2")];
+        _measureNames = [Localizer.T("Time_NoMeasure")];
+
+        _caseIndex = _entity.CaseId is { } caseId ? Math.Max(0, cases.FindIndex(c => c.Id == caseId)) : 0;
+        _activityIndex = _entity.ActivityTypeId is { } typeId ? Math.Max(0, _activities.FindIndex(a => a.Id == typeId)) : 0;
+        _contactModeIndex = (int)_entity.ContactMode;
+        _contactModeManual = entry is not null;
+        _date = EditorHelpers.ToDto(_entity.Date);
+        _minutes = _entity.Minutes > 0 ? _entity.Minutes.ToString() : "";
+        _useTimes = _entity.StartTime is not null && _entity.EndTime is not null;
+        _startTime = _entity.StartTime?.ToTimeSpan();
+        _endTime = _entity.EndTime?.ToTimeSpan();
+        _note = _entity.Note ?? "";
+        _activityDescription = _entity.ActivityDescription ?? "";
+        _isForeign = _entity.OwnerUserId is { } owner && currentUserId is { } me && owner != me;
+        _isEditable = !_isForeign;
+        _timerDisplay = _rateInfo = _error = _lockBanner = _signatureRemovedHint = "";
+        _signatureStateText = _signatureDetail = _signatureRoleText = _signatureSummaryText = _signatureIntegrityText = "";
+        _tripSummary = _tripDestination = _tripRouteText = "";
+        if (_isNew && entry is null) ApplyContactDefault();
+        RefreshSignatureState();
+    }
+
+    /// <summary>A signature can be collected for an entry that may be edited and has a case.</summary>
+    public bool CanSign => IsEditable && SelectedCaseId is not null;
+
     // Snapshot without the navigation properties (the store rejects them), so "unchanged" (12f) works.
     private static WorkTimeEntry Snapshot(WorkTimeEntry e) => SignatureGuard.Snapshot(e);
 
@@ -160,9 +209,9 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
     /// <summary>Signature status per case: shown only while the entry carries a signature (Nov. 12 point 25).</summary>
     private void RefreshSignatureState()
     {
-        IsSigned = _entity.SignatureState == SignatureState.Verhandelt;
+        IsSigned = _entity.SignatureState == SignatureState.Signed;
         IsDeclined = _entity.SignatureState == SignatureState.Declined;
-        IsUnsigned = _entity.SignatureState == SignatureState.NichtVerhandelt;
+        IsUnsigned = _entity.SignatureState == SignatureState.NotSigned;
         SignatureStateText = Localizer.T("Signature_State_" + (int)_entity.SignatureState);
         if (!IsSigned) { ClearSignatureDetail(); }
     }
@@ -183,7 +232,7 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         Guid signatureId;
         // Details are loaded only for a completed signature with an id. Every other state clears
         // them.
-        if (_entity.SignatureState == SignatureState.Verhandelt && _entity.SignatureId is { } id) { signatureId = id; }
+        if (_entity.SignatureState == SignatureState.Signed && _entity.SignatureId is { } id) { signatureId = id; }
         else { ClearSignatureDetail(); return; }
         ClientSignature signature = await _store.ClientSignatures.GetAsync(signatureId);
         if (signature is null) { ClearSignatureDetail(); return; }
@@ -328,7 +377,7 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         if (services is null) { return; }
         // Nov. 23/Comparison: the entry comes from Edit Time, so the new signature is linked to it (12e).
         var vm = new SignatureViewModel(_store, services.GetRequiredService<IClock>(), services.GetRequiredService<DesktopBlobPaths>(),
-            services.GetRequiredService<AttachmentProtectorProvider>(), caseId, null, entryId: _entity.Id);
+            services.GetRequiredService<AttachmentProtectorProvider>(), caseId, null, entryIds: [_entity.Id]);
         await vm.InitializeAsync();
         await DesktopDialogs.ShowAsync(new SignatureWindow { DataContext = vm }, OwnerWindow);
         await ReloadSignatureAsync();
@@ -382,7 +431,7 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         var confirmWindow = new ConfirmWindow(
             Localizer.T("Common_Delete"),
             Localizer.T(_entity.TripId is not null ? "Editor_ConfirmDeleteTimeWithTrip" : "Editor_ConfirmDeleteTime"),
-            Localizer.T("Common_Delete"), Localizer.T("Common_Cancel"), destructive: true);
+            Localizer.T("Common_Delete"), Localizer.T("Common_Cancel"), danger: true);
         // Without an owner window no dialog is shown, confirmed stays false, and nothing is
         // deleted.
         bool confirmed = OwnerWindow is not null && await confirmWindow.ShowDialog<bool>(OwnerWindow);
@@ -512,7 +561,7 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         if (activity is null) { Error = Localizer.T("Time_ErrActivity"); return false; }
         Guid? caseId = SelectedCaseId;
         // A case is required only for case-scoped activities. Others may be saved without one.
-        if (activity.Scope == ActivityScope.Case && caseId is null) { Error = Localizer.T("Time_ErrCaseRequired"); return false; }
+        if (activity.Scope == ActivityScope.CaseRelated && caseId is null) { Error = Localizer.T("Time_ErrCaseRequired"); return false; }
         int min = ComputeMinutes();
         if (min <= 0) { Error = Localizer.T("Editor_ErrMinutes"); return false; }
         DateOnly newDate = EditorHelpers.ToDate(Date);
@@ -596,15 +645,15 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         activities.Where(a => a.IsActive).OrderBy(a => a.SortOrder).ThenBy(a => a.DisplayName, StringComparer.CurrentCultureIgnoreCase).ToList();
 
     /// <summary>
-    /// Codes match exactly and are case-sensitive. Any unlisted code maps to Anderes.
+    /// Codes match exactly and are case-sensitive. Any unlisted code maps to Other.
     /// </summary>
     private static WorkTimeKind MapKind(string code) => code switch
     {
-        "travel-time" => WorkTimeKind.Fahrzeit,
-        "documentation" => WorkTimeKind.Dokumentation,
-        "client-contact-phone" => WorkTimeKind.KlientenKontakt,
+        "travel-time" => WorkTimeKind.Travel,
+        "documentation" => WorkTimeKind.Documentation,
+        "client-contact-phone" => WorkTimeKind.Phone,
         "client-contact-personal" or "help-plan-meeting" or "client-related-contact-agreed"
-            or "client-related-contact-not-agreed" or "missed-visit" => WorkTimeKind.ArbeitszeitMitKlient,
-        _ => WorkTimeKind.Anderes
+            or "client-related-contact-not-agreed" or "missed-visit" => WorkTimeKind.DirectContact,
+        _ => WorkTimeKind.Other
     };
 }

@@ -17,9 +17,9 @@ public sealed record TimeEntryRow(
     public bool HasMeta => !string.IsNullOrWhiteSpace(Meta);
 
     /// <summary>
-    /// Any state besides Confirmed or Declined leaves both flags false.
+    /// Any state besides Signed or Declined leaves both flags false.
     /// </summary>
-    public bool IsSigned => SignatureState == GalneRen.Core.Domain.SignatureState.Confirmed;
+    public bool IsSigned => SignatureState == GalneRen.Core.Domain.SignatureState.Signed;
 
     public bool IsDeclined => SignatureState == GalneRen.Core.Domain.SignatureState.Declined;
 

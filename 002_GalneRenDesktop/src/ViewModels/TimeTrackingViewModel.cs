@@ -559,7 +559,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
             1 => ReportPeriod.Year(year),
             _ => ReportPeriod.Total
         };
-        return new ActivityReportRequest(scope, period, caseId);
+        return new ActivityReportRequest(scope, period, caseId, null);
     }
 
     /// <summary>
@@ -704,9 +704,36 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
         // limited to the range, both ends inclusive.
         foreach (Guid caseId in trips.Where(t => t.CaseId is not null).Select(t => t.CaseId!.Value).Distinct())
             result.AddRange((await BillingTravel.ChargeCaseTripsAsync(
-                    _store, caseId, travelIds: travelIds, basis: basis, localUserId: localUserId))
+                    _store, caseId, travelActivityTypeIds: travelIds, basis: basis, localUserId: localUserId))
                 .Where(c => c.Date >= from && c.Date <= to));
         return result;
+    }
+
+    /// <summary>
+    /// Betrag einer Tätigkeitsgruppe: je Eintrag über <see cref="EntryBilling"/> (die
+    /// Vertragsposition vor dem Standardsatz) plus die am Eintrag verankerten Fahrtbeträge; leer,
+    /// wenn kein Eintrag einen Betrag ergibt.
+    /// </summary>
+    private async Task<string> ComputeAmountAsync(IEnumerable<WorkTimeEntry> entries,
+        Dictionary<Guid, ServiceRateItem> rateItems, AmountContext pricing)
+    {
+        decimal? total = null;
+        foreach (var entry in entries)
+        {
+            ServiceRateItem? item = null;
+            if (entry.RateItemId is { } itemId && !rateItems.TryGetValue(itemId, out item))
+            {
+                item = await _store.ServiceRateItems.GetAsync(itemId);
+                if (item is not null) rateItems[itemId] = item;
+            }
+            bool isTravel = entry.ActivityTypeId is { } typeId && pricing.TravelActivityIds.Contains(typeId);
+            if (EntryBilling.Compute(entry, item, pricing.Basis, isTravel)?.Amount is { } amount)
+                total = (total ?? 0) + amount;
+            foreach (var charge in pricing.ByAnchor[entry.Id])
+                if (charge.Amount is { } tripAmount)
+                    total = (total ?? 0) + tripAmount;
+        }
+        return total is { } sum ? $"{sum:0.00} €" : "";
     }
 
     private static string Label(WorkTimeKind kind)
@@ -727,9 +754,9 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
     private void RefreshEInvoiceAccess(WorkspaceSettings settings)
     {
         var issuer = InvoiceIssuerSync.Resolve(settings);
-        // Only the wrong-role status hides e-invoicing here. Creation checks CanCreate separately
+        // Only the missing-permission status hides e-invoicing here. Creation checks CanCreate separately
         // below.
-        EInvoiceAllowed = issuer.Status != InvoiceIssuerStatus.WrongRole;
+        EInvoiceAllowed = issuer.Status != InvoiceIssuerStatus.PermissionRequired;
         EInvoiceHint = EInvoiceAllowed ? ""
             : Localizer.T("EI_PermissionRequired");
     }
@@ -748,7 +775,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
             ReportMessageIsError = true;
             return;
         }
-        if (!await DesktopProGate.EnsureAsync(ProFeature.EInvoicePreparation)) return;
+        if (!await DesktopProGate.EnsureAsync(ProFeature.EInvoice)) return;
         // An e-invoice needs a case report, because a worker report carries no case id.
         if (_report?.Request.CaseId is not { } caseId)
         {
@@ -781,9 +808,9 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
             // The invoice draft goes through the same delivery as reports, without signatures.
             byte[] bytes = ActivityReportExportService.SerializeInvoiceDraft(draft);
             string fileName = ActivityReportExportService.FileName(
-                _report, Localizer.T("Report_InvoiceTitle"), ExportFormat.InvoiceDraft);
+                _report, Localizer.T("Report_InvoiceTitle"), ExportFormat.Json);
 
-            await DeliverAsync(bytes, fileName, ExportFormat.InvoiceDraft,
+            await DeliverAsync(bytes, fileName, ExportFormat.Json,
                 Localizer.T("Report_InvoiceTitle"));
         }
         catch (Exception ex)
@@ -822,7 +849,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
         if (_report is null) return;
         WorkspaceSettings settings = await _store.GetSettingsAsync();
         await ReportSignatures.CollectAsync(ReportTitle,
-            settings.ProfessionalName, DocumentSignerRole.Practice);
+            settings.ProfessionalName, DocumentSignerRole.Practitioner);
     }
 
     /// <summary>«Als Sorgeberechtigte unterschreiben» lässt den Namen frei.</summary>
@@ -831,7 +858,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
     {
         if (_report is not null)
             await ReportSignatures.CollectAsync(ReportTitle,
-                signerRole: DocumentSignerRole.Guardian);
+                "", DocumentSignerRole.Guardian);
     }
 
     [RelayCommand]

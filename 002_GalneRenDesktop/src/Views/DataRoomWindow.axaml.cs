@@ -12,8 +12,8 @@ public partial class DataRoomWindow : Window
         InitializeComponent();
         TabNavigation.Enable(this);
         // The markup gives CloseButton no command, so closing is wired here.
-        FindControl<Button>("CloseButton")!.Click += (_, _) => Close();
-        var entries = FindControl<ListBox>("EntryList")!;
+        this.FindControl<Button>("CloseButton")!.Click += (_, _) => Close();
+        var entries = this.FindControl<ListBox>("EntryList")!;
         entries.DoubleTapped += (_, _) =>
         {
             // Double-tap opens the selected row; nothing happens if no row is selected or the view

@@ -23,9 +23,9 @@ public partial class LicenseValidationWindow : Window
         _license = license;
         // Handlers are wired only in this constructor, so a window built with the parameterless
         // one has inert buttons and every action returns early on the null service.
-        FindControl<Button>("ValidateButton")!.Click += async (_, _) => await ValidateAsync();
-        FindControl<Button>("ManageButton")!.Click += async (_, _) => await ManageAsync();
-        FindControl<Button>("ContinueFreeButton")!.Click += async (_, _) => await ContinueFreeAsync();
+        this.FindControl<Button>("ValidateButton")!.Click += async (_, _) => await ValidateAsync();
+        this.FindControl<Button>("ManageButton")!.Click += async (_, _) => await ManageAsync();
+        this.FindControl<Button>("ContinueFreeButton")!.Click += async (_, _) => await ContinueFreeAsync();
     }
 
     /// <summary>
@@ -144,13 +144,13 @@ public partial class LicenseValidationWindow : Window
         }
 
         _working = true;
-        FindControl<TextBlock>("ErrorText")!.IsVisible = false;
+        this.FindControl<TextBlock>("ErrorText")!.IsVisible = false;
         return true;
     }
 
     private void ShowError(string text)
     {
-        var block = FindControl<TextBlock>("ErrorText")!;
+        var block = this.FindControl<TextBlock>("ErrorText")!;
         block.Text = text;
         block.IsVisible = true;
     }

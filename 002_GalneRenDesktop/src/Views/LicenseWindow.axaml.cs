@@ -39,8 +39,7 @@ public partial class LicenseWindow : Window
             title,
             message,
             okText,
-            Localizer.T("Common_Cancel"),
-            neutralButton: false);
+            Localizer.T("Common_Cancel"));
         (Avalonia.Application.Current as App)?.TrackDialogForLock(confirm);
         return await confirm.ShowDialog<bool>(this);
     }

@@ -47,9 +47,9 @@ public partial class TimeTrackingView : UserControl
     {
         if (_vm is null) return;
         // Only writes when the index differs, so a selection that already matches is left alone.
-        if (FindControl<ComboBox>("YearCombo") is { } yearCombo && yearCombo.SelectedIndex != _vm.YearIndex)
+        if (this.FindControl<ComboBox>("YearCombo") is { } yearCombo && yearCombo.SelectedIndex != _vm.YearIndex)
             yearCombo.SelectedIndex = _vm.YearIndex;
-        if (FindControl<ComboBox>("CaseCombo") is { } caseCombo && caseCombo.SelectedIndex != _vm.CaseIndex)
+        if (this.FindControl<ComboBox>("CaseCombo") is { } caseCombo && caseCombo.SelectedIndex != _vm.CaseIndex)
             caseCombo.SelectedIndex = _vm.CaseIndex;
     }
 
@@ -64,7 +64,7 @@ public partial class TimeTrackingView : UserControl
 
     private void Toggle(string name, bool active)
     {
-        if (FindControl<Button>(name) is not { } b) return;
+        if (this.FindControl<Button>(name) is not { } b) return;
         if (active) b.Classes.Add("active");
         else b.Classes.Remove("active");
     }
