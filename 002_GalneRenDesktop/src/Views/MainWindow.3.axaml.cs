@@ -28,10 +28,10 @@ namespace GalneRen.Desktop.Views
 
                 var initials = new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("Initials"),
+                    [!TextBlock.TextProperty] = new Binding("KindLabel"),
                     FontSize = 11,
                     FontWeight = FontWeight.Medium,
-                    [!TextBlock.ForegroundProperty] = new Binding("TextColor"),
+                    [!TextBlock.ForegroundProperty] = new Binding("TagForeground"),
                     HorizontalAlignment = HorizontalAlignment.Center
                 };
 
@@ -39,7 +39,7 @@ namespace GalneRen.Desktop.Views
                 // across rows.
                 var badge = new Border
                 {
-                    [!Border.BackgroundProperty] = new Binding("Color"),
+                    [!Border.BackgroundProperty] = new Binding("TagBackground"),
                     CornerRadius = new CornerRadius(6, 6, 6, 6),
                     Padding = new Thickness(8, 3, 8, 3),
                     VerticalAlignment = VerticalAlignment.Center,
@@ -62,7 +62,7 @@ namespace GalneRen.Desktop.Views
                 // runtime.
                 details.Children.Add(new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("Name"),
+                    [!TextBlock.TextProperty] = new Binding("Display"),
                     FontWeight = FontWeight.SemiBold,
                     FontSize = 14,
                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("TextPrimary"),

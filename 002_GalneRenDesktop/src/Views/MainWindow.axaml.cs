@@ -20,10 +20,12 @@ public partial class MainWindow : Window
             DataContextChanged += (_, _) => HookSearchOpen(box);
 
         HookSearchOpen(box);
+        DataContextChanged += (_, _) => HookShellRequests();
         if (box is not null)
             box.KeyDown += (_, e) => OnSearchKey(e, list);
         if (list is not null)
         {
+            list.ItemTemplate = SearchResultTemplate;
             list.Tapped += (_, _) => OpenSelected(list);
             list.DoubleTapped += (_, _) => OpenSelected(list);
             // The list shares the search-box handler, so the arrow keys and Enter still work after

@@ -13,5 +13,11 @@ public partial class PinChangeWindow : Window
     {
         InitializeComponent();
         TabNavigation.Enable(this);
+        DataContextChanged += (_, _) =>
+        {
+            if (DataContext is not ViewModels.PinChangeViewModel vm) return;
+            vm.RequestClose += Close;
+            _ = vm.ActivateAsync();
+        };
     }
 }
