@@ -31,6 +31,11 @@ public sealed partial class OrgServer
         _stateFolder = config["State"];
         _state = OrgState.Load(_stateFolder);
         _users = config.GetSection("Users").Get<List<StandInUser>>() is { Count: > 0 } users ? users : DefaultUsers;
+        foreach (var user in _users.Where(u => u.Id == Guid.Empty))
+        {
+            user.Id = IdOf(user.Email.ToLowerInvariant());
+        }
+
         _organizationName = config["Organisation:Name"] ?? "Example organisation";
         _instanceId = config["Organisation:InstanceId"] ?? "org-stand-in";
         _organizationId = new Guid(MD5.HashData(Encoding.UTF8.GetBytes(_instanceId)));
