@@ -142,11 +142,11 @@ public interface IDataStore
     /// <summary>
     /// A null caseId means trips of all cases in the range.
     /// </summary>
-    Task<IReadOnlyList<Trip>> GetTripsInRangeAsync(DateOnly start, DateOnly end, Guid? caseId, CancellationToken ct = default);
+    Task<IReadOnlyList<Trip>> GetTripsInRangeAsync(DateOnly start, DateOnly end, Guid? caseId = null, CancellationToken ct = default);
     /// <summary>
     /// A null caseId means work time of all cases in the range.
     /// </summary>
-    Task<IReadOnlyList<WorkTimeEntry>> GetWorkTimeInRangeAsync(DateOnly start, DateOnly end, Guid? caseId, CancellationToken ct = default);
+    Task<IReadOnlyList<WorkTimeEntry>> GetWorkTimeInRangeAsync(DateOnly start, DateOnly end, Guid? caseId = null, CancellationToken ct = default);
     Task<IReadOnlyList<WorkTimeEntry>> GetWorkTimeForCaseAsync(Guid caseId, CancellationToken ct = default);
     Task<IReadOnlyList<Trip>> GetTripsForCaseAsync(Guid caseId, CancellationToken ct = default);
 

@@ -48,8 +48,8 @@ public static class AppointmentReminderPlanner
     {
         ArgumentNullException.ThrowIfNull(appointment);
 
-        // Only Prepared appointments are warned about; every other state gets no reminder.
-        if (appointment.State != AppointmentState.Prepared)
+        // Only planned appointments are warned about; every other state gets no reminder.
+        if (appointment.State != AppointmentState.Planned)
         {
             return null;
         }

@@ -10,6 +10,21 @@ public static class AppointmentTimeEntryIdentity
 {
     /// <summary>Fixed namespace for appointment time-entry IDs.</summary>
     private static readonly Guid Namespace = new("7c1f5b2e-9d34-4a6b-8e0f-2b6d1c9a4e73");
+
+    /// <summary>
+    /// The id of the appointment's time entry: a name-based UUID (version 5, SHA-1) of the
+    /// appointment id in <see cref="Namespace"/>, so every device derives the same id.
+    /// </summary>
+    public static Guid DeriveEntryId(Guid appointmentId)
+    {
+        var name = new byte[32];
+        Namespace.TryWriteBytes(name.AsSpan(0, 16), bigEndian: true, out _);
+        appointmentId.TryWriteBytes(name.AsSpan(16, 16), bigEndian: true, out _);
+        var hash = System.Security.Cryptography.SHA1.HashData(name);
+        hash[6] = (byte)((hash[6] & 0x0F) | 0x50);
+        hash[8] = (byte)((hash[8] & 0x3F) | 0x80);
+        return new Guid(hash.AsSpan(0, 16), bigEndian: true);
+    }
 }
 
 /// <summary>
@@ -100,9 +115,9 @@ public sealed class AppointmentTimeEntryService
             return null;
         }
 
-        var kind = appointment.Kind is AppointmentKind.OfficeVisit or AppointmentKind.ConsultationHours
-            ? WorkTimeKind.AdministrationOrOffice
-            : WorkTimeKind.CaseHandling;
+        var kind = appointment.Kind is AppointmentKind.TeamMeeting or AppointmentKind.DocumentationTime
+            ? WorkTimeKind.Other
+            : WorkTimeKind.DirectContact;
 
         var entry = new WorkTimeEntry
         {

@@ -53,8 +53,8 @@ public sealed class AppointmentWorkflow
         }
         a.ActualEnd = _clock.Now;
         a.State = AppointmentState.Ended;
-        // An outcome the user already set is kept; only Unknown is replaced by TookPlace.
-        if (a.Outcome == AppointmentOutcome.Unknown)
+        // An outcome the user already set is kept; only Open is replaced by TookPlace.
+        if (a.Outcome == AppointmentOutcome.Open)
         {
             a.Outcome = AppointmentOutcome.TookPlace;
         }

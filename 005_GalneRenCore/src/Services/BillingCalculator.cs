@@ -7,12 +7,12 @@ public static class BillingCalculator
 {
     /// <summary>
     /// Rounds <paramref name="minutes"/> according to <paramref name="rule"/> and <paramref name="incrementMinutes"/>.
-    /// <see cref="RoundingRuleKind.Otherwise"/> or a non-positive increment returns the input unchanged.
+    /// <see cref="RoundingRuleKind.Exact"/> or a non-positive increment returns the input unchanged.
     /// </summary>
     public static int RoundMinutes(int minutes, RoundingRuleKind rule, int incrementMinutes)
     {
         // Negative increments pass through unchanged here too, which avoids dividing by zero.
-        if (rule == RoundingRuleKind.Otherwise || incrementMinutes <= 0)
+        if (rule == RoundingRuleKind.Exact || incrementMinutes <= 0)
         {
             return minutes;
         }

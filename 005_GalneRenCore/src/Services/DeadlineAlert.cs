@@ -9,7 +9,7 @@ public sealed record DeadlineAlert(
     DeadlineKind Kind,
     DeadlineSeverity Severity,
     DateOnly? DueDate,
-    int? DaysLeft,
+    int? DaysLeft = null,
     Guid? ReviewId = null,
     int? UsedMinutes = null,
     int? ApprovedMinutes = null,

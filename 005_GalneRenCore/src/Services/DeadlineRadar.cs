@@ -63,8 +63,8 @@ public static class DeadlineRadar
         var alerts = new List<DeadlineAlert>();
         foreach (var kase in cases)
         {
-            // Only active or accepted cases are evaluated; all other statuses produce no alerts.
-            if (kase.Status is not (CaseStatus.Active or CaseStatus.Accepted))
+            // Only active or paused cases are evaluated; all other statuses produce no alerts.
+            if (kase.Status is not (CaseStatus.Active or CaseStatus.Paused))
                 continue;
 
             AddApproval(alerts, kase, today, options);
@@ -109,7 +109,7 @@ public static class DeadlineRadar
         // The boundary day counts as critical: with the default 14, exactly 14 days left is
         // critical.
         var severity = daysLeft <= options.ApprovalCriticalDays ? DeadlineSeverity.Critical : DeadlineSeverity.Warning;
-        alerts.Add(new DeadlineAlert(kase.Id, kase.Alias, DeadlineKind.Approval, severity, end, daysLeft));
+        alerts.Add(new DeadlineAlert(kase.Id, kase.Alias, DeadlineKind.ApprovalEnding, severity, end, daysLeft));
     }
 
     private static void AddReviews(
@@ -121,7 +121,7 @@ public static class DeadlineRadar
     {
         // Offene (geplante) Abstimmungstermine mit Datum, heutige eingeschlossen.
         var open = reviews
-            .Where(r => r.Status == ReviewStatus.Planned && r.Date >= today)
+            .Where(r => r.Status == HelpPlanReviewStatus.Planned && r.Date >= today)
             .OrderBy(r => r.Date)
             .FirstOrDefault();
 
@@ -135,14 +135,14 @@ public static class DeadlineRadar
             // Upcoming reviews are capped at Warning, because an open review always lies today or
             // later.
             var severity = daysLeft <= options.ReviewCriticalDays ? DeadlineSeverity.Warning : DeadlineSeverity.Info;
-            alerts.Add(new DeadlineAlert(kase.Id, kase.Alias, DeadlineKind.Review, severity, review.Date, daysLeft, ReviewId: review.Id));
+            alerts.Add(new DeadlineAlert(kase.Id, kase.Alias, DeadlineKind.ReviewUpcoming, severity, review.Date, daysLeft, ReviewId: review.Id));
             return;
         }
 
         // Kein offener Termin: ein eingetragenes "Nächste/r"-Fälligkeitsdatum der
         // letzten erledigten Abstimmung (NextReviewDate) ist verbindlich.
         var done = reviews
-            .Where(r => r.Status == ReviewStatus.Done)
+            .Where(r => r.Status == HelpPlanReviewStatus.Held)
             .OrderByDescending(r => r.Date)
             .FirstOrDefault();
         if (done?.NextReviewDate is not { } due)
@@ -211,7 +211,7 @@ public static class DeadlineRadar
         if (fraction >= options.QuotaWarnFraction)
         {
             alerts.Add(new DeadlineAlert(
-                kase.Id, kase.Alias, DeadlineKind.QuotaWarning, DeadlineSeverity.Warning, periodEnd,
+                kase.Id, kase.Alias, DeadlineKind.QuotaHigh, DeadlineSeverity.Warning, periodEnd,
                 UsedMinutes: usage.UsedMinutes, ApprovedMinutes: usage.ApprovedMinutes));
             return;
         }
@@ -224,7 +224,7 @@ public static class DeadlineRadar
             alerts.Add(new DeadlineAlert(
                 kase.Id, kase.Alias, DeadlineKind.QuotaForecast, DeadlineSeverity.Info, periodEnd,
                 end.DayNumber - today.DayNumber, UsedMinutes: usage.UsedMinutes,
-                ApprovedMinutes: usage.ApprovedMinutes, ForecastDate: end));
+                ApprovedMinutes: usage.ApprovedMinutes, ProjectedExhaustion: end));
         }
     }
 

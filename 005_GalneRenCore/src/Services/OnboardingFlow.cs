@@ -34,7 +34,7 @@ public sealed record OnboardingServerState(
         ArgumentNullException.ThrowIfNull(settings);
         // Only approved and pending bindings count as connected; every other binding state
         // collapses to Offline, dropping organization, name and lock flag.
-        return settings.ServerBinding is ServerBindingState.ApprovedByServer or ServerBindingState.PendingApproval
+        return settings.ServerBinding is ServerBindingState.Bound or ServerBindingState.PendingApproval
             ? new OnboardingServerState(
                 IsConnected: true,
                 IsPendingApproval: settings.ServerBinding == ServerBindingState.PendingApproval,

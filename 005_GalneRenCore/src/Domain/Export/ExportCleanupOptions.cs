@@ -10,6 +10,19 @@ public sealed record ExportCleanupOptions
     /// <summary>No reductions.</summary>
     public static readonly ExportCleanupOptions None = new();
 
+    /// <summary>Every reduction on: the default for an export request that names none.</summary>
+    public static readonly ExportCleanupOptions Strict = new()
+    {
+        RemovePhone = true,
+        RemoveEmail = true,
+        RemoveAddress = true,
+        RemoveBirthDate = true,
+        ExcludeInternalNotes = true,
+        ExcludeAssessment = true,
+        ExcludeAttachments = true,
+        PseudonymizeNames = true,
+    };
+
     /// <summary>
     /// Each flag is independent; AnyReduction is true as soon as any one of these eight is set.
     /// </summary>

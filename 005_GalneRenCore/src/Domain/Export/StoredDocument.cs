@@ -36,6 +36,11 @@ public sealed class StoredDocument : EntityBase, ISignatureCarrier
     /// </summary>
     [JsonIgnore] public bool IsLocked => IsSigned || TemplateFill is not null;
 
+    /// <summary>
+    /// A document filled from a template can be reopened and saved as a new version.
+    /// </summary>
+    [JsonIgnore] public bool IsRevisable => TemplateFill is not null;
+
     public System.DateTimeOffset GeneratedAt { get; set; }
 
     public DocumentStatusLevel Status { get; set; }

@@ -126,7 +126,9 @@ public sealed record BillingBasis
         minutes,
         decimal.Zero,
         EffectiveRoundingRule,
-        EffectiveIncrementMinutes);
+        EffectiveIncrementMinutes,
+        null,
+        null);
 
     /// <summary>
     /// Betrag einer Grundleistung dieser Minuten.

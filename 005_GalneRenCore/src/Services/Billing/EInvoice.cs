@@ -23,8 +23,8 @@ public sealed record EInvoice
     public required EInvoiceParty Buyer { get; init; }
     public IReadOnlyList<EInvoiceLine> Lines { get; init; } = [];
     /// <summary>
-    /// Defaults to Standard, the first enum member, so an invoice that never sets the mode is taxed
-    /// at 19 %.
+    /// Defaults to ExemptSocialServices, the first enum member, so an invoice that never sets the
+    /// mode carries no tax.
     /// </summary>
     public EInvoiceTaxMode TaxMode { get; init; }
 
@@ -46,7 +46,7 @@ public sealed record EInvoice
     public decimal NetTotal => Lines.Sum(l => l.NetAmount);
 
     /// <summary>
-    /// PlatformOnly and any value outside the enum give 0 %, so no tax is charged.
+    /// The exempt modes and any value outside the enum give 0 %, so no tax is charged.
     /// </summary>
     public decimal TaxPercent => TaxMode switch
     {

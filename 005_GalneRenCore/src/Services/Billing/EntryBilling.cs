@@ -15,7 +15,7 @@ public static class EntryBilling
     {
         ArgumentNullException.ThrowIfNull(entry);
 
-        return entry.BillingStatus is BillingStatus.Rejected or BillingStatus.NotBillable or BillingStatus.Cancelled;
+        return entry.BillingStatus is BillingStatus.NonBillable or BillingStatus.Excluded;
     }
 
     /// <summary>

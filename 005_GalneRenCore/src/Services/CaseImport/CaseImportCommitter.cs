@@ -142,7 +142,7 @@ public sealed class CaseImportCommitter
 
             // An address that fails the rules is skipped rather than rejected; persons pointing at
             // it end up without a household and may fall back to their own address.
-            if (AddressRules.Check(value.Street, value.HouseNumber, value.PostalCode, value.City, value.CountryCode) != AddressCheck.Ok)
+            if (AddressRules.Check(value.Street, value.HouseNumber, value.PostalCode, value.City, value.CountryCode) != AddressIssue.None)
             {
                 continue;
             }
@@ -178,7 +178,7 @@ public sealed class CaseImportCommitter
 
             // Eine eigene Anschrift nur fuer Personen ohne Haushalt und nur, wenn sie gueltig ist.
             Address? own = household is null && personDraft.OwnAddress is { IsEmpty: false } o
-                && AddressRules.Check(o.Street, o.HouseNumber, o.PostalCode, o.City, o.CountryCode) == AddressCheck.Ok
+                && AddressRules.Check(o.Street, o.HouseNumber, o.PostalCode, o.City, o.CountryCode) == AddressIssue.None
                 ? Copy(o)
                 : null;
 
@@ -202,7 +202,7 @@ public sealed class CaseImportCommitter
                 HealthInsurance = Clean(personDraft.HealthInsurance),
                 ChildBenefitNumber = Clean(personDraft.ChildBenefitNumber),
                 Organization = Clean(personDraft.Organization),
-                Lineage = PersonRoles.SupportsLineage(personDraft.Role) ? personDraft.Lineage : FamilyLineage.None,
+                Lineage = PersonRoles.SupportsLineage(personDraft.Role) ? personDraft.Lineage : FamilyLineage.Unspecified,
                 Role = personDraft.Role,
                 Roles = [personDraft.Role],
                 HouseholdId = household?.Id,

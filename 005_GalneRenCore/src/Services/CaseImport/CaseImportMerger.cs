@@ -117,15 +117,15 @@ internal static class CaseImportMerger
     {
         existing.GivenName ??= person.GivenName;
         existing.FamilyName ??= person.FamilyName;
-        if (existing.Gender == Gender.NotSpecified)
+        if (existing.Gender == PersonGender.Unspecified)
             existing.Gender = person.Gender;
-        if (existing.Lineage == PersonLineage.Unspecified && PersonRoles.SupportsLineage(existing.Role))
+        if (existing.Lineage == FamilyLineage.Unspecified && PersonRoles.SupportsLineage(existing.Role))
             existing.Lineage = person.Lineage;
         existing.BirthDate ??= person.BirthDate;
         existing.DeathDate ??= person.DeathDate;
         existing.BirthPlace ??= person.BirthPlace;
         existing.Nationality ??= person.Nationality;
-        if (existing.MaritalStatus == MaritalStatus.Unspecified)
+        if (existing.MaritalStatus == MaritalStatus.Unknown)
             existing.MaritalStatus = person.MaritalStatus;
         existing.HealthInsurance ??= person.HealthInsurance;
         existing.ChildBenefitNumber ??= person.ChildBenefitNumber;

@@ -50,4 +50,8 @@ public enum CaseImportWarningKind
     /// sentence variant is still recognised as a refusal and dropped too, rather than slipping past
     /// the check (ADR-0154).</summary>
     AiRefused,
+
+    /// <summary>The cover sheet layout was not understood and the AI pass found no person
+    /// either, so the draft holds nothing to import.</summary>
+    AiProducedNothing,
 }

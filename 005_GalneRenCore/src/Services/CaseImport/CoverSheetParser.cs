@@ -249,7 +249,7 @@ public static class CoverSheetParser
             }
 
             // Inside a siblings block a row without a field label is a person row.
-            if (state.Section is ImportSection.Siblings or ImportSection.SiblingRoles)
+            if (state.Section is ImportSection.Siblings)
             {
                 AddImplicitListRow(state, all);
             }
@@ -258,7 +258,7 @@ public static class CoverSheetParser
         }
 
         // Inside a siblings block a first cell that also names a role starts a person row.
-        if ((state.Section is ImportSection.Siblings or ImportSection.SiblingRoles) && all.Count > 2
+        if ((state.Section is ImportSection.Siblings) && all.Count > 2
             && CaseImportRoles.Match(firstText) is not null)
         {
             AddImplicitListRow(state, all);
@@ -491,7 +491,7 @@ public static class CoverSheetParser
             || (draft.PrimaryChild is not null && state.RecognizedRows >= 4);
         if (!draft.RecognizedCoverSheet)
         {
-            draft.Warnings.Add(new CaseImportWarning(CaseImportWarningKind.NotRecognizedAsCoverSheet));
+            draft.Warnings.Add(new CaseImportWarning(CaseImportWarningKind.NoCoverSheetLayout));
         }
 
         // An explicit alias from the sheet is kept; a suggestion is only made when none was read.
@@ -626,7 +626,7 @@ public static class CoverSheetParser
             // The full name is split into agency and contact for organization roles, or when it
             // looks like an organization and the role is neither a relative, child nor
             // professional.
-            if (organizationRole || (CaseImportText.LooksLikeOrganization(full) && !PersonRoles.IsRelative(role.Role) && role.Role is not (ParticipantRole.Child or ParticipantRole.Professional or ParticipantRole.AssignedProfessional)))
+            if (organizationRole || (CaseImportText.LooksLikeOrganization(full) && !PersonRoles.IsRelative(role.Role) && role.Role is not (ParticipantRole.Child or ParticipantRole.ServiceProvider or ParticipantRole.TherapeuticService)))
             {
                 (string agency, string? contact) = CaseImportText.SplitOrganization(full);
                 if (contact is not null)
@@ -711,7 +711,7 @@ public static class CoverSheetParser
             }
 
             person.Gender = gender;
-            person.MaritalStatus = CaseImportText.ParseMaritalStatus(slot.First(ImportField.MaritalStatus)) ?? MaritalStatus.Unspecified;
+            person.MaritalStatus = CaseImportText.ParseMaritalStatus(slot.First(ImportField.MaritalStatus)) ?? MaritalStatus.Unknown;
 
             DateOnly? birth = CaseImportText.ParseDate(slot.First(ImportField.BirthDate), today);
             // Birth dates after today or before 1900 produce a warning and are dropped.
@@ -893,7 +893,7 @@ public static class CoverSheetParser
         existing.DeathDate ??= person.DeathDate;
         existing.BirthPlace ??= person.BirthPlace;
         existing.Nationality ??= person.Nationality;
-        if (existing.MaritalStatus == MaritalStatus.Unspecified)
+        if (existing.MaritalStatus == MaritalStatus.Unknown)
         {
             existing.MaritalStatus = person.MaritalStatus;
         }

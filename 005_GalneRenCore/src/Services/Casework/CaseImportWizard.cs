@@ -121,7 +121,7 @@ public static class CaseImportWizard {
         person.Role = role;
         // A lineage the role cannot carry is forced to None, so switching the role away clears a
         // lineage picked earlier instead of leaving it stale.
-        person.Lineage = PersonRoles.SupportsLineage(role) ? lineage : FamilyLineage.None;
+        person.Lineage = PersonRoles.SupportsLineage(role) ? lineage : FamilyLineage.Unspecified;
         // Choosing the Child role sets IsChild, but no other role resets it, so a person once
         // marked as a child keeps the flag when the role changes.
         if (role == ParticipantRole.Child)

@@ -166,7 +166,7 @@ public static partial class CaseVignetteComposer
 
         // 3. Jüngste Entwicklung
         var recent = input.Documentations
-            .Where(d => d.Documentation.Type is not DocumentationType.Rueckblick and not DocumentationType.Zeitverlauf)
+            .Where(d => d.Documentation.Type is not DocumentationType.DevelopmentReport)
             .OrderByDescending(d => d.Documentation.Date)
             .Take(input.RecentEntries)
             .OrderBy(d => d.Documentation.Date)
@@ -185,7 +185,7 @@ public static partial class CaseVignetteComposer
         }
 
         // 4. Absprachen
-        var agreements = input.Agreements.Where(a => a.Status is AgreementStatus.Vereinbart or AgreementStatus.InArbeit).ToList();
+        var agreements = input.Agreements.Where(a => a.Status is AgreementStatus.Open or AgreementStatus.InProgress).ToList();
         if (agreements.Count > 0)
         {
             var agreementsSection = new DocumentSection(CoreStrings.Get("VG_Sec_Agreements"));

@@ -70,7 +70,7 @@ public static class ChildProtectionAssessment
     /// Whether the rating has to be taken together with an <c>insoweit erfahrene
     /// Fachkraft</c>.
     /// </summary>
-    public static bool RequiresExpert(ChildProtectionRating rating) => rating >= ChildProtectionRating.RiskOfHarm;
+    public static bool RequiresExpert(ChildProtectionRating rating) => rating >= ChildProtectionRating.LatentRisk;
 
     /// <summary>
     /// Whether the rating obliges informing the youth office (only in the case of acute risk).
@@ -299,7 +299,7 @@ public static class ChildProtectionAssessment
                 CaseId = caseId,
                 Title = Localization.CoreStrings.Get("CP_TaskReview"),
                 DueDate = reviewDate,
-                Priority = input.Rating >= ChildProtectionRating.RiskOfHarm ? TaskPriority.High : TaskPriority.Normal,
+                Priority = input.Rating >= ChildProtectionRating.LatentRisk ? TaskPriority.High : TaskPriority.Normal,
             });
         }
 

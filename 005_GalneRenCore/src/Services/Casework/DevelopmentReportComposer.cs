@@ -256,9 +256,9 @@ public static class DevelopmentReportComposer
 
             foreach (var a in openAgreements)
             {
-                var due = a.DueDate is { } d ? ", " + CoreStrings.Get("Draft_Until") + " " + Fdy(d) : string.Empty;
+                var until = a.DueDate is { } d ? ", " + CoreStrings.Get("Draft_Until") + " " + Fdy(d) : string.Empty;
                 var party = string.IsNullOrWhiteSpace(a.ResponsibleParty) ? string.Empty : $" – {a.ResponsibleParty.Trim()}";
-                text.AppendLine($"• {Shorten(a.Description)}{party} ({AgreementStatusLabel(a.Status)}{due})");
+                text.AppendLine($"• {Shorten(a.Description)}{party} ({AgreementStatusLabel(a.Status)}{until})");
             }
 
             sections.Add(new DraftSection(CoreStrings.Get("Draft_Agreements"), text.ToString().TrimEnd()));
@@ -281,14 +281,14 @@ public static class DevelopmentReportComposer
         }
 
         var due = input.Reviews
-            .Where(r => r.Status == HelpPlanReviewStatus.Open && r.Date >= input.To)
+            .Where(r => r.Status == HelpPlanReviewStatus.Planned && r.Date >= input.To)
             .OrderBy(r => r.Date)
             .FirstOrDefault();
 
         // An open review dated on or after the period end wins; otherwise the NextReviewDate of
         // the latest done review is used. If neither exists, no review line is written.
         var next = due?.Date
-            ?? input.Reviews.Where(r => r.Status == HelpPlanReviewStatus.Done).OrderByDescending(r => r.Date)
+            ?? input.Reviews.Where(r => r.Status == HelpPlanReviewStatus.Held).OrderByDescending(r => r.Date)
                 .FirstOrDefault()?.NextReviewDate;
 
         if (next is { } nextDate)
@@ -315,8 +315,8 @@ public static class DevelopmentReportComposer
 
         // An appointment with outcome still Open counts as held once it has ended or is in
         // progress, so contacts not yet closed off are not missed.
-        var held = appointments.Count(a => a.Outcome is AppointmentOutcome.Held or AppointmentOutcome.HeldInEmergency
-                                              || (a.Outcome == AppointmentOutcome.Open && a.State is AppointmentState.Ended or AppointmentState.InProgress));
+        var held = appointments.Count(a => a.Outcome is AppointmentOutcome.TookPlace or AppointmentOutcome.PartiallyTookPlace
+                                              || (a.Outcome == AppointmentOutcome.Open && a.State is AppointmentState.Ended or AppointmentState.Running));
         var cancelled = appointments.Count(a => a.Outcome == AppointmentOutcome.CancelledByFamily);
         var cancelledByService = appointments.Count(a => a.Outcome == AppointmentOutcome.CancelledByService);
         var noShow = appointments.Count(a => a.Outcome == AppointmentOutcome.NoShow);
@@ -364,7 +364,7 @@ public static class DevelopmentReportComposer
         // after the period start, or has progress in the period; the goal order follows SortOrder.
         return input.Goals
             .Where(g => g.StartDate <= input.To
-                        && (g.Status is GoalStatus.Open or GoalStatus.InProgress or GoalStatus.PartiallyAchieved
+                        && (g.Status is GoalStatus.Planned or GoalStatus.Active or GoalStatus.Paused
                             || (g.AchievedDate is { } a && a >= input.From)
                             || ProgressInPeriod(input, g).Count > 0))
             .OrderBy(g => g.SortOrder)

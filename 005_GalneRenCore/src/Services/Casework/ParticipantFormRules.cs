@@ -166,7 +166,7 @@ public static class ParticipantFormRules
         if (details.DeathDate is not null) { filled++; }
         if (!string.IsNullOrWhiteSpace(details.BirthPlace)) { filled++; }
         if (!string.IsNullOrWhiteSpace(details.Nationality)) { filled++; }
-        if (details.MaritalStatus != MaritalStatus.Unspecified) { filled++; }
+        if (details.MaritalStatus != MaritalStatus.Unknown) { filled++; }
         if (!string.IsNullOrWhiteSpace(details.HealthInsurance)) { filled++; }
         if (!string.IsNullOrWhiteSpace(details.ChildBenefitNumber)) { filled++; }
         // With the organization excluded the count tops out at six, and seven is reached only with

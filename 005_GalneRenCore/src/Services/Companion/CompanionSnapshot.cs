@@ -129,13 +129,13 @@ public static class CompanionRules
     /// watch shows when it shows anything (A11.1).</summary>
     public static CompanionAppointment? Next(CompanionSnapshot snapshot, DateTimeOffset now)
         => snapshot.Appointments
-            .Where(a => a.State == CompanionAppointmentState.Planned && a.End > now)
+            .Where(a => a.State == Domain.AppointmentState.Planned && a.End > now)
             .OrderBy(a => a.Start)
             .FirstOrDefault();
 
     /// <summary>How many of today's appointments are not yet done — the "Rest N" counter.</summary>
     public static int Remaining(CompanionSnapshot snapshot, DateTimeOffset now)
-        => snapshot.Appointments.Count(a => a.State == CompanionAppointmentState.Planned && a.End > now);
+        => snapshot.Appointments.Count(a => a.State == Domain.AppointmentState.Planned && a.End > now);
 
     /// <summary>Worth the wrist's attention at all (red dot, notification).</summary>
     public static bool NeedsAttention(CompanionSnapshot snapshot)

@@ -153,7 +153,7 @@ public sealed class CompanionTripCommandProcessor
     {
         var entry = await store.Cases.GetAsync(caseId, ct).ConfigureAwait(false);
         // Paused cases count as linkable too; a missing case or any other status does not.
-        return entry is { Status: CaseStatus.Open or CaseStatus.Paused };
+        return entry is { Status: CaseStatus.Active or CaseStatus.Paused };
     }
 
     private async Task<(Guid? caseId, Guid? appointmentId)> ResolveLinkAsync(Guid? caseId,

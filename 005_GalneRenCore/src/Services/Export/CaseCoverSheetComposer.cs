@@ -410,7 +410,7 @@ public static class CaseCoverSheetComposer
         }
 
         // Lineage is appended only for roles that support it and when the person has one set.
-        return PersonRoles.SupportsLineage(role) && person.Lineage != RoleLineage.None
+        return PersonRoles.SupportsLineage(role) && person.Lineage != FamilyLineage.Unspecified
             ? CoreStrings.Format("Role_WithLineageFormat", label, PersonRoles.LineageLabel(person.Lineage))
             : label;
     }

@@ -25,12 +25,12 @@ public static class CaseFileRevisionGuidance
     {
         ArgumentNullException.ThrowIfNull(draft);
         // With no validation result yet, the draft's own flags decide. The danger band
-        // DataChangedVoidsSignatures is never returned on this path.
+        // SignaturesWillBeDiscarded is never returned on this path.
         if (check is null)
         {
             var atRisk = draft.SignaturesAtRisk;
             return new CaseFileRevisionGuidanceResult(
-                atRisk ? CaseFileRevisionWarning.SignaturesWillBeVoided : CaseFileRevisionWarning.None,
+                atRisk ? CaseFileRevisionWarning.SignaturesAtRisk : CaseFileRevisionWarning.None,
                 CanAddSignatures: !draft.DataChanged,
                 RequiresConfirmation: atRisk,
                 HasChanges: draft.DataChanged);
@@ -41,8 +41,8 @@ public static class CaseFileRevisionGuidance
         var willDiscard = check.WillDiscardSignatures;
         return new CaseFileRevisionGuidanceResult(
             !willDiscard ? CaseFileRevisionWarning.None
-                         : fieldsEdited ? CaseFileRevisionWarning.DataChangedVoidsSignatures
-                                        : CaseFileRevisionWarning.SignaturesWillBeVoided,
+                         : fieldsEdited ? CaseFileRevisionWarning.SignaturesWillBeDiscarded
+                                        : CaseFileRevisionWarning.SignaturesAtRisk,
             CanAddSignatures: !check.DataChanged,
             RequiresConfirmation: willDiscard,
             HasChanges: check.HasChanges);

@@ -31,7 +31,7 @@ public static class DocumentSignatureBlock
     public static SignatureField ToField(CapturedSignature signature) => new(
         Label: Label(signature.Role),
         Name: signature.SignerName,
-        Image: signature.ImagePng,
+        ImagePng: signature.ImagePng,
         SignedAt: signature.SignedAt,
         Role: signature.Role);
 

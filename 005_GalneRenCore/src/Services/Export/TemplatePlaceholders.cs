@@ -163,8 +163,8 @@ public static class TemplatePlaceholders
             [ReportPeriodFrom] = model.PeriodFrom?.ToString("dd.MM.yyyy", De) ?? string.Empty,
             [ReportPeriodTo] = model.PeriodTo?.ToString("dd.MM.yyyy", De) ?? string.Empty,
             [ReportVersion] = model.Metadata.DocumentVersion.ToString(CultureInfo.InvariantCulture),
-            [ReportIsDraft] = model.Status == ReportStatus.Draft ? CheckedValue : string.Empty,
-            [ReportIsFinal] = model.Status != ReportStatus.Draft ? CheckedValue : string.Empty,
+            [ReportIsDraft] = model.Status == DocumentStatusLevel.Draft ? CheckedValue : string.Empty,
+            [ReportIsFinal] = model.Status != DocumentStatusLevel.Draft ? CheckedValue : string.Empty,
             [TemplateVersion] = templateVersion,
             [Content] = string.Join("\n\n", model.Sections.Select(s => s.Heading + "\n" + SectionText(s))),
             [ConstChecked] = CheckedValue

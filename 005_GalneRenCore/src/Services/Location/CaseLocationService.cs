@@ -79,12 +79,12 @@ public sealed class CaseLocationService
         // Checked before permission, store reads and GPS, so a debounced call costs no I/O at all.
         if (!_debouncer.TryBeginEvaluation(now))
         {
-            return new CaseAutoOpenDecision(CaseAutoOpenOutcome.Debounced);
+            return new CaseAutoOpenDecision(CaseAutoOpenOutcome.Throttled);
         }
 
         if (!await _position.IsAuthorizedAsync(ct).ConfigureAwait(false))
         {
-            return new CaseAutoOpenDecision(CaseAutoOpenOutcome.PermissionRevoked);
+            return new CaseAutoOpenDecision(CaseAutoOpenOutcome.NotAuthorized);
         }
 
         var cases = await _source.GetCasesAsync(ct).ConfigureAwait(false);
@@ -114,14 +114,14 @@ public sealed class CaseLocationService
 
         if (fix is null)
         {
-            return new CaseAutoOpenDecision(CaseAutoOpenOutcome.FixUnavailable);
+            return new CaseAutoOpenDecision(CaseAutoOpenOutcome.NoPosition);
         }
 
         // Freshness is judged against a new clock reading because the GPS wait may have taken up
         // to the location timeout.
         if (!CaseLocationRules.IsUsable(fix, _clock.Now))
         {
-            return new CaseAutoOpenDecision(CaseAutoOpenOutcome.PoorFix);
+            return new CaseAutoOpenDecision(CaseAutoOpenOutcome.Inaccurate);
         }
 
         var match = CaseLocationMatcher.Match(fix, candidates);

@@ -98,7 +98,7 @@ public static class ActivityReportDocument
         {
             summary.Blocks.Add(new ParagraphBlock(
                 CoreStrings.Format("Rep_SnapshotNote", report.Hash[..16]),
-                emphasized: false));
+                Emphasis: false));
         }
 
         if (report.HashMismatch)

@@ -31,7 +31,7 @@ public static class ContactModeResolver
                 : ContactMode.Indirect;
         }
 
-        return kind == WorkTimeKind.Work
+        return kind == WorkTimeKind.DirectContact
             ? ContactMode.FaceToFace
             : ContactMode.Indirect;
     }
@@ -39,12 +39,12 @@ public static class ContactModeResolver
     public static ContactMode Default(AppointmentKind kind)
     {
         return kind is AppointmentKind.HomeVisit
-            or AppointmentKind.OfficeSession
-            or AppointmentKind.OnlineSession
-            or AppointmentKind.AddressFindMeeting
+            or AppointmentKind.Counselling
+            or AppointmentKind.VideoCall
+            or AppointmentKind.SchoolDaycare
             or AppointmentKind.HelpPlanMeeting
-            or AppointmentKind.RelatedContact
-            or AppointmentKind.MissedVisit
+            or AppointmentKind.SupervisedContact
+            or AppointmentKind.Handover
             ? ContactMode.FaceToFace
             : ContactMode.Indirect;
     }
@@ -52,8 +52,8 @@ public static class ContactModeResolver
     public static ContactMode Effective(WorkTimeEntry entry, string? activityCode)
     {
         ArgumentNullException.ThrowIfNull(entry);
-        // Unset is the only value that falls back to the default; any explicit choice on the entry
+        // Unspecified is the only value that falls back to the default; any explicit choice on the entry
         // wins, even when it disagrees with the activity type.
-        return entry.ContactMode == ContactMode.Unset ? Default(activityCode, entry.Kind) : entry.ContactMode;
+        return entry.ContactMode == ContactMode.Unspecified ? Default(activityCode, entry.Kind) : entry.ContactMode;
     }
 }

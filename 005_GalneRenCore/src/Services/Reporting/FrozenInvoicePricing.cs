@@ -57,9 +57,9 @@ public sealed class FrozenInvoicePricing : IInvoicePricing
         // some rate also lists it.
         if (_unpriced.Contains(entry.Id)) return null; // created as zero-price line — don't re-price
         if (_byEntry.TryGetValue(entry.Id, out var rate))
-            return new InvoiceRateMatch(rate, rightVersion: entry.RateItemId == rate.RateItemId);
+            return new InvoiceRateMatch(rate, Pinned: entry.RateItemId == rate.RateItemId);
         if (entry.RateItemId is { } rateItemId && _byRateItem.TryGetValue(rateItemId, out var attached))
-            return new InvoiceRateMatch(attached, rightVersion: true);
+            return new InvoiceRateMatch(attached, Pinned: true);
         // No request-type fallback here, unlike the live pricing.
         return null;
     }

@@ -112,10 +112,9 @@ public static class InvoiceDraftBuilder
 				ActivityReportSnapshotRate? fresh = null;
 				var effective = EffectiveMeasure(entry, measureById, measureCatalogue);
 				var priced = resolver.Resolve(entry, effective?.Id ?? entry.MeasureId);
-				// Draft and cancelled entries are kept out of the basis fallback too —
+				// Excluded entries are kept out of the basis fallback too —
 				// they are not billable (BIP-0006.2).
-				if (priced is null && entry.BillingStatus is not (BillingStatus.Draft
-					or BillingStatus.Cancelled or BillingStatus.Superseded))
+				if (priced is null && entry.BillingStatus is not BillingStatus.Excluded)
 				{
 					fresh = BasisRateFor(basis, entry, travelActivityTypeIds, InvoiceDraftLabels.Default, currency);
 				}
@@ -186,7 +185,7 @@ public static class InvoiceDraftBuilder
 					measureCatalogue)?.Id;
 			var wholeTrip = charge.ContractItem is { } weighted
 				? ActivityReportSnapshotRate.FromItem(weighted,
-					ItemMeasure(weighted, agreements, null), isBillable: true)
+					ItemMeasure(weighted, agreements, null), isActive: true)
 				: null;
 			// A contract-priced trip stores no allowance rate; an allowance-priced one no contract rate.
 			captured.Add(new ActivityReportSnapshotMileage(charge.TripId, charge.Date, charge.Kilometers,
@@ -201,7 +200,7 @@ public static class InvoiceDraftBuilder
 	/// none for a report that is not scoped to one case.</summary>
 	private static IEnumerable<TripCharge> ChargesInScope(ActivityReport report,
 		IReadOnlyList<TripCharge>? charges) =>
-		report.Request.Scope == ReportScope.Case && report.Request.CaseId is { } caseId
+		report.Request.Scope == ActivityReportScope.Case && report.Request.CaseId is { } caseId
 			&& charges is not null
 			? charges.Where(c => c.CaseId == caseId
 				&& report.Request.Period.Contains(c.Date)).OrderBy(c => c.Date).ThenBy(c => c.TripId)
@@ -253,7 +252,7 @@ public static class InvoiceDraftBuilder
 			var rate = contractItem is not null
 				? ActivityReportSnapshotRate.FromItem(contractItem,
 					ItemMeasure(contractItem, input.Agreements, input.RateItemMeasures),
-					isBillable: true)
+					isActive: true)
 				: KilometerRateFor(new BillingBasis { KilometerRate = charge.AllowanceRate }, labels, currency);
 			var anchor = charge.AnchorEntryId is { } aid
 				&& entriesById.TryGetValue(aid, out var e) && !IsExcludedStatus(e)
@@ -266,10 +265,9 @@ public static class InvoiceDraftBuilder
 	}
 
 	/// <summary>Entries that count for nothing and must appear in no draft
-	/// (CONCEPT-09-AUFTRAGSKLAERUNG §4.2): draft, cancelled and superseded.</summary>
+	/// (CONCEPT-09-AUFTRAGSKLAERUNG §4.2): those marked excluded.</summary>
 	private static bool IsExcludedStatus(ActivityReportEntry entry) =>
-		entry.BillingStatus is BillingStatus.Draft or BillingStatus.Cancelled
-			or BillingStatus.Superseded;
+		entry.BillingStatus is BillingStatus.Excluded;
 
 	/// <summary>
 	/// The measure a rate item belongs to: its agreement's measure, otherwise the
@@ -611,7 +609,7 @@ public static class InvoiceDraftBuilder
 		var itemId = travel ? BillingBasis.TravelRateId : BillingBasis.HourlyRateId;
 		return new ActivityReportSnapshotRate(
 			RateItemId: itemId,
-			AgreementId: Guid.Empty, // not an agreement
+			RateAgreementId: Guid.Empty, // not an agreement
 			ActivityTypeId: null,
 			Name: travel ? labels.BasisTravelLabel : labels.BasisHourlyLabel,
 			CaseMeasureId: null,
@@ -639,7 +637,7 @@ public static class InvoiceDraftBuilder
 		if (basis?.KilometerRate is not { } allowance || allowance <= 0) return null;
 		return new ActivityReportSnapshotRate(
 			RateItemId: BillingBasis.KilometerRateId,
-			AgreementId: Guid.Empty,
+			RateAgreementId: Guid.Empty,
 			ActivityTypeId: null,
 			Name: labels.BasisKilometerLabel,
 			CaseMeasureId: null,
@@ -762,16 +760,16 @@ public static class InvoiceDraftBuilder
 			var amount = includeAmounts && line.Billable && line.Rate is not null
 				? BillingCalculator.ComputeAmount(line.Units, line.Rate.UnitPrice)
 				: null;
-			var source = line.Rate is null ? InvoicePricingSource.Default
-				: basisLine ? InvoicePricingSource.BasisResolved
+			var source = line.Rate is null ? InvoicePricingSource.None
+				: basisLine ? InvoicePricingSource.Basis
 				: line.Pinned > 0 && line.Resolved > 0 ? InvoicePricingSource.Mixed
 				: line.Pinned > 0 ? InvoicePricingSource.Pinned : InvoicePricingSource.Resolved;
 			lines.Add(new InvoiceDraftLine(RateItemId: basisLine ? null : line.Rate?.RateItemId,
-				ActivityTypeId: line.ActivityTypeId, Description: description,
-				Minutes: line.Minutes, Entries: line.Count, Unit: line.Rate?.BillingUnit ?? BillingUnit.Hour,
+				ActivityTypeId: line.ActivityTypeId, Label: description,
+				Minutes: line.Minutes, EntryCount: line.Count, Unit: line.Rate?.BillingUnit ?? BillingUnit.Hour,
 				Units: line.Units, UnitPrice: price, Amount: amount,
-				IsBillable: line.Billable, RateName: basisLine ? description : line.Rate?.Name,
-				RateIsActive: line.Rate?.IsActive, Source: source,
+				IsBillable: line.Billable, RateItemName: basisLine ? description : line.Rate?.Name,
+				RateItemActive: line.Rate?.IsActive, PricingSource: source,
 				Currency: line.Rate is null ? null : CurrencyOf(line.Rate, fallbackCurrency)));
 		}
 		return lines;

@@ -67,7 +67,7 @@ public sealed class LiveInvoicePricing : IInvoicePricing
 
         // 1) The entry's rate item is still in the catalog: take it directly.
         if (entry.RateItemId is { } rateItemId && _itemsById.TryGetValue(rateItemId, out var byId))
-            return new InvoiceRateMatch(RateOf(byId), rightVersion: true);
+            return new InvoiceRateMatch(RateOf(byId), Pinned: true);
 
         // 2) Same shared selection as the budget view: active items whose
         //    measure (if known) matches the case measure, request type, validity.
@@ -76,7 +76,7 @@ public sealed class LiveInvoicePricing : IInvoicePricing
                 || MeasureOf(i) is not { } measure || measure == effectiveMeasureId).ToList(),
             entry.ActivityTypeId, entry.Date);
         // Null when no active item fits the request type and date, so the entry stays unpriced.
-        return chosen is null ? null : new InvoiceRateMatch(RateOf(chosen), rightVersion: false);
+        return chosen is null ? null : new InvoiceRateMatch(RateOf(chosen), Pinned: false);
     }
 
     /// <summary>

@@ -42,12 +42,12 @@ public static class RoadmapBuilder
         foreach (var appointment in appointments.Where(a =>
                      a.CaseId == @case.Id && a.Kind == AppointmentKind.HelpPlanMeeting && !linkedAppointments.Contains(a.Id)))
         {
-            // A booked meeting counts as completed even when its date is still ahead; any
+            // An ended meeting counts as completed even when its date is still ahead; any
             // non-cancelled meeting in the past is completed too.
             var status = appointment.State == AppointmentState.Cancelled
                 ? HelpPlanReviewStatus.Cancelled
-                : appointment.State is AppointmentState.Booked or AppointmentState.Completed || appointment.Date < today
-                    ? HelpPlanReviewStatus.Completed
+                : appointment.State is AppointmentState.Ended or AppointmentState.Completed || appointment.Date < today
+                    ? HelpPlanReviewStatus.Held
                     : HelpPlanReviewStatus.Planned;
             checkpoints.Add(new RoadmapCheckpoint(
                 appointment.Id, appointment.Date,

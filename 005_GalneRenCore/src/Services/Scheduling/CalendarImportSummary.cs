@@ -5,4 +5,8 @@ namespace GalneRen.Core.Services.Scheduling;
 /// calendar and the last day it covers.
 /// </summary>
 public sealed record CalendarImportSummary(
-    CalendarImportStatus Status, int EventCount, Guid? CalendarId, DateOnly? CoveredUntil);
+    CalendarImportStatus Status, int EventCount, Guid? CalendarId, DateOnly? CoveredUntil)
+{
+    /// <summary>Imported is the only success.</summary>
+    public bool Success => Status == CalendarImportStatus.Imported;
+}

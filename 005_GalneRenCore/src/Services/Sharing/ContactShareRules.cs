@@ -89,5 +89,5 @@ public static class ContactShareRules
         => substitution != null
             ? new ContactShareContext(ContactShareKind.Substitute, substitution.AbsentDisplayName,
                 substitution.ValidFromUtc, substitution.ValidUntilUtc)
-            : new ContactShareContext(card.IsOwn ? ContactShareKind.OwnCard : ContactShareKind.Colleague);
+            : new ContactShareContext(card.IsOwn ? ContactShareKind.Own : ContactShareKind.Colleague);
 }
