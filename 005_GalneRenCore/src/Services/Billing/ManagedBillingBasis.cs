@@ -41,4 +41,7 @@ public static class ManagedBillingBasis
         => For(settings)?.TaxMode is { } managed
             ? managed
             : (EInvoiceTaxMode)Math.Clamp(settings.InvoiceTaxMode, 0, 3);
+
+    /// <summary>The server's billing basis sets the tax mode, so the local choice does not apply.</summary>
+    public static bool TaxModeManaged(WorkspaceSettings settings) => For(settings)?.TaxMode is not null;
 }

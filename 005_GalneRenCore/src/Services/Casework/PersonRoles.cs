@@ -175,6 +175,10 @@ public static class PersonRoles
     /// <summary>The lineage's display label ("maternal line").</summary>
     public static string LineageLabel(FamilyLineage lineage) => CoreStrings.Get("Lineage_" + lineage);
 
+    /// <summary>The lineage at a position of the lineage choice (declaration order); unspecified when out of range.</summary>
+    public static FamilyLineage LineageFor(int index) =>
+        Enum.IsDefined((FamilyLineage)index) ? (FamilyLineage)index : FamilyLineage.Unspecified;
+
     /// <summary>The gender's display label.</summary>
     public static string GenderLabel(PersonGender gender) => CoreStrings.Get("Gender_" + gender);
 
