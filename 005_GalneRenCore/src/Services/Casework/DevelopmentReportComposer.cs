@@ -67,7 +67,7 @@ public static class DevelopmentReportComposer
         if (docs.Count > 0)
         {
             course = await ai.GenerateAsync(CourseInstructions(language), CourseSource(docs),
-                maxTokens: 600, ct).ConfigureAwait(false);
+                maxOutputTokens: 600, ct).ConfigureAwait(false);
         }
 
         var goalTexts = new Dictionary<Guid, string>();
@@ -85,7 +85,7 @@ public static class DevelopmentReportComposer
             }
 
             var text = await ai.GenerateAsync(GoalInstructions(language, goal.Title), source,
-                maxTokens: 300, ct).ConfigureAwait(false);
+                maxOutputTokens: 300, ct).ConfigureAwait(false);
 
             // A blank answer leaves this goal without an entry, so Build falls back to its
             // progress bullets.
