@@ -50,7 +50,7 @@ public static class CaseTransfer
         try
         {
             await api.TransferCaseAsync(caseId, userId, keepAccess, ct);
-            return CaseTransferOutcome.Success;
+            return CaseTransferOutcome.Transferred;
         }
         catch (SyncApiException ex)
         {
@@ -109,7 +109,7 @@ public static class CaseTransfer
     /// </summary>
     public static string MessageKey(CaseTransferOutcome outcome) => outcome switch
     {
-        CaseTransferOutcome.Success => "Transfer_Done",
+        CaseTransferOutcome.Transferred => "Transfer_Done",
         CaseTransferOutcome.Offline => "Transfer_Offline",
         CaseTransferOutcome.InvalidTarget => "Transfer_InvalidTarget",
         CaseTransferOutcome.NotOwner => "Transfer_NotOwner",

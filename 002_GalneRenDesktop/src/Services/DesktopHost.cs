@@ -139,9 +139,11 @@ public static class DesktopHost
             case DesktopOcrEngine.Tesseract:
                 services.AddSingleton<IImageTextRecognizer, TesseractImageTextRecognizer>();
                 break;
+#if WINDOWS_MEDIA_OCR
             case DesktopOcrEngine.WindowsMediaOcr:
                 services.AddSingleton<IImageTextRecognizer>(_ => new WindowsMediaOcrImageTextRecognizer());
                 break;
+#endif
             default:
                 // No OCR engine: still registered so its dependants resolve.
                 services.AddSingleton<IImageTextRecognizer, UnavailableImageTextRecognizer>();

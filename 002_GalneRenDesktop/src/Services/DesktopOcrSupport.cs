@@ -47,13 +47,19 @@ public static class DesktopOcrSupport
     public static DesktopOcrEngine Engine { get; } = Select(
         CurrentOperatingSystem(),
         RuntimeInformation.ProcessArchitecture,
+#if WINDOWS_MEDIA_OCR
         WindowsMediaOcrImageTextRecognizer.IsSupportedBuild);
+#else
+        false);
+#endif
 
     /// <summary>Whether names can be recognized at all here (engine wired and data present).</summary>
     public static bool IsAvailable => Engine switch
     {
         DesktopOcrEngine.Unavailable => false,
+#if WINDOWS_MEDIA_OCR
         DesktopOcrEngine.WindowsMediaOcr => WindowsMediaOcrImageTextRecognizer.HasRecognizerLanguage(),
+#endif
         _ => true,
     };
 
@@ -66,7 +72,11 @@ public static class DesktopOcrSupport
 
     /// <summary>True on a Windows RT-capable host without an OCR language installed.</summary>
     public static bool IsLanguageMissing =>
+#if WINDOWS_MEDIA_OCR
         Engine == DesktopOcrEngine.WindowsMediaOcr && !WindowsMediaOcrImageTextRecognizer.HasRecognizerLanguage();
+#else
+        false;
+#endif
 
     /// <summary>
     /// The engine for an operating system and process architecture — pure, so every platform

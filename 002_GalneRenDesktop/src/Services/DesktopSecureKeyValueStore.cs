@@ -84,19 +84,19 @@ public sealed class DesktopSecureKeyValueStore : ISecureKeyValueStore
         }
         catch (SecretBackendUnavailableException)
         {
-            return new SecureStoreReadResult(SecureStoreReadStatus.StoreUnavailable, null);
+            return new SecureStoreReadResult(SecureStoreReadStatus.PermanentlyUnavailable, null);
         }
         catch (CryptographicException)
         {
-            return new SecureStoreReadResult(SecureStoreReadStatus.DataCorrupted, null);
+            return new SecureStoreReadResult(SecureStoreReadStatus.Corrupt, null);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or TimeoutException)
         {
-            return new SecureStoreReadResult(SecureStoreReadStatus.TemporaryError, null);
+            return new SecureStoreReadResult(SecureStoreReadStatus.TemporarilyUnavailable, null);
         }
         catch (Exception)
         {
-            return new SecureStoreReadResult(SecureStoreReadStatus.TemporaryError, null);
+            return new SecureStoreReadResult(SecureStoreReadStatus.TemporarilyUnavailable, null);
         }
     }
 

@@ -894,7 +894,7 @@ public sealed class DesktopSyncService : IServerConnectSession
                 StatusChanged?.Invoke(this, EventArgs.Empty);
                 return Desktop.Localization.Localizer.T("Sync_DeviceRemoved");
             }
-            if (gate == LicenseGateResult.LicenseRequired)
+            if (gate == LicenseGateResult.Blocked)
             {
                 LastSyncState = DesktopSyncState.Partial;
                 StatusChanged?.Invoke(this, EventArgs.Empty);

@@ -38,10 +38,13 @@ public static class DesktopLicensingRegistration
         {
             var secureStore = sp.GetRequiredService<ISecureKeyValueStore>();
             var timeProvider = sp.GetRequiredService<TimeProvider>();
+            // Trusts only the embedded release root keys, never server-provided ones; with none
+            // embedded it accepts no lease (CreateProduction would throw instead).
+            var trust = new LicensingTrustAnchor(LicensingTrustAnchor.LoadEmbeddedProductionRootKeys(), trustServerProvidedKeys: false);
             return new ConnectionScopedLicenseCache(
                 ServerConnected(sp),
-                new LicenseCache(secureStore, timeProvider),
-                new LicenseCache(secureStore, timeProvider, keyNamespace: "org"),
+                new LicenseCache(secureStore, timeProvider, trust),
+                new LicenseCache(secureStore, timeProvider, trust, slot: "org"),
                 sp.GetRequiredService<LicenseSlotMigration>());
         });
 

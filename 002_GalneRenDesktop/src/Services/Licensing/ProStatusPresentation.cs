@@ -19,7 +19,7 @@ public static class ProStatusPresentation
 
     /// <summary>Whether premium can be purchased here and now.</summary>
     public static bool CanSubscribe(ProPurchaseAvailability availability, LicenseStatus personal, ProStatusResponse? billing) =>
-        availability == ProPurchaseAvailability.Available
+        availability == ProPurchaseAvailability.Allowed
         && !personal.PremiumActive
         && billing?.ProActive != true
         && (billing?.CheckoutAvailable ?? true);

@@ -32,7 +32,7 @@ public sealed record DesktopUpdateOptions
         ? build
         : 0;
 
-    public static DesktopUpdateOptions CreateDefault() => new();
+    public static DesktopUpdateOptions CreateDefault() => ApplyDebugOverrides(new(), Environment.GetEnvironmentVariable);
 
     /// <summary>
     /// Applies diagnostic overrides read from environment variables to an existing options object.

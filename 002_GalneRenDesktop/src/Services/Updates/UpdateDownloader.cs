@@ -1,4 +1,3 @@
-using GalneRen.Client.Core.Services.Update;
 using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography;

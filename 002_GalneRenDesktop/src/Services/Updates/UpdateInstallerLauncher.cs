@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text;
-using GalneRen.Client.Core.Services.Update;
 
 namespace GalneRen.Desktop.Services.Updates;
 

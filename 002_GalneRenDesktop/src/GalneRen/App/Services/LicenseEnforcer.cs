@@ -233,7 +233,7 @@ public sealed class ServerBackedUserIdentityProvider : IUserIdentityProvider
                 if (!string.IsNullOrWhiteSpace(assertion.FflicenseBaseUri))
                     await _store.SetAsync(OrgLicensingUriKey, assertion.FflicenseBaseUri!, ct);
                 return new UserIdentity(assertion.UserId, IdentitySource.Organization,
-                    OrganizationId: assertion.OrganizationId, ServerAssertion: assertion.Assertion,
+                    OrganizationId: assertion.OrganizationId, OrganizationAssertion: assertion.Assertion,
                     LicensingBaseUri: assertion.FflicenseBaseUri);
             }
         }
@@ -248,7 +248,7 @@ public sealed class ServerBackedUserIdentityProvider : IUserIdentityProvider
         var cachedOrg = await _store.GetAsync(OrgIdKey, ct);
         var cachedLicensing = await _store.GetAsync(OrgLicensingUriKey, ct);
         // Both ids must parse as GUIDs. The licensing URI may be null. A cached identity carries
-        // no ServerAssertion.
+        // no OrganizationAssertion.
         if (Guid.TryParse(cachedUser, out var uid) && Guid.TryParse(cachedOrg, out var oid))
             return new UserIdentity(uid, IdentitySource.Organization, OrganizationId: oid,
                 LicensingBaseUri: cachedLicensing);

@@ -24,12 +24,12 @@ public sealed class SecureStoreOfflineAccessStorage : IOfflineAccessStorage
         // is never read as success.
         var status = read.Status switch
         {
-            SecureStoreReadStatus.Success => OfflineAccessStorageStatus.Success,
-            SecureStoreReadStatus.NotFound => OfflineAccessStorageStatus.NotFound,
-            SecureStoreReadStatus.PendingApproval => OfflineAccessStorageStatus.PendingApproval,
-            SecureStoreReadStatus.AccessDenied => OfflineAccessStorageStatus.AccessDenied,
-            SecureStoreReadStatus.BoundToDifferentDevice => OfflineAccessStorageStatus.BoundToDifferentDevice,
-            _ => OfflineAccessStorageStatus.Unavailable,
+            SecureStoreReadStatus.Found => OfflineAccessStorageStatus.Found,
+            SecureStoreReadStatus.Missing => OfflineAccessStorageStatus.Missing,
+            SecureStoreReadStatus.Corrupt => OfflineAccessStorageStatus.Corrupt,
+            SecureStoreReadStatus.Locked => OfflineAccessStorageStatus.Locked,
+            SecureStoreReadStatus.TemporarilyUnavailable => OfflineAccessStorageStatus.TemporarilyUnavailable,
+            _ => OfflineAccessStorageStatus.PermanentlyUnavailable,
         };
         // The stored value is passed through whatever the status, so callers must check the status
         // before using it.
