@@ -1,31 +1,30 @@
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using GalneRen.Client.Core;
 using GalneRen.Core.Security;
 
 namespace GalneRen.Desktop.Services;
 
 /// <summary>
-/// The desktop app lock: the PIN (stored only as a salted PBKDF2 hash in the OS secret store),
-/// whether the window is locked, and the failed-attempt counter that
-/// <see cref="PinLockoutPolicy"/> turns into waiting time. Counter and time of the last failure
-/// are stored with the hash, so a restart does not clear a lockout.
+/// The desktop app lock: the PIN (stored only as a salted PBKDF2 hash in the data folder, so a
+/// reset or a fresh data folder starts without one), whether the window is locked, and the
+/// failed-attempt counter that <see cref="PinLockoutPolicy"/> turns into waiting time. Counter
+/// and time of the last failure are stored with the hash, so a restart does not clear a lockout.
 /// </summary>
 public sealed class DesktopAppLock
 {
-    internal const string StoreKey = "ffl.desktop.applock";
+    internal const string FileName = "applock.json";
     private const int PinIterations = 100_000;
 
-    private readonly ISecureKeyValueStore _store;
+    private readonly string _path;
     private readonly TimeProvider _time;
     private readonly object _sync = new();
     private State _state;
     private bool _locked;
 
-    public DesktopAppLock(ISecureKeyValueStore store, TimeProvider? time = null)
+    public DesktopAppLock(DesktopBlobPaths paths, TimeProvider? time = null)
     {
-        _store = store;
+        _path = Path.Combine(paths.Root, FileName);
         _time = time ?? TimeProvider.System;
         _state = Load();
     }
@@ -99,7 +98,7 @@ public sealed class DesktopAppLock
     {
         lock (_sync)
         {
-            _store.RemoveAsync(StoreKey).GetAwaiter().GetResult();
+            File.Delete(_path);
             _state = State.Empty;
         }
         Unlock();
@@ -140,8 +139,8 @@ public sealed class DesktopAppLock
 
     private State Load()
     {
-        var json = _store.GetAsync(StoreKey).GetAwaiter().GetResult();
-        if (string.IsNullOrEmpty(json)) return State.Empty;
+        if (!File.Exists(_path)) return State.Empty;
+        var json = File.ReadAllText(_path);
         try
         {
             return JsonSerializer.Deserialize<State>(json) ?? State.Empty;
@@ -158,7 +157,10 @@ public sealed class DesktopAppLock
 
     private async Task SaveAsync(State state)
     {
-        await _store.SetAsync(StoreKey, JsonSerializer.Serialize(state)).ConfigureAwait(false);
+        // Written beside the target and moved over it, so a failed write keeps the earlier record.
+        var temp = _path + ".tmp";
+        await File.WriteAllTextAsync(temp, JsonSerializer.Serialize(state)).ConfigureAwait(false);
+        File.Move(temp, _path, overwrite: true);
         lock (_sync) _state = state;
     }
 
