@@ -168,7 +168,7 @@ public sealed class DesktopSyncService : IServerConnectSession
             var profile = _profiles.Current;
             // Offline access is evaluated only for an active binding with a profile, a user id and
             // a device id. Anything else counts as not authenticated.
-            if (settings.ServerBinding != ServerBindingState.Active
+            if (settings.ServerBinding != ServerBindingState.Bound
                 || profile is null
                 || !settings.ServerUserId.HasValue
                 || !settings.ServerDeviceId.HasValue)
@@ -785,7 +785,7 @@ public sealed class DesktopSyncService : IServerConnectSession
             settings.ServerBinding = approval.Equals(
                 "Approved",
                 StringComparison.OrdinalIgnoreCase)
-                ? ServerBindingState.Active
+                ? ServerBindingState.Bound
                 : ServerBindingState.PendingApproval;
         }
 
@@ -872,7 +872,7 @@ public sealed class DesktopSyncService : IServerConnectSession
                 api.DeviceId = device.DeviceId;
                 settings.ServerDeviceId = device.DeviceId;
                 settings.ServerBinding = device.Approval.Equals("Approved", StringComparison.OrdinalIgnoreCase)
-                    ? ServerBindingState.Active
+                    ? ServerBindingState.Bound
                     : ServerBindingState.PendingApproval;
                 await _appState.SaveSettingsAsync(settings).ConfigureAwait(false);
                 if (settings.ServerBinding == ServerBindingState.PendingApproval)
@@ -1301,13 +1301,13 @@ public sealed class DesktopSyncService : IServerConnectSession
                         DesktopDiagnostics.Record(ex, "DesktopSync.ManagedRefresh.InvoiceIssuer");
                     }
 
-                    // A binding still marked Pending becomes Active once a device id exists.
+                    // A binding still None becomes Bound once a device id exists.
                     // PendingApproval is a different state and is left alone.
-                    if (settings.ServerBinding == ServerBindingState.Pending)
+                    if (settings.ServerBinding == ServerBindingState.None)
                     {
                         if (settings.ServerDeviceId.HasValue)
                         {
-                            settings.ServerBinding = ServerBindingState.Active;
+                            settings.ServerBinding = ServerBindingState.Bound;
                         }
                     }
 
