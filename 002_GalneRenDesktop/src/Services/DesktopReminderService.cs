@@ -72,7 +72,7 @@ public sealed class DesktopReminderService(IDataStore store, IClock clock)
             && TimeOnly.FromDateTime(now) >= BirthdayPlanner.DefaultReminderTime
             && !shown.Contains(birthdayKey))
         {
-            var active = cases.Values.Where(c => c.Status is CaseStatus.Active or CaseStatus.Planned).ToDictionary(c => c.Id);
+            var active = cases.Values.Where(c => c.Status is CaseStatus.Active or CaseStatus.Paused).ToDictionary(c => c.Id);
             var entries = BirthdayPlanner.Upcoming(await store.Persons.AllAsync(ct), active, today, 0);
             if (entries.Count > 0)
             {

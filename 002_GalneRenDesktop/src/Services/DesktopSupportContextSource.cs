@@ -35,7 +35,7 @@ public sealed class DesktopSupportContextSource : ISupportContextSource
         var profile = servers.Current;
         var context = new SupportRequestContext
         {
-            Surface = SupportSurface.Desktop,
+            Surface = SupportSurface.DesktopApp,
             ProductVersion = AppVersionInfo.VersionName,
             Build = AppVersionInfo.VersionCode,
             Platform = PlatformName(),

@@ -152,8 +152,8 @@ public sealed class DesktopSyncService : IServerConnectSession
                 _appState.Settings.ServerRequiresAppLock,
                 _appState.Settings.AppLockEnabled,
                 _appLock.HasPin,
-                skipped: false,
-                locked: _appLock.IsLocked);
+                biometricAvailable: false,
+                isLocked: _appLock.IsLocked);
             AppLockSetupRequired = state == AppLockGateState.SetupRequired;
             return AppLockSetupRequired;
         }
@@ -471,14 +471,14 @@ public sealed class DesktopSyncService : IServerConnectSession
         if (!await TrySyncCompletelyAsync("DesktopSync.TransferCase.PreSync")
             .ConfigureAwait(false))
         {
-            return CaseTransferReadiness.SyncIncomplete;
+            return CaseTransferReadiness.SyncFailed;
         }
 
         int pendingUploads;
         try
         {
             var api = await CreateAuthorizedApiAsync().ConfigureAwait(false);
-            if (api is null) return CaseTransferReadiness.SyncIncomplete;
+            if (api is null) return CaseTransferReadiness.SyncFailed;
             using (api.Value.Http)
             {
                 var upload = await Blobs.UploadCaseAsync(
@@ -493,14 +493,14 @@ public sealed class DesktopSyncService : IServerConnectSession
                     && !await TrySyncCompletelyAsync("DesktopSync.TransferCase.PreSyncBlobs")
                         .ConfigureAwait(false))
                 {
-                    return CaseTransferReadiness.SyncIncomplete;
+                    return CaseTransferReadiness.SyncFailed;
                 }
             }
         }
         catch (Exception ex)
         {
             DesktopDiagnostics.Record(ex, "DesktopSync.TransferCase.PreUpload");
-            return CaseTransferReadiness.SyncIncomplete;
+            return CaseTransferReadiness.SyncFailed;
         }
 
         int pending;
@@ -514,7 +514,7 @@ public sealed class DesktopSyncService : IServerConnectSession
         catch (Exception ex)
         {
             DesktopDiagnostics.Record(ex, "DesktopSync.TransferCase.Backlog");
-            return CaseTransferReadiness.SyncIncomplete;
+            return CaseTransferReadiness.SyncFailed;
         }
 
         // The first argument is true because reaching this line means both full passes completed.

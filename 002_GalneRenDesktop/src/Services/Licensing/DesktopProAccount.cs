@@ -226,9 +226,9 @@ public sealed class DesktopProAccount
     {
         // Offline there is no organisation to link, so this returns false without raising Changed.
         if (!IsConnected) return false;
-        // replaceExisting: true lets the link replace one already present on this device.
-        bool linked = await _coordinator.EnsureLinkedAsync(replaceExisting: true, ct);
-        try { await _license.RefreshAsync(retryRevoked: false, ct); }
+        // explicitRequest: true: the user asked to link, so an unauthorized link request may be sent.
+        bool linked = await _coordinator.EnsureLinkedAsync(explicitRequest: true, ct);
+        try { await _license.RefreshAsync(forceProviderRefresh: false, ct); }
         catch (Exception ex) when (ex is not OperationCanceledException) { }
         // Raised whether or not linking succeeded, so surfaces can show LastLinkError.
         Changed?.Invoke();
