@@ -173,7 +173,7 @@ public sealed class DesktopSyncService : IServerConnectSession
                 || !settings.ServerUserId.HasValue
                 || !settings.ServerDeviceId.HasValue)
             {
-                return new OfflineAccessStatus(OfflineAccessState.NotAuthenticated);
+                return new OfflineAccessStatus(OfflineAccessState.Missing);
             }
 
             return await _offlineAccess.EvaluateAsync(
@@ -1169,10 +1169,10 @@ public sealed class DesktopSyncService : IServerConnectSession
                         }
 
                         var offlineAccess = await EvaluateOfflineAccessAsync().ConfigureAwait(false);
-                        // Expired or reauthentication-required offline access forces a login even
+                        // Expired or no longer valid offline access forces a login even
                         // while authenticated.
                         if (offlineAccess.State is OfflineAccessState.Expired
-                            or OfflineAccessState.ReauthenticationRequired)
+                            or OfflineAccessState.Invalid)
                         {
                             SetNeedsLogin(true);
                             return;
