@@ -90,9 +90,9 @@ public static class CaseTransfer
         {
             return CaseTransferOutcome.NotFound;
         }
-        // A 403 only means NotOwner when its kind is Forbidden or Unauthorized; any other 403
+        // A 403 only means NotOwner when its kind is Forbidden or AccessDenied; any other 403
         // falls through to Failed.
-        if (ex.StatusCode == 403 && ex.Kind is SyncErrorKind.Forbidden or SyncErrorKind.Unauthorized)
+        if (ex.StatusCode == 403 && ex.Kind is SyncErrorKind.Forbidden or SyncErrorKind.AccessDenied)
         {
             return CaseTransferOutcome.NotOwner;
         }

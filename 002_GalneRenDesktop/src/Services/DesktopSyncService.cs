@@ -266,9 +266,9 @@ public sealed class DesktopSyncService : IServerConnectSession
             try
             {
                 var api = await TryCreateApiAsync().ConfigureAwait(false);
-                // Without a server or token, the conflict is left open as Deferred. It is decided
+                // Without a server or token, the conflict is left open as Unavailable. It is decided
                 // again later.
-                if (api is null) return ContactConflictResolution.Deferred;
+                if (api is null) return ContactConflictResolution.Unavailable;
                 using (api.Value.Http)
                 {
                     return await ContactDirectorySynchronizer.KeepServerCardAsync(
@@ -278,7 +278,7 @@ public sealed class DesktopSyncService : IServerConnectSession
             catch (Exception ex)
             {
                 DesktopDiagnostics.Record(ex, "DesktopSync.KeepServerContactCard");
-                return ContactConflictResolution.Deferred;
+                return ContactConflictResolution.Unavailable;
             }
         }
 
@@ -733,7 +733,7 @@ public sealed class DesktopSyncService : IServerConnectSession
                         StatusChanged?.Invoke(this, EventArgs.Empty);
                         return Desktop.Localization.Localizer.T("Sync_DeviceLimit");
                     }
-                    catch (SyncApiException invalid) when (invalid.Kind == SyncErrorKind.Auth)
+                    catch (SyncApiException invalid) when (invalid.Kind == SyncErrorKind.AuthenticationRequired)
                     {
                         // An auth error drops the cached access token so that the next
                         // GetAccessTokenAsync has to obtain a new one instead of reusing the
@@ -860,7 +860,7 @@ public sealed class DesktopSyncService : IServerConnectSession
                         DesktopDiagnostics.Record(ex, "DesktopSync.BindDeviceKey");
                     }
                 }
-                catch (SyncApiException ex) when (ex.Kind != SyncErrorKind.Auth)
+                catch (SyncApiException ex) when (ex.Kind != SyncErrorKind.AuthenticationRequired)
                 {
                     DesktopDiagnostics.Record(ex, "DesktopSync.DeviceStatus");
                 }
@@ -921,20 +921,18 @@ public sealed class DesktopSyncService : IServerConnectSession
                 outcome = await sync.SyncAsync().ConfigureAwait(false);
             }
             catch (SyncApiException denied) when (
-                denied.Kind is SyncErrorKind.Forbidden or SyncErrorKind.Conflict
-                or SyncErrorKind.RateLimited or SyncErrorKind.TooManyRequests
-                or SyncErrorKind.UploadLimit)
+                denied.Kind is SyncErrorKind.Forbidden or SyncErrorKind.LicenseUnavailable
+                or SyncErrorKind.SeatUnavailable or SyncErrorKind.StorageFull)
             {
                 DesktopDiagnostics.Record(denied, "DesktopSync.SyncDenied");
                 LastSyncState = DesktopSyncState.Partial;
                 StatusChanged?.Invoke(this, EventArgs.Empty);
-                // RateLimited means no seat and Conflict means the licence is unavailable.
-                // Forbidden distinguishes the device limit from a plain denial. TooManyRequests
-                // and UploadLimit fall to the generic message. None of these complete the pass.
+                // Forbidden distinguishes the device limit from a plain denial. A full storage
+                // falls to the generic message. None of these complete the pass.
                 return denied.Kind switch
                 {
-                    SyncErrorKind.RateLimited => Desktop.Localization.Localizer.T("Sync_NoSeat"),
-                    SyncErrorKind.Conflict => Desktop.Localization.Localizer.T("Sync_LicenseUnavailable"),
+                    SyncErrorKind.SeatUnavailable => Desktop.Localization.Localizer.T("Sync_NoSeat"),
+                    SyncErrorKind.LicenseUnavailable => Desktop.Localization.Localizer.T("Sync_LicenseUnavailable"),
                     SyncErrorKind.Forbidden => Desktop.Localization.Localizer.T(denied.Code == "device_limit_reached"
                         ? "Sync_DeviceLimit" : "Sync_DeviceDenied"),
                     _ => Desktop.Localization.Localizer.T("Sync_Forbidden"),
