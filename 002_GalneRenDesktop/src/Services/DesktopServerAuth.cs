@@ -416,7 +416,7 @@ public sealed class DesktopServerAuth : IAuthenticationService, IAccessTokenProv
         bool Success,
         string? Error,
         string? ErrorDescription,
-        TokenExchangeStatus Status = TokenExchangeStatus.Failed);
+        TokenExchangeStatus Status = TokenExchangeStatus.Rejected);
 
     /// <summary>
     /// Issues a PKCE authorize request on the given cookie-bearing session and exchanges
@@ -550,7 +550,7 @@ public sealed class DesktopServerAuth : IAuthenticationService, IAccessTokenProv
             }
             else
             {
-                access = null; // Transient/Failed → null; rejected clears.
+                access = null; // Transient/Rejected → null; a rejected refresh grant also cleared the tokens.
             }
 
             return access;
@@ -613,10 +613,10 @@ public sealed class DesktopServerAuth : IAuthenticationService, IAccessTokenProv
         using var doc = await System.Text.Json.JsonDocument.ParseAsync(stream, cancellationToken: ct).ConfigureAwait(false);
         var root = doc.RootElement;
         // A success status without access_token leaves the stored tokens untouched and reports
-        // MalformedResponse.
+        // Rejected, so the refresh is not retried.
         if (!root.TryGetProperty("access_token", out var accessProp))
         {
-            return new TokenExchangeOutcome(false, null, null, TokenExchangeStatus.MalformedResponse);
+            return new TokenExchangeOutcome(false, null, null, TokenExchangeStatus.Rejected);
         }
 
         var access = accessProp.GetString();
