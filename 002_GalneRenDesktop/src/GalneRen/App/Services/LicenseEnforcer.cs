@@ -54,7 +54,7 @@ public sealed class LicenseEnforcer
     /// Must run before the next <see cref="SyncManager.RunPendingImportAsync"/>.
     /// </summary>
     public Task LockRemoteAccessAsync(CancellationToken ct = default)
-        => DisconnectAsync(ServerBindingState.Locked, ct);
+        => DisconnectAsync(ServerBindingState.Revoked, ct);
 
     /// <summary>
     /// Probes the licence and locks the workspace out of sync on a definitive
@@ -85,13 +85,13 @@ public sealed class LicenseEnforcer
 
         switch (status.Error)
         {
-            // A revoked device is saved as Locked and an over-limit one as Standalone. Both paths
+            // A revoked device is saved as Revoked and an over-limit one as None. Both paths
             // clear the URL, device id and user id.
             case "device.revoked":
-                await DisconnectAsync(ServerBindingState.Locked, ct);
+                await DisconnectAsync(ServerBindingState.Revoked, ct);
                 return LicenseGateResult.DeviceRevoked;
             case "device.limit_reached":
-                await DisconnectAsync(ServerBindingState.Standalone, ct);
+                await DisconnectAsync(ServerBindingState.None, ct);
                 return LicenseGateResult.DeviceLimitReached;
         }
         // Any other error code is only logged and falls through to the checks below.
@@ -214,7 +214,7 @@ public sealed class ServerBackedUserIdentityProvider : IUserIdentityProvider
         // server organization member; a Locked/PendingRebind state must not
         // masquerade as identity - the composed provider falls through to
         // the standalone (personal) identity instead.
-        if (_appState.Settings.ServerBinding != ServerBindingState.Registered)
+        if (_appState.Settings.ServerBinding != ServerBindingState.Bound)
             return null;
 
         try
@@ -233,7 +233,7 @@ public sealed class ServerBackedUserIdentityProvider : IUserIdentityProvider
                 if (!string.IsNullOrWhiteSpace(assertion.FflicenseBaseUri))
                     await _store.SetAsync(OrgLicensingUriKey, assertion.FflicenseBaseUri!, ct);
                 return new UserIdentity(assertion.UserId, IdentitySource.Organization,
-                    OrganizationId: assertion.OrganizationId, ServerAssertion: assertion.Assertion,
+                    OrganizationId: assertion.OrganizationId, OrganizationAssertion: assertion.Assertion,
                     LicensingBaseUri: assertion.FflicenseBaseUri);
             }
         }
@@ -248,7 +248,7 @@ public sealed class ServerBackedUserIdentityProvider : IUserIdentityProvider
         var cachedOrg = await _store.GetAsync(OrgIdKey, ct);
         var cachedLicensing = await _store.GetAsync(OrgLicensingUriKey, ct);
         // Both ids must parse as GUIDs. The licensing URI may be null. A cached identity carries
-        // no ServerAssertion.
+        // no OrganizationAssertion.
         if (Guid.TryParse(cachedUser, out var uid) && Guid.TryParse(cachedOrg, out var oid))
             return new UserIdentity(uid, IdentitySource.Organization, OrganizationId: oid,
                 LicensingBaseUri: cachedLicensing);

@@ -1,4 +1,5 @@
 using GalneRen.Client.Core;
+using Microsoft.Extensions.Logging;
 
 namespace GalneRen.App.Services.OwnPro;
 
