@@ -32,7 +32,7 @@ public sealed class DesktopDataRoom
     /// and leads to a cache wipe.
     /// </summary>
     public bool IsConnected =>
-        appState.Settings.ServerBinding == ServerBindingState.Connected
+        appState.Settings.ServerBinding == ServerBindingState.Bound
         && !string.IsNullOrWhiteSpace(appState.Settings.ServerBaseUrl);
 
     public IDataRoomClient? Client()

@@ -19,14 +19,14 @@ public sealed class LocalTextGenerator : ILocalTextGenerator
     /// </summary>
     public bool IsAvailable => !_model.RequiresDownload && _model.State.Status != AiModelStatus.Unavailable;
 
-    public async Task<string> GenerateAsync(string instructions, string content, int maxTokens = 700, CancellationToken ct = default)
+    public async Task<string> GenerateAsync(string instructions, string content, int maxOutputTokens = 700, CancellationToken ct = default)
     {
         var client = await _model.EnsureReadyAsync(null, ct).ConfigureAwait(false)
             ?? throw new InvalidOperationException(_model.State.Message ?? _model.State.Status.ToString());
 
         var options = new ChatOptions
         {
-            MaxOutputTokens = maxTokens,
+            MaxOutputTokens = maxOutputTokens,
             // The answer is asked for in the UI language (see LanguageName), so a drift away from
             // it is cut by the model's client.
             AdditionalProperties = new() { [AiStreamSignals.LanguageKey] = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName },
