@@ -47,7 +47,7 @@ public sealed class LicenseSlotMigration
     /// <summary>The personal lease cache, isolated the same way as the keys.</summary>
     public ILicenseCache PersonalLicenseCache(Func<CancellationToken, Task<bool>> connected, TimeProvider clock)
     {
-        var personal = new LicenseCache(_store, clock, null, null);
+        var personal = new LicenseCache(_store, clock, new LicensingTrustAnchor(LicensingTrustAnchor.LoadEmbeddedProductionRootKeys(), trustServerProvidedKeys: false), null);
         return new ConnectionScopedLicenseCache(connected, personal, personal, this);
     }
 
