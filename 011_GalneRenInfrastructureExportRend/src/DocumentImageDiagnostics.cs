@@ -1,11 +1,5 @@
 namespace GalneRen.Infrastructure.Export.Rendering;
 
-public enum DocumentImageFailure
-{
-    Empty,
-    Undecodable
-}
-
 public sealed record DocumentImageDiagnostic(
     string Context,
     DocumentImageFailure Failure,
