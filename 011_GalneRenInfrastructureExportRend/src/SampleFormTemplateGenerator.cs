@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Text;
 using GalneRen.Core.Domain.Export;
+using PdfSharp;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Advanced;
