@@ -159,7 +159,7 @@ public static class PdfFormFiller
             // Only the Signature part of a signature token reaches this branch. Other parts of a
             // signature token still fall through to the placeholder route below, but they never
             // take a direct value.
-            if (entry is { IsMapped: true } && PdfSignaturePlaceholders.Parse(entry.Placeholder) is { Part: PdfSignaturePart.Signature } token)
+            if (entry is { IsMapped: true } && PdfSignaturePlaceholders.Parse(entry.Placeholder) is { Part: PdfSignaturePart.Image } token)
             {
                 var image = TemplatePlaceholders.SignatureFor(signatures, token.Slot);
                 var bytes = image is { HasImage: true } ? image.ImagePng : null;
@@ -252,7 +252,7 @@ public static class PdfFormFiller
             case PdfFormFieldKind.CheckBox:
                 SetCheckBox(field, TemplatePlaceholders.IsTruthy(value));
                 break;
-            case PdfFormFieldKind.RadioButton:
+            case PdfFormFieldKind.RadioGroup:
                 SetRadio(field, value);
                 break;
             case PdfFormFieldKind.Choice:
@@ -479,7 +479,7 @@ public static class PdfFormFiller
         switch (value.Kind)
         {
             case PdfFormFieldKind.CheckBox:
-            case PdfFormFieldKind.RadioButton:
+            case PdfFormFieldKind.RadioGroup:
                 if (!IsTurnedOn(field, widget)) return;
                 DrawCross(gfx, box);
                 break;
@@ -750,7 +750,7 @@ public static class PdfFormFiller
             fields.Add(new PdfFormField(
                 name,
                 kind,
-                kind is PdfFormFieldKind.Choice or PdfFormFieldKind.RadioButton ? ReadOptions(field) : null,
+                kind is PdfFormFieldKind.Choice or PdfFormFieldKind.RadioGroup ? ReadOptions(field) : null,
                 kind == PdfFormFieldKind.Text && IsMultiline(field)));
         }
         return fields;
@@ -826,7 +826,7 @@ public static class PdfFormFiller
             "/Btn" => (InheritedInteger(field, FieldFlagsKey) & PushButtonFlag) != 0
                 ? PdfFormFieldKind.Other
                 : (InheritedInteger(field, FieldFlagsKey) & RadioFlag) != 0
-                    ? PdfFormFieldKind.RadioButton
+                    ? PdfFormFieldKind.RadioGroup
                     : PdfFormFieldKind.CheckBox,
             "/Ch" => PdfFormFieldKind.Choice,
             _ => PdfFormFieldKind.Other,

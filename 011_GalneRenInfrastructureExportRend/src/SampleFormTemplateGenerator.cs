@@ -41,26 +41,26 @@ public static class SampleFormTemplateGenerator
     /// </summary>
     private static readonly (string Field, string Path, PdfFormFieldKind Kind)[] DefaultMappingRows =
     [
-        (FieldProvider, "Provider.Name", PdfFormFieldKind.TextBox),
-        (FieldProviderAddress, "Provider.Address", PdfFormFieldKind.TextBox),
-        (FieldCaseReference, "Case.Reference", PdfFormFieldKind.TextBox),
-        (FieldCaseAlias, "Case.Alias", PdfFormFieldKind.TextBox),
-        (FieldWorker, "Worker.Name", PdfFormFieldKind.TextBox),
-        (FieldDate, "Report.Date", PdfFormFieldKind.TextBox),
-        (FieldPeriodFrom, "Report.PeriodFrom", PdfFormFieldKind.TextBox),
-        (FieldPeriodTo, "Report.PeriodTo", PdfFormFieldKind.TextBox),
+        (FieldProvider, "Provider.Name", PdfFormFieldKind.Text),
+        (FieldProviderAddress, "Provider.Address", PdfFormFieldKind.Text),
+        (FieldCaseReference, "Case.Reference", PdfFormFieldKind.Text),
+        (FieldCaseAlias, "Case.Alias", PdfFormFieldKind.Text),
+        (FieldWorker, "Worker.Name", PdfFormFieldKind.Text),
+        (FieldDate, "Report.Date", PdfFormFieldKind.Text),
+        (FieldPeriodFrom, "Report.PeriodFrom", PdfFormFieldKind.Text),
+        (FieldPeriodTo, "Report.PeriodTo", PdfFormFieldKind.Text),
         (FieldConsentGranted, "Const.Checked", PdfFormFieldKind.CheckBox),
         (FieldConsentRevoked, null, PdfFormFieldKind.CheckBox),
-        (FieldScope, "Content", PdfFormFieldKind.TextBox),
+        (FieldScope, "Content", PdfFormFieldKind.Text),
         (FieldSignaturePractitioner, "Signature.Practitioner", PdfFormFieldKind.Signature),
-        (FieldSignaturePractitionerName, "Signature.PractitionerName", PdfFormFieldKind.TextBox),
-        (FieldSignaturePractitionerDate, "Signature.PractitionerDate", PdfFormFieldKind.TextBox),
+        (FieldSignaturePractitionerName, "Signature.PractitionerName", PdfFormFieldKind.Text),
+        (FieldSignaturePractitionerDate, "Signature.PractitionerDate", PdfFormFieldKind.Text),
         (FieldSignatureGuardian1, "Signature.Guardian1", PdfFormFieldKind.Signature),
-        (FieldSignatureGuardian1Name, "Signature.Guardian1Name", PdfFormFieldKind.TextBox),
-        (FieldSignatureGuardian1Date, "Signature.Guardian1Date", PdfFormFieldKind.TextBox),
+        (FieldSignatureGuardian1Name, "Signature.Guardian1Name", PdfFormFieldKind.Text),
+        (FieldSignatureGuardian1Date, "Signature.Guardian1Date", PdfFormFieldKind.Text),
         (FieldSignatureGuardian2, "Signature.Guardian2", PdfFormFieldKind.Signature),
-        (FieldSignatureGuardian2Name, "Signature.Guardian2Name", PdfFormFieldKind.TextBox),
-        (FieldSignatureGuardian2Date, "Signature.Guardian2Date", PdfFormFieldKind.TextBox)
+        (FieldSignatureGuardian2Name, "Signature.Guardian2Name", PdfFormFieldKind.Text),
+        (FieldSignatureGuardian2Date, "Signature.Guardian2Date", PdfFormFieldKind.Text)
     ];
 
     /// <summary>

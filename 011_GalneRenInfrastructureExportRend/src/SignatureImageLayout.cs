@@ -1,17 +1,13 @@
 namespace GalneRen.Infrastructure.Export.Rendering;
 
 using GalneRen.Core.Domain.Export;
-using GalneRen.Core.Services.Export;
 using PdfSharp.Drawing;
 
 /// <summary>Caption and printed size of a signature image, the same in every document format.</summary>
 internal static class SignatureImageLayout
 {
-    /// <summary>The signature's label; a blank label falls back to the label of the signer's role.</summary>
-    public static string Caption(SignatureField signature) =>
-        string.IsNullOrWhiteSpace(signature.Label)
-            ? DocumentSignatureBlock.Label(signature.Role ?? DocumentSignerRole.Practitioner)
-            : signature.Label;
+    /// <summary>The label under the signature line: the signer's role as the signature block names it.</summary>
+    public static string Caption(SignatureField signature) => signature.Label.Trim();
 
     /// <summary>
     /// Scales the image to fill the box as far as its aspect ratio allows, e.g. 600×200 px in a 6.5×2.2 box
