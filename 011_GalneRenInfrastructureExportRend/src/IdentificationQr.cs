@@ -57,7 +57,7 @@ public static class IdentificationQr
         lines.Add(new(S("Doc_IdentExportedAt"), identification.ExportedAtText));
         lines.Add(new(S("Doc_IdentChecksum"), identification.ContentSha256));
         // The method code is static, identical for all identifications.
-        lines.Add(new(S("Doc_IdentMethod"), DocumentIdentification.MethodCode));
+        lines.Add(new(S("Doc_IdentMethod"), DocumentIdentification.Canonicalization));
         if (!string.IsNullOrEmpty(identification.VerificationUrl))
         {
             lines.Add(new(S("Doc_IdentVerifyUrl"), identification.VerificationUrl));

@@ -71,7 +71,7 @@ public sealed class JsonRenderer : IDocumentRenderer
             signatures = document.Signatures.Select(sf => new
             {
                 label = sf.Label,
-                fullName = sf.FullName,
+                fullName = sf.Name,
                 arbg = sf.QualificationText,
                 placeAndDate = sf.PlaceAndDateText,
                 signed = sf.Signed,
@@ -90,7 +90,7 @@ public sealed class JsonRenderer : IDocumentRenderer
                     previousNumber = id.PreviousNumber,
                     exportedAt = id.ExportedAt.ToString("O"),
                     contentSha256 = id.ContentSha256,
-                    method = DocumentIdentification.MethodCode,
+                    method = DocumentIdentification.Canonicalization,
                     verificationUrl = id.VerificationUrl,
                 }
                 : null,
