@@ -142,11 +142,11 @@ public interface IDataStore
     /// <summary>
     /// A null caseId means trips of all cases in the range.
     /// </summary>
-    Task<IReadOnlyList<Trip>> GetTripsInRangeAsync(DateOnly start, DateOnly end, Guid? caseId, CancellationToken ct = default);
+    Task<IReadOnlyList<Trip>> GetTripsInRangeAsync(DateOnly start, DateOnly end, Guid? caseId = null, CancellationToken ct = default);
     /// <summary>
     /// A null caseId means work time of all cases in the range.
     /// </summary>
-    Task<IReadOnlyList<WorkTimeEntry>> GetWorkTimeInRangeAsync(DateOnly start, DateOnly end, Guid? caseId, CancellationToken ct = default);
+    Task<IReadOnlyList<WorkTimeEntry>> GetWorkTimeInRangeAsync(DateOnly start, DateOnly end, Guid? caseId = null, CancellationToken ct = default);
     Task<IReadOnlyList<WorkTimeEntry>> GetWorkTimeForCaseAsync(Guid caseId, CancellationToken ct = default);
     Task<IReadOnlyList<Trip>> GetTripsForCaseAsync(Guid caseId, CancellationToken ct = default);
 
@@ -233,3 +233,11 @@ public interface IDataStore
     /// assignments. Confirmation is the caller's responsibility.</summary>
     Task DeletePersonCascadeAsync(Guid personId, CancellationToken ct = default);
 }
+
+// Repeats SearchHit, built from SearchHit.cs.
+#if false
+/// <summary>
+/// Route is a navigation target inside the app, not a file path.
+/// </summary>
+public sealed record SearchHit(string Title, string Subtitle, string Route);
+#endif

@@ -1,5 +1,29 @@
 namespace GalneRen.Core.Domain.Export;
 
+// Repeats PdfFormFieldKind, built from PdfFormFieldKind.cs.
+#if false
+/// <summary>
+/// How a <see cref="PdfFormField"/> is rendered.
+/// </summary>
+public enum PdfFormFieldKind
+{
+    /// <summary>
+    /// A single-line or <see cref="PdfFormField.Multiline"/> text field.
+    /// </summary>
+    Text,
+
+    /// <summary>
+    /// A checkbox toggle.
+    /// </summary>
+    Checkbox,
+
+    /// <summary>
+    /// A choice (combo box) field offering <see cref="PdfFormField.Options"/>.
+    /// </summary>
+    Dropdown,
+}
+#endif
+
 /// <summary>
 /// A named, drawable PDF form field description.
 /// </summary>
