@@ -51,7 +51,7 @@ public readonly struct Color
 
 public static class Colors
 {
-    public static readonly Color Black = new(0, 0, 0);
+    internal static readonly Color Black = new(0, 0, 0);
     public static readonly Color DimGray = new(105, 105, 105);
     public static readonly Color LightGray = new(211, 211, 211);
 }
@@ -138,11 +138,11 @@ public sealed class Borders
 /// <summary>Paragraph settings; a value left unset is taken from the enclosing format.</summary>
 public sealed class ParagraphFormat
 {
-    public Font Font { get; set; } = new();
+    public Font Font { get; internal set; } = new();
     public Unit? SpaceBefore { get; set; }
     public Unit? SpaceAfter { get; set; }
     public ParagraphAlignment? Alignment { get; set; }
-    public Borders Borders { get; set; } = new();
+    public Borders Borders { get; internal set; } = new();
 
     internal ParagraphFormat Over(ParagraphFormat outer) => new()
     {
@@ -260,7 +260,7 @@ internal sealed record NumPagesFieldInline : Inline;
 
 public sealed class Paragraph
 {
-    public ParagraphFormat Format { get; set; } = new();
+    public ParagraphFormat Format { get; } = new();
 
     internal List<Inline> Inlines { get; } = [];
 

@@ -17,7 +17,7 @@ public sealed class Column
         Width = width;
     }
 
-    public Unit Width { get; }
+    internal Unit Width { get; }
     public ParagraphFormat Format { get; } = new();
 }
 
