@@ -1,5 +1,14 @@
 namespace GalneRen.Infrastructure.Export.Rendering;
 
+// Repeats DocumentImageFailure, built from DocumentImageFailure.cs.
+#if false
+public enum DocumentImageFailure
+{
+    Empty,
+    Undecodable
+}
+#endif
+
 public sealed record DocumentImageDiagnostic(
     string Context,
     DocumentImageFailure Failure,

@@ -1,3 +1,5 @@
+using System.Text.Json;
+using ClosedXML.Excel;
 using DocumentFormat.OpenXml.Packaging;
 using GalneRen.Core.Domain.Export;
 using GalneRen.Infrastructure.Export.Rendering;
@@ -72,4 +74,27 @@ public class DocumentRendererTests
         Assert.Equal("FF-2024-000123", word.PackageProperties.Identifier);
     }
 
+    [Fact]
+    public void Xlsx_opens_with_the_content()
+    {
+        var xlsx = new SpreadsheetRenderer().Render(Model(), ExportFormat.Xlsx);
+
+        using var book = new XLWorkbook(new MemoryStream(xlsx));
+        var cells = book.Worksheets.SelectMany(ws => ws.CellsUsed()).Select(c => c.GetString()).ToList();
+        Assert.Contains(cells, c => c.Contains("Hausbesuch"));
+        Assert.Contains(cells, c => c.Contains("Ostrowski"));
+        Assert.DoesNotContain(cells, c => c.Contains("Kranz"));
+    }
+
+    [Fact]
+    public void Json_parses_with_the_content()
+    {
+        var json = new JsonRenderer().Render(Model(), ExportFormat.Json);
+
+        using var document = JsonDocument.Parse(json);
+        var text = document.RootElement.GetRawText();
+        Assert.Contains("regelmäßig", JsonSerializer.Deserialize<JsonElement>(json).ToString());
+        Assert.Equal("Jana Ostrowski", document.RootElement.GetProperty("signatures")[0].GetProperty("fullName").GetString());
+        Assert.DoesNotContain("Kranz", text);
+    }
 }

@@ -77,6 +77,13 @@ public sealed record SignatureField(
     /// A non-null but empty array counts as no image.
     /// </summary>
     public bool HasImage => ImagePng is { Length: > 0 };
+    /// <summary>Signed by an image or a recorded signing time.</summary>
+    public bool HasSignature => HasImage || SignedAt is not null;
+    public bool Signed => HasSignature;
+    /// <summary>A slot still waiting for its signature.</summary>
+    public bool IsOpen => !HasSignature;
+    public string? QualificationText { get; init; }
+    public string? PlaceAndDateText { get; init; }
 }
 
 /// <summary>Metadaten fürs Dokument (ausgelagert bewusst unabhängig vom Layout-Code, Leitfaden 9.5f).</summary>

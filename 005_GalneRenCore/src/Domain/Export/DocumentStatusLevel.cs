@@ -17,5 +17,6 @@ public enum DocumentStatusLevel
     /// </summary>
     Draft = 0,
     Reviewed = 1,
-    Final = 2
+    Final = 2,
+    Provisional = 3
 }
