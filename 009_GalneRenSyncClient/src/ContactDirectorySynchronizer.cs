@@ -309,7 +309,7 @@ public static class ContactDirectorySynchronizer
     /// for this user (removed). The conflict stands.
     /// </description></item>
     /// <item><description>
-    /// <see cref="ContactConflictResolution.Superseded" />: the device's
+    /// <see cref="ContactConflictResolution.ChangedMeanwhile" />: the device's
     /// state moved on while the answer was in flight (an edit raced it, or
     /// another resolution won). Nothing is overwritten.
     /// </description></item>
@@ -373,7 +373,7 @@ public static class ContactDirectorySynchronizer
             },
             ct).ConfigureAwait(false);
 
-        return applied ? ContactConflictResolution.Applied : ContactConflictResolution.Superseded;
+        return applied ? ContactConflictResolution.Applied : ContactConflictResolution.ChangedMeanwhile;
     }
 
     /// <summary>

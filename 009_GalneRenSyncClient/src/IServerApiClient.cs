@@ -80,7 +80,7 @@ public interface IServerApiClient
     Task MfaDisableAsync(CancellationToken ct = default);
     Task UploadCrashReportAsync(CrashReportRequest report, CancellationToken ct = default);
     /// <summary>
-    /// caseId may be null for a blob not tied to a case. Visibility defaults to Case whether or not
+    /// caseId may be null for a blob not tied to a case. Visibility defaults to Restricted whether or not
     /// caseId is given.
     /// </summary>
     Task<Guid> UploadBlobAsync(
@@ -89,7 +89,7 @@ public interface IServerApiClient
         string fileName,
         Guid? caseId,
         string contentHash,
-        VisibilityScope visibility = VisibilityScope.Case,
+        VisibilityScope visibility = VisibilityScope.Restricted,
         CancellationToken ct = default);
     Task<byte[]> DownloadBlobAsync(Guid blobId, CancellationToken ct = default);
     /// <summary>

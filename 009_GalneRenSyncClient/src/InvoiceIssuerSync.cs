@@ -51,11 +51,11 @@ public static class InvoiceIssuerSync
         IServerApiClient api, WorkspaceSettings settings, CancellationToken ct = default)
     {
         var server = await api.GetInvoiceIssuerAsync(ct).ConfigureAwait(false);
-        if (server.SupportsInvoiceIssuer)
+        if (server is not null)
         {
-            if (server.InvoiceIssuer is not null)
+            if (server.Issuer is not null)
             {
-                settings.ServerInvoiceIssuer = FromDto(server.InvoiceIssuer);
+                settings.ServerInvoiceIssuer = FromDto(server.Issuer);
                 return true;
             }
 

@@ -17,7 +17,7 @@ public static class OrgTemplateSynchronizer
 {
     /// <summary>True for the hosted <em>document</em> kinds — the only ones merged here.</summary>
     public static bool IsDocumentTemplate(OrgTemplateDto dto) =>
-        dto.Kind is OrgTemplateKind.DocumentTemplate or OrgTemplateKind.PdfForm;
+        dto.Kind is OrgTemplateKind.DocxTemplate or OrgTemplateKind.PdfFormTemplate;
 
     /// <summary>
     /// Returns the number of imports plus stale deletions that succeeded; per-template failures go
@@ -67,7 +67,7 @@ public static class OrgTemplateSynchronizer
 
                 // PdfForm rows go through the PDF-form import path (the DTO's PayloadJson is the
                 // field-set mapping JSON) so the field mapping survives the merge.
-                DocumentTemplate imported = dto.Kind == OrgTemplateKind.PdfForm
+                DocumentTemplate imported = dto.Kind == OrgTemplateKind.PdfFormTemplate
                     ? await templates.ImportPdfFormAsync(
                         bytes, dto.Name, dto.DocumentTypeId ?? string.Empty,
                         localeTag: null, version, PdfFormMapping.Parse(dto.PayloadJson), ct).ConfigureAwait(false)

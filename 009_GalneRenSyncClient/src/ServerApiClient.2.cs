@@ -289,7 +289,7 @@ public sealed partial class ServerApiClient : IServerApiClient, IDataRoomClient
         string fileName,
         Guid? caseId,
         string? contentHash,
-        VisibilityScope visibility = VisibilityScope.FamilyWide,
+        VisibilityScope visibility = VisibilityScope.Organization,
         CancellationToken ct = default)
     {
         using var initMessage = await BuildAsync(HttpMethod.Post, "api/v1/files/upload/init", ct);

@@ -113,7 +113,7 @@ public sealed class SyncEngine
                     switch (result.Outcome)
                     {
                         case SyncOperationOutcome.Applied:
-                        case SyncOperationOutcome.Quarantined:
+                        case SyncOperationOutcome.AlreadyApplied:
                             applied++;
                             break;
                         case SyncOperationOutcome.Conflict:
@@ -254,7 +254,7 @@ public sealed class SyncEngine
     /// that is actually present in this operation's payload.</summary>
     private static bool RejectsOptionalField(SyncOperationDto op, SyncOperationResultDto result)
     {
-        if (result.Outcome != SyncOperationOutcome.Rejected
+        if (result.Outcome != SyncOperationOutcome.ValidationFailed
             || !string.Equals(result.Code, "sync.payload_field_unknown", StringComparison.Ordinal)
             || result.Detail is not { } field
             || !OptionalSyncFields.IsOptional(op.EntityType, field))
@@ -289,7 +289,7 @@ public sealed class SyncEngine
             {
                 switch (item.Kind)
                 {
-                    case SyncChangeKind.Revocation:
+                    case SyncChangeKind.AccessRevoked:
                         await _store.ApplyRevocationAsync(item, ct);
                         if (item.EntityId is { } revokedGone)
                             present?.Remove(revokedGone);
