@@ -357,7 +357,7 @@ public static class ContactDirectorySynchronizer
             {
                 // decidedFor must come from ContactCardFingerprint.Of, not from the private
                 // Fingerprint below. The two are compared here as plain strings, so a fingerprint
-                // from the other scheme never matches and always yields Superseded.
+                // from the other scheme never matches and always yields ChangedMeanwhile.
                 if (ContactCardFingerprint.Of(card) != decidedFor)
                 {
                     return;
@@ -495,10 +495,10 @@ public static class ContactDirectorySynchronizer
             target.Note = dto.Note;
             target.CaseId = dto.CaseId;
             // Only the exact, case-sensitive name of CaseDelegation maps to it. Any other value,
-            // null included, becomes Manual.
+            // null included, becomes Directory.
             target.Origin = string.Equals(dto.Origin, nameof(StaffSubstitutionOrigin.CaseDelegation), StringComparison.Ordinal)
                 ? StaffSubstitutionOrigin.CaseDelegation
-                : StaffSubstitutionOrigin.Manual;
+                : StaffSubstitutionOrigin.Directory;
 
             await store.StaffSubstitutions.UpsertAsync(target, ct).ConfigureAwait(false);
         }

@@ -70,9 +70,9 @@ public static class OrgTemplateSynchronizer
                 DocumentTemplate imported = dto.Kind == OrgTemplateKind.PdfFormTemplate
                     ? await templates.ImportPdfFormAsync(
                         bytes, dto.Name, dto.DocumentTypeId ?? string.Empty,
-                        localeTag: null, version, PdfFormMapping.Parse(dto.PayloadJson), ct).ConfigureAwait(false)
+                        organization: null, version, PdfFormMapping.Parse(dto.PayloadJson), ct).ConfigureAwait(false)
                     : await templates.ImportAsync(
-                        bytes, dto.Name, dto.DocumentTypeId ?? string.Empty, localeTag: null, version, ct).ConfigureAwait(false);
+                        bytes, dto.Name, dto.DocumentTypeId ?? string.Empty, organization: null, version, ct).ConfigureAwait(false);
 
                 // Anchor the imported row to the server identity.
                 imported.ServerId = dto.Id;

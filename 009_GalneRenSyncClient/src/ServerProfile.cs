@@ -57,7 +57,7 @@ public static class ServerProfileCommitment
         ArgumentNullException.ThrowIfNull(settings);
         // Both conditions must hold: a device id without a Connected binding still counts as
         // committed, so a leftover token blocks a change just as an active binding does.
-        return settings.ServerBinding == ServerBindingState.Disconnected
+        return settings.ServerBinding == ServerBindingState.None
             && settings.ServerDeviceId is null;
     }
 

@@ -160,7 +160,7 @@ public static class TextSnippetSynchronizer
         }
 
         // Team and global snippets that are no longer on the server are removed locally.
-        foreach (var local in current.Where(t => t.ServerId is { } id && !seen.Contains(id) && t.Scope is TemplateScope.Team or TemplateScope.Global))
+        foreach (var local in current.Where(t => t.ServerId is { } id && !seen.Contains(id) && t.Scope is TemplateScope.Team or TemplateScope.Organization))
             await store.TemplateTexts.DeleteAsync(local.Id, ct).ConfigureAwait(false);
     }
 
@@ -174,20 +174,20 @@ public static class TextSnippetSynchronizer
     }
 
     /// <summary>
-    /// An unknown or missing category becomes Note rather than failing the sync.
+    /// An unknown or missing category becomes General rather than failing the sync.
     /// </summary>
     private static TemplateTextCategory ParseCategory(string? value)
-        => Enum.TryParse<TemplateTextCategory>(value, ignoreCase: true, out var category) ? category : TemplateTextCategory.Note;
+        => Enum.TryParse<TemplateTextCategory>(value, ignoreCase: true, out var category) ? category : TemplateTextCategory.General;
 
     /// <summary>
-    /// Unrecognized or null scopes map to Global, which makes them read-only locally and removable
+    /// Unrecognized or null scopes map to Organization, which makes them read-only locally and removable
     /// by the cleanup loop.
     /// </summary>
     private static TemplateScope MapScope(string? scope) => scope?.Trim().ToLowerInvariant() switch
     {
-        "global" or "organization" => TemplateScope.Global,
+        "global" or "organization" => TemplateScope.Organization,
         "team" => TemplateScope.Team,
         "user" or "personal" => TemplateScope.Personal,
-        _ => TemplateScope.Global
+        _ => TemplateScope.Organization
     };
 }
