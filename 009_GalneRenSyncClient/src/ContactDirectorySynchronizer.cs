@@ -309,7 +309,7 @@ public static class ContactDirectorySynchronizer
     /// for this user (removed). The conflict stands.
     /// </description></item>
     /// <item><description>
-    /// <see cref="ContactConflictResolution.Superseded" />: the device's
+    /// <see cref="ContactConflictResolution.ChangedMeanwhile" />: the device's
     /// state moved on while the answer was in flight (an edit raced it, or
     /// another resolution won). Nothing is overwritten.
     /// </description></item>
@@ -357,7 +357,7 @@ public static class ContactDirectorySynchronizer
             {
                 // decidedFor must come from ContactCardFingerprint.Of, not from the private
                 // Fingerprint below. The two are compared here as plain strings, so a fingerprint
-                // from the other scheme never matches and always yields Superseded.
+                // from the other scheme never matches and always yields ChangedMeanwhile.
                 if (ContactCardFingerprint.Of(card) != decidedFor)
                 {
                     return;
@@ -373,7 +373,7 @@ public static class ContactDirectorySynchronizer
             },
             ct).ConfigureAwait(false);
 
-        return applied ? ContactConflictResolution.Applied : ContactConflictResolution.Superseded;
+        return applied ? ContactConflictResolution.Applied : ContactConflictResolution.ChangedMeanwhile;
     }
 
     /// <summary>
@@ -495,10 +495,10 @@ public static class ContactDirectorySynchronizer
             target.Note = dto.Note;
             target.CaseId = dto.CaseId;
             // Only the exact, case-sensitive name of CaseDelegation maps to it. Any other value,
-            // null included, becomes Manual.
+            // null included, becomes Directory.
             target.Origin = string.Equals(dto.Origin, nameof(StaffSubstitutionOrigin.CaseDelegation), StringComparison.Ordinal)
                 ? StaffSubstitutionOrigin.CaseDelegation
-                : StaffSubstitutionOrigin.Manual;
+                : StaffSubstitutionOrigin.Directory;
 
             await store.StaffSubstitutions.UpsertAsync(target, ct).ConfigureAwait(false);
         }
