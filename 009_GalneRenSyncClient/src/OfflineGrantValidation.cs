@@ -4,6 +4,39 @@ using GalneRen.Server.Contracts;
 
 namespace GalneRen.Sync.Client;
 
+// Repeats OfflineGrantTrustedKey, OfflineGrantTrustAnchor and OfflineGrantExpectations, built from their own files.
+#if false
+/// <summary>
+/// A key the client TRUSTS: its public key PEM plus an optional validity start and key id.
+/// These are established OUT OF BAND — never taken from a grant, which is the whole point
+/// of trust-anchoring.
+/// </summary>
+public sealed record OfflineGrantTrustedKey(
+    string PublicKeyPem,
+    DateTimeOffset? ValidFrom = null,
+    string? KeyId = null);
+
+/// <summary>
+/// The client's out-of-band trust anchor for offline grants: the server instance it is paired
+/// with and the public keys it will believe. The anchor is the ONLY source of trusted keys.
+/// </summary>
+public sealed record OfflineGrantTrustAnchor(
+    string ServerInstanceId,
+    IReadOnlyList<OfflineGrantTrustedKey> Keys);
+
+/// <summary>
+/// What the validator demands of a grant beyond signature validity: it must describe THIS
+/// server instance, organization, user and device, and its policy must not predate what this
+/// client requires (a downgraded policy grant is refused rather than honored).
+/// </summary>
+public sealed record OfflineGrantExpectations(
+    string ServerInstanceId,
+    Guid OrganizationId,
+    Guid UserId,
+    Guid DeviceId,
+    int MinimumPolicyVersion);
+#endif
+
 /// <summary>
 /// Static helper with no state beyond a shared serializer options instance; every call is
 /// independent and returns the first failing check as a status.
