@@ -4,6 +4,8 @@ using GalneRen.Server.Contracts;
 
 namespace GalneRen.Sync.Client;
 
+// Repeats OfflineGrantTrustedKey, OfflineGrantTrustAnchor and OfflineGrantExpectations, built from their own files.
+#if false
 /// <summary>
 /// A key the client TRUSTS: its public key PEM plus an optional validity start and key id.
 /// These are established OUT OF BAND — never taken from a grant, which is the whole point
@@ -33,6 +35,7 @@ public sealed record OfflineGrantExpectations(
     Guid UserId,
     Guid DeviceId,
     int MinimumPolicyVersion);
+#endif
 
 /// <summary>
 /// Static helper with no state beyond a shared serializer options instance; every call is
