@@ -349,18 +349,18 @@ public sealed partial class OrgServer
         api.MapGet("/managed-settings", () => _config.GetSection("ManagedSettings").GetChildren()
             .Select(s => new ManagedSettingDto { Key = s.Key, Value = s.Value ?? "" }).ToList());
 
-        api.MapGet("/policy", () => new
+        api.MapGet("/policy", () => new PolicyDto
         {
-            PolicyVersion,
+            PolicyVersion = PolicyVersion,
             MfaRequired = false,
             AppLockRequired = _config.GetValue("Policy:AppLockRequired", false),
             SyncIntervalSeconds = 300,
             AllowSupportRequests = _config.GetValue("Policy:AllowSupportRequests", true),
         });
 
-        api.MapPost("/diagnostics/crash-report", (JsonElement report) =>
+        api.MapPost("/diagnostics/crash-report", (CrashReportRequest report) =>
         {
-            lock (_state) _state.CrashReports.Add(report.Clone());
+            lock (_state) _state.CrashReports.Add(report);
             return Results.Accepted();
         });
 

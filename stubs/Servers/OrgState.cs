@@ -85,7 +85,7 @@ public sealed class OrgState
     public Dictionary<Guid, StoredBlob> Blobs { get; set; } = [];
     public Dictionary<Guid, StaffContactCardDto> ContactCards { get; set; } = [];
     public Dictionary<Guid, TextSnippetDto> TextSnippets { get; set; } = [];
-    public List<JsonElement> CrashReports { get; set; } = [];
+    public List<CrashReportRequest> CrashReports { get; set; } = [];
     public List<JsonElement> SupportRequests { get; set; } = [];
 
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
