@@ -85,3 +85,102 @@ public sealed class ActivityReportExportJournalFile
     /// <summary>How many attempts had been made — since the upload surface shows why something did not reach the server.</summary>
     public int Attempts { get; set; }
 }
+
+/// <summary>
+/// Das Protokoll der verbrieften Leistungsnachweise eines Geräts: Gerätekennung, vergebene
+/// Nummern je Jahr und ein Eintrag je Exportakt. Die Datei und die zum Hochladen vorgehaltenen
+/// Kopien liegen verschlüsselt (Anhangsschlüssel) im angegebenen Ordner.
+/// </summary>
+public sealed class ActivityReportExportJournal
+{
+    private const string JournalFileName = "journal.ffj";
+    private const string PendingFolderName = "pending";
+
+    private static readonly System.Text.Json.JsonSerializerOptions JsonOptions = new()
+    {
+        DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull,
+    };
+
+    private readonly GalneRen.Core.Security.AttachmentProtectorProvider _protection;
+    private readonly string _directory;
+    /// <summary>
+    /// Every load and rewrite of the journal runs under this gate, so two updates never lose each
+    /// other's changes.
+    /// </summary>
+    private readonly SemaphoreSlim _gate = new(1, 1);
+
+    public ActivityReportExportJournal(GalneRen.Core.Security.AttachmentProtectorProvider protection, string directory)
+    {
+        ArgumentNullException.ThrowIfNull(protection);
+        ArgumentException.ThrowIfNullOrWhiteSpace(directory);
+        _protection = protection;
+        _directory = directory;
+    }
+
+    private string JournalPath => Path.Combine(_directory, JournalFileName);
+
+    /// <summary>The current journal; an empty one when nothing was recorded yet.</summary>
+    public async Task<ActivityReportExportJournalState> LoadAsync(CancellationToken ct = default)
+    {
+        await _gate.WaitAsync(ct).ConfigureAwait(false);
+        try
+        {
+            return await ReadAsync(ct).ConfigureAwait(false);
+        }
+        finally
+        {
+            _gate.Release();
+        }
+    }
+
+    /// <summary>
+    /// Reloads the journal, hands it to <paramref name="mutate"/> and writes it back when the
+    /// callback returns true; the whole read-modify-write runs under the journal's gate.
+    /// </summary>
+    public async Task<bool> UpdateAsync(Func<ActivityReportExportJournalState, bool> mutate, CancellationToken ct = default)
+    {
+        ArgumentNullException.ThrowIfNull(mutate);
+        await _gate.WaitAsync(ct).ConfigureAwait(false);
+        try
+        {
+            var state = await ReadAsync(ct).ConfigureAwait(false);
+            if (!mutate(state)) return false;
+            Directory.CreateDirectory(_directory);
+            var protector = await _protection.GetAsync(ct).ConfigureAwait(false);
+            await protector.WriteBytesAsync(JournalPath,
+                System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(state, JsonOptions), ct).ConfigureAwait(false);
+            return true;
+        }
+        finally
+        {
+            _gate.Release();
+        }
+    }
+
+    /// <summary>Keeps the bytes of one exported copy, encrypted, until it is uploaded; returns its path.</summary>
+    public async Task<string> WritePendingAsync(byte[] content, string extension, CancellationToken ct = default)
+    {
+        var folder = Path.Combine(_directory, PendingFolderName);
+        Directory.CreateDirectory(folder);
+        var path = Path.Combine(folder, $"{Guid.NewGuid():N}.{extension.TrimStart('.')}");
+        var protector = await _protection.GetAsync(ct).ConfigureAwait(false);
+        await protector.WriteBytesAsync(path, content, ct).ConfigureAwait(false);
+        return path;
+    }
+
+    /// <summary>The plain bytes of a pending copy; a missing file throws an <see cref="IOException"/>.</summary>
+    public async Task<byte[]> ReadPendingAsync(string path, CancellationToken ct = default)
+    {
+        var protector = await _protection.GetAsync(ct).ConfigureAwait(false);
+        return await protector.ReadBytesAsync(path, ct).ConfigureAwait(false);
+    }
+
+    private async Task<ActivityReportExportJournalState> ReadAsync(CancellationToken ct)
+    {
+        if (!File.Exists(JournalPath)) return new ActivityReportExportJournalState();
+        var protector = await _protection.GetAsync(ct).ConfigureAwait(false);
+        var bytes = await protector.ReadBytesAsync(JournalPath, ct).ConfigureAwait(false);
+        return System.Text.Json.JsonSerializer.Deserialize<ActivityReportExportJournalState>(bytes, JsonOptions)
+            ?? new ActivityReportExportJournalState();
+    }
+}
