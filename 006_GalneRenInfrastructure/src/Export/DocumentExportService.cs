@@ -3,7 +3,7 @@ using System.Text.Json;
 using System.IO.Compression;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Abstractions.Export;
-using GalneRen.Core.Abstractions.Security;
+using GalneRen.Core.Security;
 using GalneRen.Core.Domain.Export;
 using GalneRen.Core.Localization;
 using GalneRen.Core.Services.Export;

@@ -198,6 +198,8 @@ public sealed partial class SqliteDataStore : IDataStore
             await Connection.RunInTransactionAsync(db => _guard.Check(db)).ConfigureAwait(false);
             await Connection.CreateTablesAsync(CreateFlags.None, _rowTypes.ToArray()).ConfigureAwait(false);
             _initialized = true;
+            // The built-in catalogues are part of a usable store, so opening it adds what is missing.
+            await EnsureSeededAsync(ct).ConfigureAwait(false);
         }
         finally
         {
