@@ -64,8 +64,8 @@ public sealed class ActivityReportArchiveUploader
     {
         // Sync off means nothing is read or attempted, so every pending copy keeps its BLOB and
         // the result is all zeros.
-        WorkspaceSettings settings = await _store.ActivityReports.GetSettingsAsync(ct).ConfigureAwait(false);
-        if (!settings.SyncEnabled)
+        WorkspaceSettings settings = await _store.GetSettingsAsync(ct).ConfigureAwait(false);
+        if (settings.ServerBinding != ServerBindingState.Bound)
         {
             return new ActivityReportArchiveRunResult(0, 0, 0);
         }
@@ -113,11 +113,11 @@ public sealed class ActivityReportArchiveUploader
                 {
                     // The whole file is read into memory and then Base64-encoded, so the request
                     // carries about 4/3 of the file size; a 3 MB file becomes 4 MB of text.
-                    byte[] bytes = await File.ReadAllBytesAsync(pendingPath, ct).ConfigureAwait(false);
+                    byte[] bytes = await _journal.ReadPendingAsync(pendingPath, ct).ConfigureAwait(false);
                     ActivityReportExportUploadRequest request = Request(entry, file, bytes);
                     ActivityReportExportUploadResponse response =
                         await api.UploadActivityReportExportAsync(request, ct).ConfigureAwait(false);
-                    outcomes.Add(new Outcome(entry.Id, file.Format, response.UploadedAt, null, DropPending: true));
+                    outcomes.Add(new Outcome(entry.Id, file.Format, DateTimeOffset.UtcNow, null, DropPending: true));
                     uploaded++;
                 }
                 catch (SyncApiException ex) when (IsPermanent(ex))
