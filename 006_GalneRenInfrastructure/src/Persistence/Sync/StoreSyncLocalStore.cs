@@ -112,14 +112,12 @@ public sealed class StoreSyncLocalStore
     // Push
     // ------------------------------------------------------------------
 
-    /// <summary>The current local data as sync items, restricted to shared cases and records without a case.</summary>
+    /// <summary>The current local data as sync items, and the ids of every local case.</summary>
     public async Task<SyncSnapshot> SnapshotAsync(CancellationToken ct = default)
     {
-        var shared = (await GetSharedCaseIdsAsync(ct).ConfigureAwait(false)).ToHashSet();
         var items = new List<SyncItem>();
         foreach (var type in SyncedEntityType.All.Values)
-            items.AddRange((await type.SnapshotAsync(_store, ct).ConfigureAwait(false))
-                .Where(i => i.CaseId is not { } caseId || caseId == Guid.Empty || shared.Contains(caseId)));
+            items.AddRange(await type.SnapshotAsync(_store, ct).ConfigureAwait(false));
         var allCases = (await _store.GetCasesAsync(includeArchived: true, ct).ConfigureAwait(false)).Select(c => c.Id).ToList();
         return new SyncSnapshot(items, allCases);
     }
@@ -161,6 +159,7 @@ public sealed class StoreSyncLocalStore
         var conflicts = (await db.Table<SyncConflictRow>().ToListAsync().ConfigureAwait(false))
             .Select(c => c.EntityId).ToHashSet(StringComparer.Ordinal);
         var snapshot = await SnapshotAsync(ct).ConfigureAwait(false);
+        var shared = (await GetSharedCaseIdsAsync(ct).ConfigureAwait(false)).ToHashSet();
         var now = _clock.Now;
 
         var operations = new List<PendingOperation>();
@@ -169,7 +168,8 @@ public sealed class StoreSyncLocalStore
         {
             var key = item.Id.ToString();
             present.Add(key);
-            if (conflicts.Contains(key)) continue;
+            // Records of a case that is not shared stay on this device.
+            if (conflicts.Contains(key) || item.CaseId is { } caseId && caseId != Guid.Empty && !shared.Contains(caseId)) continue;
             states.TryGetValue(key, out var state);
             if (state is not null && (state.SyncedTicks == item.UpdatedTicks || state.RejectedTicks == item.UpdatedTicks)) continue;
             var type = state is null ? SyncOperationType.Create : SyncOperationType.Update;
@@ -306,6 +306,10 @@ public sealed class StoreSyncLocalStore
         }
 
         var ticks = await type.ApplyAsync(_store, item.Payload, ct).ConfigureAwait(false);
+        // A case that arrives from the server is shared by definition.
+        if (typeName == "Case" || item.CaseId is { } sharedCase && sharedCase != Guid.Empty)
+            await db.InsertOrReplaceAsync(new SyncSharedCaseRow { CaseId = (typeName == "Case" ? entityId : item.CaseId!.Value).ToString() })
+                .ConfigureAwait(false);
         await db.InsertOrReplaceAsync(new SyncEntityStateRow
         {
             EntityId = key,
