@@ -116,7 +116,7 @@ public sealed class ActivityReportArchiveUploader
                     byte[] bytes = await _journal.ReadPendingAsync(pendingPath, ct).ConfigureAwait(false);
                     ActivityReportExportUploadRequest request = Request(entry, file, bytes);
                     ActivityReportExportUploadResponse response =
-                        await api.UploadActivityReportExportAsync(request, ct).ConfigureAwait(false);
+                        await api.ArchiveActivityReportExportAsync(request, ct).ConfigureAwait(false);
                     outcomes.Add(new Outcome(entry.Id, file.Format, DateTimeOffset.UtcNow, null, DropPending: true));
                     uploaded++;
                 }
