@@ -76,3 +76,25 @@ internal sealed class FixedClock(DateTimeOffset now) : IClock
     public DateTimeOffset Now { get; set; } = now;
     public DateOnly Today => DateOnly.FromDateTime(Now.DateTime);
 }
+
+/// <summary>Document files in memory, as the desktop keeps them in its encrypted folder.</summary>
+internal sealed class MemoryBlobStore : GalneRen.Core.Abstractions.Export.IDocumentBlobStore
+{
+    public Dictionary<string, byte[]> Files { get; } = new();
+
+    public Task<string> WriteAsync(byte[] bytes, string extension, CancellationToken ct = default)
+    {
+        var name = $"{Guid.NewGuid():N}.{extension}";
+        Files[name] = bytes;
+        return Task.FromResult(name);
+    }
+
+    public Task<byte[]> ReadAsync(string blobName, CancellationToken ct = default)
+        => Files.TryGetValue(blobName, out var bytes) ? Task.FromResult(bytes) : throw new FileNotFoundException(blobName);
+
+    public Task DeleteAsync(string blobName, CancellationToken ct = default)
+    {
+        Files.Remove(blobName);
+        return Task.CompletedTask;
+    }
+}
