@@ -50,7 +50,7 @@ public static class CaseTransfer
         try
         {
             await api.TransferCaseAsync(caseId, userId, keepAccess, ct);
-            return CaseTransferOutcome.Success;
+            return CaseTransferOutcome.Transferred;
         }
         catch (SyncApiException ex)
         {
@@ -90,9 +90,9 @@ public static class CaseTransfer
         {
             return CaseTransferOutcome.NotFound;
         }
-        // A 403 only means NotOwner when its kind is Forbidden or Unauthorized; any other 403
+        // A 403 only means NotOwner when its kind is Forbidden or AccessDenied; any other 403
         // falls through to Failed.
-        if (ex.StatusCode == 403 && ex.Kind is SyncErrorKind.Forbidden or SyncErrorKind.Unauthorized)
+        if (ex.StatusCode == 403 && ex.Kind is SyncErrorKind.Forbidden or SyncErrorKind.AccessDenied)
         {
             return CaseTransferOutcome.NotOwner;
         }
@@ -109,7 +109,7 @@ public static class CaseTransfer
     /// </summary>
     public static string MessageKey(CaseTransferOutcome outcome) => outcome switch
     {
-        CaseTransferOutcome.Success => "Transfer_Done",
+        CaseTransferOutcome.Transferred => "Transfer_Done",
         CaseTransferOutcome.Offline => "Transfer_Offline",
         CaseTransferOutcome.InvalidTarget => "Transfer_InvalidTarget",
         CaseTransferOutcome.NotOwner => "Transfer_NotOwner",

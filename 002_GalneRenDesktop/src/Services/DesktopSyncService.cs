@@ -152,8 +152,8 @@ public sealed class DesktopSyncService : IServerConnectSession
                 _appState.Settings.ServerRequiresAppLock,
                 _appState.Settings.AppLockEnabled,
                 _appLock.HasPin,
-                skipped: false,
-                locked: _appLock.IsLocked);
+                biometricAvailable: false,
+                isLocked: _appLock.IsLocked);
             AppLockSetupRequired = state == AppLockGateState.SetupRequired;
             return AppLockSetupRequired;
         }
@@ -168,12 +168,12 @@ public sealed class DesktopSyncService : IServerConnectSession
             var profile = _profiles.Current;
             // Offline access is evaluated only for an active binding with a profile, a user id and
             // a device id. Anything else counts as not authenticated.
-            if (settings.ServerBinding != ServerBindingState.Active
+            if (settings.ServerBinding != ServerBindingState.Bound
                 || profile is null
                 || !settings.ServerUserId.HasValue
                 || !settings.ServerDeviceId.HasValue)
             {
-                return new OfflineAccessStatus(OfflineAccessState.NotAuthenticated);
+                return new OfflineAccessStatus(OfflineAccessState.Missing);
             }
 
             return await _offlineAccess.EvaluateAsync(
@@ -266,9 +266,9 @@ public sealed class DesktopSyncService : IServerConnectSession
             try
             {
                 var api = await TryCreateApiAsync().ConfigureAwait(false);
-                // Without a server or token, the conflict is left open as Deferred. It is decided
+                // Without a server or token, the conflict is left open as Unavailable. It is decided
                 // again later.
-                if (api is null) return ContactConflictResolution.Deferred;
+                if (api is null) return ContactConflictResolution.Unavailable;
                 using (api.Value.Http)
                 {
                     return await ContactDirectorySynchronizer.KeepServerCardAsync(
@@ -278,7 +278,7 @@ public sealed class DesktopSyncService : IServerConnectSession
             catch (Exception ex)
             {
                 DesktopDiagnostics.Record(ex, "DesktopSync.KeepServerContactCard");
-                return ContactConflictResolution.Deferred;
+                return ContactConflictResolution.Unavailable;
             }
         }
 
@@ -471,14 +471,14 @@ public sealed class DesktopSyncService : IServerConnectSession
         if (!await TrySyncCompletelyAsync("DesktopSync.TransferCase.PreSync")
             .ConfigureAwait(false))
         {
-            return CaseTransferReadiness.SyncIncomplete;
+            return CaseTransferReadiness.SyncFailed;
         }
 
         int pendingUploads;
         try
         {
             var api = await CreateAuthorizedApiAsync().ConfigureAwait(false);
-            if (api is null) return CaseTransferReadiness.SyncIncomplete;
+            if (api is null) return CaseTransferReadiness.SyncFailed;
             using (api.Value.Http)
             {
                 var upload = await Blobs.UploadCaseAsync(
@@ -493,14 +493,14 @@ public sealed class DesktopSyncService : IServerConnectSession
                     && !await TrySyncCompletelyAsync("DesktopSync.TransferCase.PreSyncBlobs")
                         .ConfigureAwait(false))
                 {
-                    return CaseTransferReadiness.SyncIncomplete;
+                    return CaseTransferReadiness.SyncFailed;
                 }
             }
         }
         catch (Exception ex)
         {
             DesktopDiagnostics.Record(ex, "DesktopSync.TransferCase.PreUpload");
-            return CaseTransferReadiness.SyncIncomplete;
+            return CaseTransferReadiness.SyncFailed;
         }
 
         int pending;
@@ -514,7 +514,7 @@ public sealed class DesktopSyncService : IServerConnectSession
         catch (Exception ex)
         {
             DesktopDiagnostics.Record(ex, "DesktopSync.TransferCase.Backlog");
-            return CaseTransferReadiness.SyncIncomplete;
+            return CaseTransferReadiness.SyncFailed;
         }
 
         // The first argument is true because reaching this line means both full passes completed.
@@ -733,7 +733,7 @@ public sealed class DesktopSyncService : IServerConnectSession
                         StatusChanged?.Invoke(this, EventArgs.Empty);
                         return Desktop.Localization.Localizer.T("Sync_DeviceLimit");
                     }
-                    catch (SyncApiException invalid) when (invalid.Kind == SyncErrorKind.Auth)
+                    catch (SyncApiException invalid) when (invalid.Kind == SyncErrorKind.AuthenticationRequired)
                     {
                         // An auth error drops the cached access token so that the next
                         // GetAccessTokenAsync has to obtain a new one instead of reusing the
@@ -785,7 +785,7 @@ public sealed class DesktopSyncService : IServerConnectSession
             settings.ServerBinding = approval.Equals(
                 "Approved",
                 StringComparison.OrdinalIgnoreCase)
-                ? ServerBindingState.Active
+                ? ServerBindingState.Bound
                 : ServerBindingState.PendingApproval;
         }
 
@@ -860,7 +860,7 @@ public sealed class DesktopSyncService : IServerConnectSession
                         DesktopDiagnostics.Record(ex, "DesktopSync.BindDeviceKey");
                     }
                 }
-                catch (SyncApiException ex) when (ex.Kind != SyncErrorKind.Auth)
+                catch (SyncApiException ex) when (ex.Kind != SyncErrorKind.AuthenticationRequired)
                 {
                     DesktopDiagnostics.Record(ex, "DesktopSync.DeviceStatus");
                 }
@@ -872,7 +872,7 @@ public sealed class DesktopSyncService : IServerConnectSession
                 api.DeviceId = device.DeviceId;
                 settings.ServerDeviceId = device.DeviceId;
                 settings.ServerBinding = device.Approval.Equals("Approved", StringComparison.OrdinalIgnoreCase)
-                    ? ServerBindingState.Active
+                    ? ServerBindingState.Bound
                     : ServerBindingState.PendingApproval;
                 await _appState.SaveSettingsAsync(settings).ConfigureAwait(false);
                 if (settings.ServerBinding == ServerBindingState.PendingApproval)
@@ -894,7 +894,7 @@ public sealed class DesktopSyncService : IServerConnectSession
                 StatusChanged?.Invoke(this, EventArgs.Empty);
                 return Desktop.Localization.Localizer.T("Sync_DeviceRemoved");
             }
-            if (gate == LicenseGateResult.LicenseRequired)
+            if (gate == LicenseGateResult.Blocked)
             {
                 LastSyncState = DesktopSyncState.Partial;
                 StatusChanged?.Invoke(this, EventArgs.Empty);
@@ -921,20 +921,18 @@ public sealed class DesktopSyncService : IServerConnectSession
                 outcome = await sync.SyncAsync().ConfigureAwait(false);
             }
             catch (SyncApiException denied) when (
-                denied.Kind is SyncErrorKind.Forbidden or SyncErrorKind.Conflict
-                or SyncErrorKind.RateLimited or SyncErrorKind.TooManyRequests
-                or SyncErrorKind.UploadLimit)
+                denied.Kind is SyncErrorKind.Forbidden or SyncErrorKind.LicenseUnavailable
+                or SyncErrorKind.SeatUnavailable or SyncErrorKind.StorageFull)
             {
                 DesktopDiagnostics.Record(denied, "DesktopSync.SyncDenied");
                 LastSyncState = DesktopSyncState.Partial;
                 StatusChanged?.Invoke(this, EventArgs.Empty);
-                // RateLimited means no seat and Conflict means the licence is unavailable.
-                // Forbidden distinguishes the device limit from a plain denial. TooManyRequests
-                // and UploadLimit fall to the generic message. None of these complete the pass.
+                // Forbidden distinguishes the device limit from a plain denial. A full storage
+                // falls to the generic message. None of these complete the pass.
                 return denied.Kind switch
                 {
-                    SyncErrorKind.RateLimited => Desktop.Localization.Localizer.T("Sync_NoSeat"),
-                    SyncErrorKind.Conflict => Desktop.Localization.Localizer.T("Sync_LicenseUnavailable"),
+                    SyncErrorKind.SeatUnavailable => Desktop.Localization.Localizer.T("Sync_NoSeat"),
+                    SyncErrorKind.LicenseUnavailable => Desktop.Localization.Localizer.T("Sync_LicenseUnavailable"),
                     SyncErrorKind.Forbidden => Desktop.Localization.Localizer.T(denied.Code == "device_limit_reached"
                         ? "Sync_DeviceLimit" : "Sync_DeviceDenied"),
                     _ => Desktop.Localization.Localizer.T("Sync_Forbidden"),
@@ -1169,10 +1167,10 @@ public sealed class DesktopSyncService : IServerConnectSession
                         }
 
                         var offlineAccess = await EvaluateOfflineAccessAsync().ConfigureAwait(false);
-                        // Expired or reauthentication-required offline access forces a login even
+                        // Expired or no longer valid offline access forces a login even
                         // while authenticated.
                         if (offlineAccess.State is OfflineAccessState.Expired
-                            or OfflineAccessState.ReauthenticationRequired)
+                            or OfflineAccessState.Invalid)
                         {
                             SetNeedsLogin(true);
                             return;
@@ -1301,13 +1299,13 @@ public sealed class DesktopSyncService : IServerConnectSession
                         DesktopDiagnostics.Record(ex, "DesktopSync.ManagedRefresh.InvoiceIssuer");
                     }
 
-                    // A binding still marked Pending becomes Active once a device id exists.
+                    // A binding still None becomes Bound once a device id exists.
                     // PendingApproval is a different state and is left alone.
-                    if (settings.ServerBinding == ServerBindingState.Pending)
+                    if (settings.ServerBinding == ServerBindingState.None)
                     {
                         if (settings.ServerDeviceId.HasValue)
                         {
-                            settings.ServerBinding = ServerBindingState.Active;
+                            settings.ServerBinding = ServerBindingState.Bound;
                         }
                     }
 

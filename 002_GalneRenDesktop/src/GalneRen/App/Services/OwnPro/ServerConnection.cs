@@ -11,12 +11,12 @@ namespace GalneRen.App.Services.OwnPro;
 public static class ServerConnection
 {
     /// <summary>
-    /// Locked with a URL counts as disconnected. Standalone or Registered with a URL counts as
+    /// Revoked with a URL counts as disconnected. Any other binding with a URL counts as
     /// connected. A whitespace-only URL counts as no URL.
     /// </summary>
     public static bool IsConnected(WorkspaceSettings settings)
         => !string.IsNullOrWhiteSpace(settings.ServerBaseUrl)
-           && settings.ServerBinding != ServerBindingState.Locked;
+           && settings.ServerBinding != ServerBindingState.Revoked;
 
     public static Func<CancellationToken, Task<bool>> Predicate(AppState appState)
         => async _ =>
