@@ -21,9 +21,15 @@ public partial class App : Application
     public override void OnFrameworkInitializationCompleted()
     {
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-            desktop.MainWindow = new Window { Title = "GalneRen" };
+        {
+            ShowMainWindow(desktop);
+            desktop.MainWindow ??= new Window { Title = "GalneRen" };
+        }
         base.OnFrameworkInitializationCompleted();
     }
+
+    /// <summary>Builds the services and shows the main window over the shell (App.Main.axaml.cs).</summary>
+    partial void ShowMainWindow(IClassicDesktopStyleApplicationLifetime desktop);
 
     /// <summary>Switches the running app to the light, dark or system theme.</summary>
     public static void ApplyTheme(AppTheme theme)

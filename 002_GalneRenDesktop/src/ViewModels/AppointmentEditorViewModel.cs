@@ -417,7 +417,7 @@ public sealed partial class AppointmentEditorViewModel : ViewModelBase, IEditorD
                 Localizer.T("Appt_DeleteConfirm"),
                 Localizer.T("Common_Delete"),
                 Localizer.T("Common_Cancel"),
-                danger: true).ShowDialog<bool>(owner))
+                destructive: true).ShowDialog<bool>(owner))
             return;
 
         var service = new AppointmentDeletionService(_store);

@@ -29,7 +29,7 @@ public sealed partial class EInvoiceViewModel : ViewModelBase, IEditorDialog
     private Case _case = null!;
     private WorkspaceSettings _settings = new();
     private InvoiceIssuer _issuer = new();
-    private InvoiceIssuerResolution _resolution = new(InvoiceIssuerStatus.None, InvoiceIssuerSource.Unavailable, null);
+    private InvoiceIssuerResolution _resolution = new(InvoiceIssuerStatus.NotConfigured, InvoiceIssuerSource.Local, null);
     private IReadOnlyList<EInvoiceLine> _lines = [];
     private IReadOnlyList<EInvoiceRecipient> _recipients = [];
     private readonly InvoiceNumberSession _numbers = new();
@@ -84,7 +84,7 @@ public sealed partial class EInvoiceViewModel : ViewModelBase, IEditorDialog
     /// <summary>Anzeigetext, wenn nicht ausgestellt werden kann.</summary>
     public static string IssuerUnavailableKey(InvoiceIssuerStatus status) => status switch
     {
-        InvoiceIssuerStatus.RequiresPermission => "EI_PermissionRequired",
+        InvoiceIssuerStatus.PermissionRequired => "EI_PermissionRequired",
         _ => "EI_IssuerNotConfigured",
     };
 
@@ -109,7 +109,7 @@ public sealed partial class EInvoiceViewModel : ViewModelBase, IEditorDialog
         _settings = await _store.GetSettingsAsync();
         ApplyIssuer();
 
-        Case? caseValue = await _store.GetCaseAsync(_caseId);
+        Case? caseValue = await _store.Cases.GetAsync(_caseId);
         _case = caseValue!;
 
         BuyerName = _case.ResponsibleAuthority ?? "";
@@ -118,9 +118,9 @@ public sealed partial class EInvoiceViewModel : ViewModelBase, IEditorDialog
         IssueDate = new DateTimeOffset(_clock.Today.ToDateTime(default));
         DueDate = new DateTimeOffset(_clock.Today.AddDays(30).ToDateTime(default));
         CultureInfo culture = CultureInfo.CurrentCulture;
-        PeriodText = $"{_period.FromInclusive.ToString("d", culture)} – {_period.ToInclusive.ToString("d", culture)}";
+        PeriodText = $"{_period.Start.ToString("d", culture)} – {_period.End.ToString("d", culture)}";
 
-        IReadOnlyList<InstitutionReference> institutions = await _store.ListReferencesAsync<InstitutionReference>();
+        IReadOnlyList<InstitutionReference> institutions = await _store.Institutions.AllAsync();
         _institutions = institutions;
         // A draft without recipients still yields one recipient, named after the case authority,
         // so index 0 is always valid below.

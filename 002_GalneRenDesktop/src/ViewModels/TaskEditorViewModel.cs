@@ -72,7 +72,7 @@ public sealed partial class TaskEditorViewModel : ViewModelBase, IEditorDialog
         bool yes = await new ConfirmWindow(
             Localizer.T("Task_Delete"), Localizer.T("Task_DeleteConfirm"),
             Localizer.T("Common_Delete"), Localizer.T("Common_Cancel"),
-            danger: true).ShowDialog<bool>(owner);
+            destructive: true).ShowDialog<bool>(owner);
         if (!yes) return;
         await _store.Tasks.DeleteAsync(_entity.Id);
         RequestClose?.Invoke();

@@ -431,7 +431,7 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         var confirmWindow = new ConfirmWindow(
             Localizer.T("Common_Delete"),
             Localizer.T(_entity.TripId is not null ? "Editor_ConfirmDeleteTimeWithTrip" : "Editor_ConfirmDeleteTime"),
-            Localizer.T("Common_Delete"), Localizer.T("Common_Cancel"), danger: true);
+            Localizer.T("Common_Delete"), Localizer.T("Common_Cancel"), destructive: true);
         // Without an owner window no dialog is shown, confirmed stays false, and nothing is
         // deleted.
         bool confirmed = OwnerWindow is not null && await confirmWindow.ShowDialog<bool>(OwnerWindow);

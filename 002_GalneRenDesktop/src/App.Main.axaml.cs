@@ -1,0 +1,54 @@
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Threading;
+using GalneRen.App.Services;
+using GalneRen.Desktop.Services;
+using GalneRen.Desktop.ViewModels;
+using GalneRen.Desktop.Views;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GalneRen.Desktop;
+
+public partial class App
+{
+    partial void ShowMainWindow(IClassicDesktopStyleApplicationLifetime desktop)
+    {
+        Services = DesktopHost.Build();
+        desktop.MainWindow = CreateMainWindow(desktop);
+    }
+
+    /// <summary>
+    /// The main window over the shell. On the first run (onboarding not completed) the onboarding
+    /// opens over it; with a PIN set and the lock switched on, the app starts locked. The lock
+    /// hides the dialogs tracked for it, and the window is covered while the app is not in front.
+    /// </summary>
+    internal MainWindow CreateMainWindow(IClassicDesktopStyleApplicationLifetime? desktop)
+    {
+        var services = Services!;
+        var appLock = services.GetRequiredService<DesktopAppLock>();
+        appLock.LockStateChanged += (_, _) => Dispatcher.UIThread.Post(() => CoverTrackedDialogs(appLock.IsLocked));
+        var shell = services.GetRequiredService<ShellViewModel>();
+        var main = new MainWindow { DataContext = shell };
+        if (desktop is not null)
+            new WindowFocusPrivacy(() => appLock.HasPin, () => desktop.Windows, covered => shell.IsObscured = covered).Track(main);
+        main.Opened += async (_, _) =>
+        {
+            var state = services.GetRequiredService<AppState>();
+            await state.EnsureInitializedAsync();
+            ApplyTheme(state.Settings.Theme);
+            if (!state.Settings.OnboardingCompleted)
+            {
+                var onboarding = services.GetRequiredService<OnboardingViewModel>();
+                var window = new OnboardingWindow { DataContext = onboarding };
+                onboarding.Finished += window.Close;
+                await window.ShowDialog(main);
+                await state.ReloadSettingsAsync();
+            }
+            else if (state.Settings.AppLockEnabled)
+            {
+                appLock.Lock();
+            }
+            DesktopEvents.RaiseDataChanged();
+        };
+        return main;
+    }
+}
