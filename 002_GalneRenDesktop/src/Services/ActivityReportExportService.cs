@@ -100,7 +100,7 @@ public sealed class ActivityReportExportService
         var model = await _builder.BuildActivityRecordAsync(request, treatAsFinal, ct);
         // Vorerfasste Signaturen werden in das Dokument unter der Unterschriftszeile eingebettet.
         if (signatures is { Count: > 0 })
-            DocumentSignatureBlock.Apply(model, signatures, protocol: false);
+            DocumentSignatureBlock.Apply(model, signatures, defaultFields: false);
         // The renderer is resolved before stamping. An unsupported format therefore throws, with
         // the format name as message, before any identification is issued.
         var renderer = _renderers.FirstOrDefault(r => r.SupportedFormats.Contains(format))
@@ -200,7 +200,7 @@ public sealed class ActivityReportExportService
         NonBillable: Localization.Localizer.T("Invoice_NonBillable"),
         WithoutRateItem: Localization.Localizer.T("Invoice_WithoutRateItem"),
         WithoutRateItemFormat: Localization.Localizer.T("Invoice_WithoutRateItemFormat"),
-        MultipleRecipients: Localization.Localizer.T("Invoice_MultipleRecipients"),
+        MultipleRecipientsFormat: Localization.Localizer.T("Invoice_MultipleRecipients"),
         MixedCurrencies: Localization.Localizer.T("Invoice_MixedCurrencies"),
         PricingFrozen: Localization.Localizer.T("Invoice_PricingFrozen"),
         PricingNotFrozen: Localization.Localizer.T("Invoice_PricingNotFrozen"),
@@ -294,20 +294,20 @@ public sealed class ActivityReportExportService
     /// <summary>Dateiendung je Format.</summary>
     public static string Extension(ExportFormat format) => format switch
     {
-        ExportFormat.PDF => "pdf",
-        ExportFormat.DOCX => "docx",
-        ExportFormat.XLSX => "xlsx",
-        ExportFormat.CSV => "csv",
+        ExportFormat.Pdf => "pdf",
+        ExportFormat.Docx => "docx",
+        ExportFormat.Xlsx => "xlsx",
+        ExportFormat.Csv => "csv",
         _ => "json",
     };
 
     /// <summary>MIME-Typ je Format.</summary>
     public static string Mime(ExportFormat format) => format switch
     {
-        ExportFormat.PDF => "application/pdf",
-        ExportFormat.DOCX => "application/vnd.openxmlformats-officedocument.wordprocessingml.document",
-        ExportFormat.XLSX => "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
-        ExportFormat.CSV => "text/csv",
+        ExportFormat.Pdf => "application/pdf",
+        ExportFormat.Docx => "application/vnd.openxmlformats-officedocument.wordprocessingml.document",
+        ExportFormat.Xlsx => "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
+        ExportFormat.Csv => "text/csv",
         _ => "application/json",
     };
 

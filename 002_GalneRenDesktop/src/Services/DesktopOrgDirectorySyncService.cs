@@ -9,6 +9,7 @@ using GalneRen.Core.Domain;
 using GalneRen.Core.Services;
 using GalneRen.Server.Contracts;
 using GalneRen.Sync.Client;
+using InstitutionType = GalneRen.Core.Domain.InstitutionType;
 
 namespace GalneRen.Desktop.Services
 {
@@ -87,7 +88,7 @@ namespace GalneRen.Desktop.Services
                     g => g.OrderByDescending(a => a.IsActive).First());
 
             var seen = new HashSet<Guid>();
-            foreach (var o in all.Where(x => x.Kind == OrgTemplateKind.ActivityTypeDirectory))
+            foreach (var o in all.Where(x => x.Kind == OrgTemplateKind.ActivityType))
             {
                 // The id is recorded before the payload is parsed, so an entry with an unreadable
                 // payload still counts as present.
@@ -100,7 +101,7 @@ namespace GalneRen.Desktop.Services
                 // A missing or undefined scope value falls back to Case.
                 var scope = p.Scope is { } s && Enum.IsDefined(typeof(ActivityScope), s)
                     ? (ActivityScope)s
-                    : ActivityScope.Case;
+                    : ActivityScope.CaseRelated;
 
                 if (byServerId.TryGetValue(o.Id, out var existing))
                 {
@@ -150,7 +151,7 @@ namespace GalneRen.Desktop.Services
                 .ToDictionary(i => i.ServerId!.Value, i => i);
 
             var seen = new HashSet<Guid>();
-            foreach (var o in all.Where(x => x.Kind == OrgTemplateKind.InstitutionEntry))
+            foreach (var o in all.Where(x => x.Kind == OrgTemplateKind.Institution))
             {
                 seen.Add(o.Id);
                 var p = ParseInstitution(o.PayloadJson);
@@ -211,7 +212,7 @@ namespace GalneRen.Desktop.Services
                 .ToDictionary(m => m.ServerId!.Value, m => m);
 
             var seen = new HashSet<Guid>();
-            foreach (var o in all.Where(x => x.Kind == OrgTemplateKind.MeasureCatalogEntry))
+            foreach (var o in all.Where(x => x.Kind == OrgTemplateKind.MeasureTemplate))
             {
                 seen.Add(o.Id);
                 var p = ParseMeasure(o.PayloadJson);

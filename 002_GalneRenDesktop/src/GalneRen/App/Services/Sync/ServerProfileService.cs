@@ -29,7 +29,7 @@ public sealed class ServerProfileService : IServerProfileService
             // standalone.
             return s.ServerBinding == ServerBindingState.None || string.IsNullOrEmpty(s.ServerBaseUrl)
                 ? SyncMode.Standalone
-                : SyncMode.Server;
+                : SyncMode.OrganizationServer;
         }
     }
 
