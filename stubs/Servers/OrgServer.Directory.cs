@@ -364,9 +364,16 @@ public sealed partial class OrgServer
             return Results.Accepted();
         });
 
-        // A support request: the draft the desktop composed (reference, kind, subject, body,
-        // reply address and technical fields); it is kept and acknowledged with its reference.
-        api.MapPost("/support/requests", (JsonElement request) =>
+    }
+
+    /// <summary>
+    /// A support request: the draft the desktop composed (reference, kind, subject, body, reply
+    /// address and technical fields); it is kept and acknowledged with its reference. The desktop's
+    /// support sender signs in nowhere, so this endpoint takes no token.
+    /// </summary>
+    private void MapSupport(IEndpointRouteBuilder app)
+    {
+        app.MapPost("/api/v1/support/requests", (JsonElement request) =>
         {
             string? Text(string name) => request.ValueKind == JsonValueKind.Object
                 && request.TryGetProperty(name, out var value) && value.ValueKind == JsonValueKind.String ? value.GetString() : null;

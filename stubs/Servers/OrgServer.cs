@@ -79,6 +79,7 @@ public sealed partial class OrgServer
         server.MapFiles(api);
         server.MapDirectory(api);
         server.MapDataRoom(api);
+        server.MapSupport(app);
         server.MapUpdates(app);
         return app;
     }
