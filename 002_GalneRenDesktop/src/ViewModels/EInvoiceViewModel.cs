@@ -124,7 +124,7 @@ public sealed partial class EInvoiceViewModel : ViewModelBase, IEditorDialog
         _institutions = institutions;
         // A draft without recipients still yields one recipient, named after the case authority,
         // so index 0 is always valid below.
-        _recipients = _draft.Recipients is { Count: > 0 } recipients ? recipients : [new EInvoiceRecipient { Name = _case.ResponsibleAuthority ?? "" }];
+        _recipients = _draft.Recipients is { Count: > 0 } recipients ? RecipientsOf(recipients, _draft.Currency) : [new EInvoiceRecipient(_case.ResponsibleAuthority ?? "", LinesOf(_draft.Lines), _draft.Currency, _draft.MixedCurrencies)];
         _lines = _recipients[0].Lines;
         RecipientNames.Clear();
         foreach (EInvoiceRecipient recipient in _recipients) { RecipientNames.Add(recipient.Name); }
@@ -143,6 +143,66 @@ public sealed partial class EInvoiceViewModel : ViewModelBase, IEditorDialog
         }
         _ready = true;
         Revalidate();
+    }
+
+    /// <summary>Die Empfänger aus den Kostenträger-Bausteinen des Entwurfs, je mit ihren abrechenbaren Positionen.</summary>
+    private static IReadOnlyList<EInvoiceRecipient> RecipientsOf(IEnumerable<InvoiceDraftRecipient> recipients, string currency) =>
+        recipients.Select(r => new EInvoiceRecipient(r.RecipientName, LinesOf(r.Lines), r.Currency ?? currency, r.MixedCurrencies)).ToList();
+
+    /// <summary>Die abrechenbaren Positionen des Entwurfs als Rechnungspositionen: Menge in der Einheit des Satzes, Einzelpreis, Betrag des Berichts als Vergleich.</summary>
+    private static IReadOnlyList<EInvoiceLine> LinesOf(IEnumerable<InvoiceDraftLine> lines) =>
+        lines.Where(l => l.IsBillable)
+            .Select(l => new EInvoiceLine(l.Label, l.Units, UnitCode(l.Unit), l.UnitPrice ?? 0m, l.RateItemName, l.Amount))
+            .ToList();
+
+    /// <summary>Einheitencode der E-Rechnung: HUR Stunde, MIN Minute, KMT Kilometer, LS Pauschale, C62 Einheit.</summary>
+    private static string UnitCode(BillingUnit unit) => unit switch
+    {
+        BillingUnit.Minute => "MIN",
+        BillingUnit.Hour => "HUR",
+        BillingUnit.Kilometer => "KMT",
+        BillingUnit.Fixed => "LS",
+        _ => "C62",
+    };
+
+    /// <summary>
+    /// Die Rechnung aus dem Formular: Aussteller, Käufer und Positionen des gewählten Empfängers,
+    /// Leistungszeitraum, Fälligkeit mit Zahlungsziel, Steuerart und Bankverbindung.
+    /// </summary>
+    private EInvoice Build()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        EInvoiceRecipient? recipient = CurrentRecipient;
+        DateOnly? due = DueDate is { } dueDate ? DateOnly.FromDateTime(dueDate.Date) : null;
+        return new EInvoice
+        {
+            InvoiceNumber = InvoiceNumber.Trim(),
+            IssueDate = CurrentIssueDate,
+            DueDate = due,
+            PeriodStart = _period.IsTotal ? null : _period.Start,
+            PeriodEnd = _period.IsTotal ? null : _period.End,
+            Currency = recipient?.Currency ?? _draft.Currency ?? "EUR",
+            BuyerReference = EditorHelpers.Clean(BuyerReference),
+            BuyerEndpoint = EditorHelpers.Clean(BuyerEmail),
+            Seller = _issuer.ToSellerParty(_settings.ProfessionalName),
+            Buyer = new EInvoiceParty
+            {
+                Name = BuyerName.Trim(),
+                Street = EditorHelpers.Clean(BuyerStreet),
+                PostalCode = EditorHelpers.Clean(BuyerPostalCode),
+                City = EditorHelpers.Clean(BuyerCity),
+                CountryCode = _buyerCountry,
+                Email = EditorHelpers.Clean(BuyerEmail),
+            },
+            Lines = _lines,
+            TaxMode = ManagedBillingBasis.EffectiveTaxMode(_settings),
+            Iban = _issuer.Iban,
+            Bic = _issuer.Bic,
+            AccountHolder = _issuer.AccountHolder,
+            PaymentTerms = due is { } d ? string.Format(culture, Localizer.T("EI_PaymentTermsFormat"), d.ToString("d", culture)) : null,
+            Note = EditorHelpers.Clean(Note),
+            MixedCurrencies = recipient?.MixedCurrencies ?? _draft.MixedCurrencies,
+        };
     }
 
     /// <summary>Empfänger nach aktueller Auswahl.</summary>
