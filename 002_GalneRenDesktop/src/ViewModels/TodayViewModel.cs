@@ -265,7 +265,7 @@ public sealed partial class TodayViewModel(IDataStore store, IClock clock) : Vie
         task.Status = task.IsDone ? WorkTaskStatus.Open : WorkTaskStatus.Done;
         // Must stay after the status change above, because it reads IsDone again and sets
         // CompletedAt only when the task is now done.
-        task.CompletedAt = !task.IsDone ? DateTimeOffset.Now : null;
+        task.CompletedAt = task.IsDone ? DateTimeOffset.Now : null;
         await store.Tasks.UpsertAsync(task);
         await ActivateAsync();
     }
