@@ -65,7 +65,7 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
         await LoadDelegationsAsync();
         await LoadCaseDeadlinesAsync();
         // The badges show while PDF exports are not enabled.
-        ShowProBadges = !DesktopProGate.IsEnabled(ProFeature.PdfExports);
+        ShowProBadges = !DesktopProGate.IsEnabled(ProFeature.ReportAssistant);
     }
 
     private async Task LoadCaseDeadlinesAsync()
@@ -85,7 +85,7 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
 
     /// <summary>AI tools run only when the entitlement opens them and the local model is switched on.</summary>
     private static bool AiEntitled =>
-        DesktopProGate.IsEnabled(ProFeature.AiDraftText)
+        DesktopProGate.IsEnabled(ProFeature.AiAssistant)
         && (OptionalService<GalneRen.App.Services.AppState>()?.Settings.LocalAiEnabled ?? true);
 
     /// <summary>Child-protection initial assessment; a saved record is opened afterwards.</summary>
@@ -107,7 +107,7 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
     {
         // The entitlement check runs before any view model or query, so a refused gate loads
         // nothing.
-        if (!await DesktopProGate.EnsureAsync(ProFeature.PdfExports)) return;
+        if (!await DesktopProGate.EnsureAsync(ProFeature.ReportAssistant)) return;
         var vm = new DevelopmentReportViewModel(_store, ToolClock, _case.Id,
             OptionalService<ILocalTextGenerator>(), AiEntitled);
         await vm.LoadAsync();
@@ -131,7 +131,7 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
     [RelayCommand]
     private async Task OpenFamilyMap()
     {
-        if (!await DesktopProGate.EnsureAsync(ProFeature.MapExports)) return;
+        if (!await DesktopProGate.EnsureAsync(ProFeature.FamilyMap)) return;
         var vm = new FamilyMapViewModel(_store, ToolClock, _case.Id);
         // The cover-sheet callback is set only when an exporter is registered; otherwise the map
         // has no cover-sheet action.
@@ -248,7 +248,7 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
     [RelayCommand]
     private async Task OpenVignette()
     {
-        if (!await DesktopProGate.EnsureAsync(ProFeature.Vignette)) return;
+        if (!await DesktopProGate.EnsureAsync(ProFeature.CaseVignette)) return;
         var vm = new CaseVignetteViewModel(_store, ToolClock, _case.Id, OptionalService<IPseudonymizationService>());
         await DesktopDialogs.ShowAsync(new GalneRen.Desktop.Views.CaseVignetteWindow { DataContext = vm });
     }
@@ -334,7 +334,7 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
     {
         // A null goal opens the editor for a new goal; the lists passed are those from the last
         // roadmap load.
-        var editor = new GoalEditorViewModel(_store, _case.Id, null, _goals, _reviews);
+        var editor = new GoalEditorViewModel(_store, new Goal { CaseId = _case.Id }, true, _goals, _reviews);
         await editor.InitializeAsync();
         await DesktopDialogs.ShowAsync(new GalneRen.Desktop.Views.GoalEditorWindow { DataContext = editor });
         // Reloaded whether or not the editor saved anything.
@@ -349,7 +349,7 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
         // values; a goal deleted meanwhile is ignored.
         var goal = await _store.Goals.GetAsync(row.Id);
         if (goal is null) return;
-        var editor = new GoalEditorViewModel(_store, _case.Id, goal, _goals, _reviews);
+        var editor = new GoalEditorViewModel(_store, goal, false, _goals, _reviews);
         await editor.InitializeAsync();
         await DesktopDialogs.ShowAsync(new GalneRen.Desktop.Views.GoalEditorWindow { DataContext = editor });
         await LoadRoadmapAsync();

@@ -261,7 +261,7 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
         var agreements = await _store.GetRateAgreementsForMeasureAsync(row.Id);
         // The active agreement is preferred, otherwise the first one. With no agreement the editor
         // gets no items.
-        var agreement = agreements.FirstOrDefault(a => a.Status == RateAgreementStatus.Active)
+        var agreement = agreements.FirstOrDefault(a => a.IsActive)
             ?? agreements.FirstOrDefault();
         var items = agreement == null
             ? Array.Empty<ServiceRateItem>()
@@ -271,7 +271,7 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
         var all = await ActivityTypeChoices.AllAsync(_store);
         // Inactive activity types are kept when an existing rate item refers to them, so those
         // items can still be shown.
-        var activities = all.Where(a => a.Active || referenced.Contains(a.Id)).ToList();
+        var activities = all.Where(a => a.IsActive || referenced.Contains(a.Id)).ToList();
         var canManage = await BillingAccess.CanManageRatesAsync(_store);
         var canViewAmounts = await BillingAccess.CanViewAmountsAsync(_store);
         var basis = ManagedBillingBasis.For(await _store.GetSettingsAsync());
@@ -296,18 +296,18 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
         var comparer = StringComparer.Create(System.Globalization.CultureInfo.CurrentCulture, System.Globalization.CompareOptions.IgnoreCase);
         var filtered = _documentations.Where(d =>
             query.Length == 0 ||
-            BuildTitle(d).Contains(query, StringComparison.CurrentCultureIgnoreCase) ||
+            DocumentationTitle(d).Contains(query, StringComparison.CurrentCultureIgnoreCase) ||
             Localizer.T("DocType_" + d.Type).Contains(query, StringComparison.CurrentCultureIgnoreCase) ||
             d.Date.ToString("dd.MM.yyyy").Contains(query, StringComparison.Ordinal) ||
             (d.Author?.Contains(query, StringComparison.CurrentCultureIgnoreCase) ?? false));
         // Without a chosen sort, entries are ordered newest date first, and ties go to the most
         // recently created.
-        var ordered = (DocumentationSort?.Sort ?? CaseFileSort.DateDescending) switch
+        var ordered = (DocumentationSort?.Sort ?? CaseFileSort.ReferenceDate) switch
         {
-            CaseFileSort.CreatedDescending => filtered.OrderByDescending(d => d.CreatedAt),
-            CaseFileSort.UpdatedDescending => filtered.OrderByDescending(d => d.UpdatedAt),
-            CaseFileSort.TitleAscending => filtered.OrderBy(BuildTitle, comparer).ThenByDescending(d => d.Date),
-            CaseFileSort.CategoryAscending => filtered.OrderBy(d => Localizer.T("DocType_" + d.Type), comparer).ThenByDescending(d => d.Date),
+            CaseFileSort.Created => filtered.OrderByDescending(d => d.CreatedAt),
+            CaseFileSort.Modified => filtered.OrderByDescending(d => d.UpdatedAt),
+            CaseFileSort.Name => filtered.OrderBy(DocumentationTitle, comparer).ThenByDescending(d => d.Date),
+            CaseFileSort.DocumentType => filtered.OrderBy(d => Localizer.T("DocType_" + d.Type), comparer).ThenByDescending(d => d.Date),
             _ => filtered.OrderByDescending(d => d.Date).ThenByDescending(d => d.CreatedAt)
         };
         Documentations.Clear();
@@ -318,7 +318,7 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
             var date = d.CreatedAt == default || DateOnly.FromDateTime(d.CreatedAt.LocalDateTime) == d.Date
                 ? d.Date.ToString("dd.MM.yyyy")
                 : string.Format(Localizer.T("Detail_DocumentationDateFormat"), d.Date.ToString("dd.MM.yyyy"), d.CreatedAt.LocalDateTime.ToString("dd.MM.yyyy"));
-            Documentations.Add(new DocumentationRow(d.Id, BuildTitle(d), Localizer.T("DocType_" + d.Type), date));
+            Documentations.Add(new DocumentationRow(d.Id, DocumentationTitle(d), Localizer.T("DocType_" + d.Type), date));
         }
         // These flags use the unfiltered list, so a search with no hits does not show the "no
         // documentation" state.

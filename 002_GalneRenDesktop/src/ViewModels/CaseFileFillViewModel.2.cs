@@ -29,6 +29,12 @@ public sealed partial class CaseFileFillViewModel : ViewModelBase, IEditorDialog
     {
     }
 
+    /// <summary>Revision mode: the stored form of <paramref name="draft"/> is filled again.</summary>
+    public CaseFileFillViewModel(ICaseFileFormFiller filler, IDataStore store, IClock clock, CaseFileRevisionDraft draft)
+        : this(filler, store, clock, draft.Source.CaseId ?? Guid.Empty, draft)
+    {
+    }
+
     private CaseFileFillViewModel(ICaseFileFormFiller filler, IDataStore store, IClock clock, Guid caseId,
         CaseFileRevisionDraft? draft)
     {

@@ -45,7 +45,7 @@ public sealed partial class CaseFileFormFieldRow : ObservableObject
 
     public string FieldName => Info.FieldName;
     public bool IsEditable => Info.IsEditable;
-    public bool IsText => IsEditable && (Info.Kind is PdfFormFieldKind.Text or PdfFormFieldKind.Multiline);
+    public bool IsText => IsEditable && Info.Kind is PdfFormFieldKind.Text;
     public bool Multiline => Info.Multiline;
     /// <summary>
     /// Multiline editors start 90 units tall. Zero leaves the single-line default.
@@ -55,7 +55,7 @@ public sealed partial class CaseFileFormFieldRow : ObservableObject
     /// <summary>
     /// The choice editor appears only for editable choice fields that have options.
     /// </summary>
-    public bool IsChoice => IsEditable && Info.Kind is PdfFormFieldKind.ComboBox or PdfFormFieldKind.ListBox && Options.Count > 0;
+    public bool IsChoice => IsEditable && Info.Kind is PdfFormFieldKind.Choice && Options.Count > 0;
 
     [ObservableProperty]
     private string _text;
@@ -70,7 +70,7 @@ public sealed partial class CaseFileFormFieldRow : ObservableObject
     public string Value => Info.Kind switch
     {
         PdfFormFieldKind.CheckBox => IsChecked ? "true" : "false",
-        PdfFormFieldKind.ComboBox or PdfFormFieldKind.ListBox when Options.Count > 0 => SelectedOption ?? "",
+        PdfFormFieldKind.Choice when Options.Count > 0 => SelectedOption ?? "",
         _ => Text ?? ""
     };
 }

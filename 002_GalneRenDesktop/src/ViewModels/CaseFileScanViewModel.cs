@@ -96,9 +96,9 @@ public sealed partial class CaseFileScanViewModel : ViewModelBase, IEditorDialog
         RunOcr = IsOcrAvailable;
         SectionValues = scan.Sections.ToArray();
         SectionOptions = SectionValues.Select(CaseFileLabels.Section).ToArray();
-        // IndexOf gives -1 when Incoming is not among the offered sections, so the first section
+        // IndexOf gives -1 when Imports is not among the offered sections, so the first section
         // becomes the default instead.
-        SectionIndex = Math.Max(0, Array.IndexOf(SectionValues, CaseFileSection.Incoming));
+        SectionIndex = Math.Max(0, Array.IndexOf(SectionValues, CaseFileSection.Imports));
         DisplayName = defaultName;
         // Every add, move, remove and clear passes through here, so page labels and HasPages stay
         // in step with the list.

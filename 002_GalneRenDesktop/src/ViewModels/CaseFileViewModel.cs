@@ -27,7 +27,7 @@ public sealed partial class CaseFileViewModel : ViewModelBase
     /// This is static, so the last chosen sort carries over to every workspace opened later in the
     /// process.
     /// </summary>
-    private static CaseFileSort LastSort = CaseFileSort.Newest;
+    private static CaseFileSort LastSort = CaseFileSort.ReferenceDate;
     private readonly List<CaseFileEntryRow> _all = [];
 
     public CaseFileViewModel(IDataStore store, IDocumentLibrary library, ICaseFileFormFiller filler, IClock clock, Guid caseId)
@@ -208,7 +208,7 @@ public sealed partial class CaseFileViewModel : ViewModelBase
             content,
             entry.IsEditable,
             entry.IsSigned,
-            entry.CanExport,
+            !entry.IsLocked,
             label,
             file?.FileName ?? "")
         { Actions = RowActions, IsRevisable = revisable, History = history };
@@ -243,8 +243,8 @@ public sealed partial class CaseFileViewModel : ViewModelBase
     private void Regroup()
     {
         Groups.Clear();
-        // A null selection falls back to Newest.
-        var groups = CaseFileEntry.Group(_all.Select(r => r.Entry), Query, SelectedSort?.Sort ?? CaseFileSort.Newest, CaseFileLabels.DocumentType);
+        // A null selection falls back to the reference date.
+        var groups = CaseFileEntry.Group(_all.Select(r => r.Entry), Query, SelectedSort?.Sort ?? CaseFileSort.ReferenceDate, CaseFileLabels.DocumentType);
         // Grouped entries are mapped back by DocumentId. Duplicate row ids would make ToDictionary
         // throw.
         var byId = _all.ToDictionary(r => r.Id);

@@ -16,7 +16,7 @@ namespace GalneRen.Desktop.ViewModels;
 public sealed partial class CaseImportPersonRow : ObservableObject
 {
 	/// <summary>Stellt den Entwurf zur Bearbeitung in der Oberfläche bereit.</summary>
-	public CaseImportPersonRow(CaseImportPersonDraft draft, GalneRen.Core.Domain.ParticipantRole defaultRole)
+	public CaseImportPersonRow(CaseImportPersonDraft draft, string addressText)
 	{
 		this.Draft = draft;
 		this._displayName = draft.DisplayName;
@@ -26,9 +26,8 @@ public sealed partial class CaseImportPersonRow : ObservableObject
 		this._birthDate = draft.BirthDate is { } birthDate
 			? new DateTimeOffset(birthDate.ToDateTime(TimeOnly.MinValue), TimeSpan.Zero)
 			: null;
-		// A null draft role falls back to defaultRole, and a role missing from RoleChoices selects
-		// the first choice.
-		this._roleIndex = PersonEditorViewModel.RoleChoices.ToList().IndexOf(draft.Role ?? defaultRole);
+		// A role missing from RoleChoices selects the first choice.
+		this._roleIndex = PersonEditorViewModel.RoleChoices.ToList().IndexOf(draft.Role);
 		if (this._roleIndex < 0)
 		{
 			this._roleIndex = 0;
@@ -38,15 +37,12 @@ public sealed partial class CaseImportPersonRow : ObservableObject
 		this.RoleOptions = PersonEditorViewModel.RoleChoices
 			.Select(r => DomainLabels.Role(r))
 			.ToArray();
-		this.LineageOptions = [DomainLabels.Lineage(GalneRen.Core.Domain.FamilyLineage.MotherSide), DomainLabels.Lineage(GalneRen.Core.Domain.FamilyLineage.FatherSide)];
+		this.LineageOptions = DomainLabels.Lineages;
 		// No address yields an empty string, which makes HasAddress false.
-		this.AddressText = draft.Address is null
-			? string.Empty
-			: CaseWork.FormatAddress(draft.Address.Street, draft.Address.HouseNumber,
-				draft.Address.PostalCode, draft.Address.City, draft.Address.Country);
+		this.AddressText = addressText;
 		// Built once from the draft, because these fields are shown but not edited here.
 		this.Details = BuildDetails(draft);
-		this.IsFromAi = draft.IsFromAi;
+		this.IsFromAi = draft.Origin == CaseImportOrigin.Ai;
 	}
 
 	/// <summary>Der zugehörige Entwurf.</summary>
@@ -96,7 +92,7 @@ public sealed partial class CaseImportPersonRow : ObservableObject
 	/// <summary>Ob die Herkunftsseite wählbar ist (nur bei Familienangehörigen).</summary>
 	public bool ShowLineage => PersonRoles.SupportsLineage(this.Role);
 	/// <summary>Rollenlabel wie im Personeneditor.</summary>
-	public string RoleLabel => DomainLabels.Role(this.Role, this.ShowLineage ? (GalneRen.Core.Domain.FamilyLineage)this.LineageIndex : GalneRen.Core.Domain.FamilyLineage.None);
+	public string RoleLabel => DomainLabels.Role(this.Role, this.ShowLineage ? (GalneRen.Core.Domain.FamilyLineage)this.LineageIndex : GalneRen.Core.Domain.FamilyLineage.Unspecified);
 	/// <summary>Herkunftsseite.</summary>
 	[ObservableProperty]
 	private int _lineageIndex;
@@ -110,7 +106,7 @@ public sealed partial class CaseImportPersonRow : ObservableObject
 	private static string BuildDetails(CaseImportPersonDraft d)
 	{
 		List<string> parts = [];
-		if (d.Gender != GalneRen.Core.Domain.PersonGender.Unknown)
+		if (d.Gender != GalneRen.Core.Domain.PersonGender.Unspecified)
 		{
 			parts.Add(PersonRoles.GenderLabel(d.Gender));
 		}
@@ -180,11 +176,11 @@ public sealed partial class CaseImportPersonRow : ObservableObject
 		{
 			this.Draft.IsChild = true;
 		}
-		// Lineage is kept only for roles that support it, otherwise None. The index is cast to the
-		// enum and clamped to the two listed options.
+		// Lineage is kept only for roles that support it, otherwise unspecified. The index is cast to the
+		// enum and clamped to the listed options.
 		this.Draft.Lineage = this.ShowLineage
 			? (GalneRen.Core.Domain.FamilyLineage)Math.Clamp(this.LineageIndex, 0, this.LineageOptions.Length - 1)
-			: GalneRen.Core.Domain.FamilyLineage.None;
+			: GalneRen.Core.Domain.FamilyLineage.Unspecified;
 		// A birth date is written back only while HasBirthDate is set, and a date after today
 		// becomes null. The offset is ignored, so a picker value of 2015-03-07T00:00+00:00 yields
 		// 2015-03-07.
@@ -207,7 +203,7 @@ public sealed partial class CaseImportQuestionRow : ObservableObject
 		this.ChoiceValues = question.Choices?.Select(c => c.Value).ToArray() ?? [];
 		this.ChoiceLabels = question.Choices?.Select(c => c.Label).ToArray() ?? [];
 		// Vorbelegung nach Art
-		this._answer = question.Kind is CaseImportQuestionKind.Text or CaseImportQuestionKind.FreeText
+		this._answer = question.Kind is CaseImportQuestionKind.Text or CaseImportQuestionKind.Address
 			? question.SuggestedValue ?? string.Empty
 			: string.Empty;
 		// A suggestion that is not among the choice values, or no suggestion, leaves the index at
@@ -232,7 +228,7 @@ public sealed partial class CaseImportQuestionRow : ObservableObject
 	/// <summary>Pflichtantwort verlangt.</summary>
 	public bool Required => this.Question.Required;
 	/// <summary>Ob die Freitextzeile anzuzeigen ist.</summary>
-	public bool IsText => this.Question.Kind is CaseImportQuestionKind.Text or CaseImportQuestionKind.FreeText;
+	public bool IsText => this.Question.Kind is CaseImportQuestionKind.Text or CaseImportQuestionKind.Address;
 
 	/// <summary>Ob die Datumsauswahl anzuzeigen ist.</summary>
 	public bool IsDate => this.Question.Kind == CaseImportQuestionKind.Date;

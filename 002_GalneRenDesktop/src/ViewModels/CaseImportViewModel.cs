@@ -23,7 +23,7 @@ public sealed partial class CaseImportViewModel : ViewModelBase, IEditorDialog
     private readonly Func<DateOnly> _today;
     /// <summary>Asks the concierge-AI Pro gate.</summary>
     public Func<Task<bool>> EnsureAiAllowed { get; set; } =
-        () => DesktopProGate.EnsureAsync(ProFeature.ConciergeAi);
+        () => DesktopProGate.EnsureAsync(ProFeature.AiAssistant);
 
     private CancellationTokenSource? _cts;
     private byte[]? _content;
@@ -46,7 +46,7 @@ public sealed partial class CaseImportViewModel : ViewModelBase, IEditorDialog
     }
 
     /// <summary>Converts a HEIC photo to JPEG.</summary>
-    public IScanImageProcessor? ImageProcessor { get; init; }
+    public IScanImageProcessor? ImageProcessor { get; set; }
 
     /// <summary>True when the local AI model is configured and ready.</summary>
     public bool AiAvailable { get; }
@@ -120,13 +120,13 @@ public sealed partial class CaseImportViewModel : ViewModelBase, IEditorDialog
             return;
         }
 
-        var aiMode = UseAi && AiAvailable ? CaseImportAiMode.LocalAi : CaseImportAiMode.RulesOnly;
+        var aiMode = UseAi && AiAvailable ? CaseImportAiMode.Always : CaseImportAiMode.Off;
         // The Pro gate is asked whenever local AI is chosen or a prompt was typed. If it is
         // refused, analysis falls back to rules and drops the prompt, and without a file nothing
         // is left to analyse.
-        if ((aiMode == CaseImportAiMode.LocalAi || prompt is not null) && !await EnsureAiAllowed())
+        if ((aiMode == CaseImportAiMode.Always || prompt is not null) && !await EnsureAiAllowed())
         {
-            aiMode = CaseImportAiMode.RulesOnly;
+            aiMode = CaseImportAiMode.Off;
             prompt = null;
             if (_document is null)
             {

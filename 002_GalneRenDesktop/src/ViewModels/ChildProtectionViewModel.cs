@@ -114,7 +114,7 @@ public sealed partial class ChildProtectionViewModel : ViewModelBase, IEditorDia
 	{
 		// These flags are derived state and are recomputed together, so the hints never mix old
 		// and new answers.
-		IsAcute = Rating == ChildProtectionRating.Akut;
+		IsAcute = Rating == ChildProtectionRating.AcuteRisk;
 		ExpertRecommended = ChildProtectionAssessment.RequiresExpert(Rating);
 		// A reason is needed as soon as either the guardians or the child were not involved.
 		InvolvementReasonNeeded = !GuardiansInvolved || !ChildInvolved;
@@ -173,7 +173,7 @@ public sealed partial class ChildProtectionViewModel : ViewModelBase, IEditorDia
 
 	/// <summary>
 	/// Speichert die Unterlage inklusive der Nacharbeits-Aufgaben (Typ
-	/// <see cref="DocumentationType.KeinerSorge"/>). Liefert bei reinen
+	/// <see cref="DocumentationType.ChildProtection"/>). Liefert bei reinen
 	/// Hinweisen <c>false</c>, ohne zu schließen, damit die Beraterin sie
 	/// lesen kann – ein zweiter Klick oder <paramref name="force"/> speichert.
 	/// </summary>
@@ -202,11 +202,11 @@ public sealed partial class ChildProtectionViewModel : ViewModelBase, IEditorDia
 		var doc = new Documentation
 		{
 			CaseId = _caseId,
-			Type = DocumentationType.KeinerSorge,
+			Type = DocumentationType.ChildProtection,
 			Title = ChildProtectionAssessment.Title(@case?.Alias, input.Date),
 			Date = input.Date,
 			Author = settings.ProfessionalName,
-			Status = DocumentationStatus.Final,
+			Status = DocumentationStatus.Finalized,
 		};
 		// Follow-up task dates are based on the clock's today, not on the documented date.
 		var tasks = ChildProtectionAssessment.FollowUpTasks(input, _caseId, _clock.Today);

@@ -147,7 +147,7 @@ public sealed partial class ContactCardViewModel : ViewModelBase
         var substitutions = await store.StaffSubstitutions.AllAsync();
         // At most 30 substitutions are considered, relative to the clock's current time.
         var active = ContactShareRules.OwnSubstitutions(substitutions, ownUserId,
-            clock.Now, take: 30);
+            clock.Now).Take(30);
         foreach (var substitution in active)
         {
             var person = ContactShareRules.ForUser(cards, substitution.SubstituteUserId);
@@ -269,8 +269,8 @@ public sealed partial class ContactCardViewModel : ViewModelBase
         await LoadAsync();
         StatusText = Localizer.T(outcome switch
         {
-            ContactConflictResolution.KeptServer => "ContactCard_ConflictKeptServer",
-            ContactConflictResolution.ChangedAgain => "ContactCard_ConflictChangedAgain",
+            ContactConflictResolution.Applied => "ContactCard_ConflictKeptServer",
+            ContactConflictResolution.ChangedMeanwhile => "ContactCard_ConflictChangedAgain",
             _ => "ContactCard_ConflictNeedsServer"
         });
     }

@@ -111,13 +111,13 @@ public sealed partial class DevelopmentReportViewModel : ViewModelBase, IEditorD
             var doc = new Documentation
             {
                 CaseId = _caseId,
-                Type = DocumentationType.Entwicklungsbericht,
+                Type = DocumentationType.DevelopmentReport,
                 Title = draft.Title,
                 Date = _clock.Today,
                 PeriodStart = from,
                 PeriodEnd = to,
                 Author = settings.ProfessionalName,
-                Status = DocumentationStatus.Entwurf,
+                Status = DocumentationStatus.Draft,
             };
             await DocumentationBundle.Create(doc, draft.Sections).SaveAsync(_store);
             // This is set before RequestClose so the caller can read the new draft's id on close.

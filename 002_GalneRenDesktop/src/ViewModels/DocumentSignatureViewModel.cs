@@ -36,8 +36,8 @@ public sealed partial class DocumentSignatureViewModel : ViewModelBase, ISignatu
     /// <summary>The roles the combobox offers, in the order of <see cref="RoleOptions"/>.</summary>
     public static readonly DocumentSignerRole[] RoleValues =
     {
-        DocumentSignerRole.BillRecipient,
-        DocumentSignerRole.Accountant,
+        DocumentSignerRole.Practitioner,
+        DocumentSignerRole.Guardian,
         DocumentSignerRole.Other,
     };
 

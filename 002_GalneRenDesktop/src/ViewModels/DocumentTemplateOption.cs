@@ -4,8 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Abstractions.Export;
 using GalneRen.Core.Domain.Export;
-using GalneRen.Core.Options;
-using GalneRen.Desktop.Grids;
 
 namespace GalneRen.Desktop.ViewModels;
 

@@ -33,10 +33,10 @@ public sealed partial class DocumentationEditorViewModel : ViewModelBase, IEdito
 
     public static readonly DocumentationType[] TypeValues =
     [
-        DocumentationType.Appointment, DocumentationType.AssistanceContact,
-        DocumentationType.FollowUpContact, DocumentationType.Phone, DocumentationType.Progress,
-        DocumentationType.Agreement, DocumentationType.RevocationReopening,
-        DocumentationType.SafetyRelated, DocumentationType.ExitEnding,
+        DocumentationType.Contact, DocumentationType.Conversation,
+        DocumentationType.Phone, DocumentationType.Progress, DocumentationType.HelpPlan,
+        DocumentationType.Network, DocumentationType.Free,
+        DocumentationType.ChildProtection, DocumentationType.DevelopmentReport,
     ];
     public string[] Types { get; } = TypeValues.Select(t => Localizer.T("DocType_" + t)).ToArray();
 
@@ -155,8 +155,8 @@ public sealed partial class DocumentationEditorViewModel : ViewModelBase, IEdito
         // IndexOf returns -1 for a type not in TypeValues, and Max maps that to index 0.
         TypeIndex = Math.Max(0, Array.IndexOf(TypeValues, _existing.Type));
         Date = ToSafeDate(_existing.Date);
-        // Any status other than MarkdownEditing opens read-only.
-        IsFinalized = _existing.Status != DocumentationStatus.MarkdownEditing;
+        // Any status other than Draft opens read-only.
+        IsFinalized = _existing.Status != DocumentationStatus.Draft;
         var sections = await _store.GetSectionsForDocumentationAsync(_existing.Id);
         // Headings are rebuilt as "## " lines. A section with an empty heading, as Save writes,
         // returns its body unchanged.
@@ -192,7 +192,7 @@ public sealed partial class DocumentationEditorViewModel : ViewModelBase, IEdito
                 });
                 DocTitle = draft.Title;
                 TypeIndex = Math.Max(0, Array.IndexOf(TypeValues,
-                    appt.UsesSupervisedContactMode ? DocumentationType.AssistanceContact : DocumentationType.Appointment));
+                    appt.UsesSupervisedContactMode ? DocumentationType.Conversation : DocumentationType.Contact));
                 // Unlike ToSafeDate, this uses the local offset.
                 Date = new DateTimeOffset(appt.Date.ToDateTime(TimeOnly.MinValue));
                 Body = string.Join("\n\n", draft.Sections.Select(s => $"## {s.Heading}\n{s.Body}"));
@@ -218,7 +218,7 @@ public sealed partial class DocumentationEditorViewModel : ViewModelBase, IEdito
         }
     }
 
-    [RelayCommand] private Task Save() => SaveInternalAsync(DocumentationStatus.MarkdownEditing);
+    [RelayCommand] private Task Save() => SaveInternalAsync(DocumentationStatus.Draft);
     [RelayCommand] private Task Finalize() => SaveInternalAsync(DocumentationStatus.Finalized);
     /// <summary>
     /// Reopening only unlocks the editor; nothing is persisted until Save or Finalize.
@@ -249,7 +249,7 @@ public sealed partial class DocumentationEditorViewModel : ViewModelBase, IEdito
         doc.Status = status;
         // FinalizedAt is set only once. Reopening and finalizing again keeps the first
         // finalization time.
-        if (status != DocumentationStatus.MarkdownEditing && doc.FinalizedAt is null) doc.FinalizedAt = DateTimeOffset.Now;
+        if (status != DocumentationStatus.Draft && doc.FinalizedAt is null) doc.FinalizedAt = DateTimeOffset.Now;
         await _store.Documentations.UpsertAsync(doc);
 
         // Replace sections with a single Markdown section holding the whole body.
@@ -266,7 +266,7 @@ public sealed partial class DocumentationEditorViewModel : ViewModelBase, IEdito
         await InvalidateChangedSignaturesAsync(doc);
 
         // Offer to sign before the act is sealed.
-        if (status != DocumentationStatus.MarkdownEditing && !Signatures.HasAny && ConfirmDialog is not null
+        if (status != DocumentationStatus.Draft && !Signatures.HasAny && ConfirmDialog is not null
             && await ConfirmDialog(Localizer.T("Doc_SignBeforeFinalizeTitle"),
                 Localizer.T("Doc_SignBeforeFinalizeQuestion"),
                 Localizer.T("Doc_SignNow"), Localizer.T("Doc_FinalizeWithoutSignature")))
@@ -278,7 +278,7 @@ public sealed partial class DocumentationEditorViewModel : ViewModelBase, IEdito
         await StoreFreshSignaturesAsync(doc);
 
         // Finalization freezes the act: write the PDF document, versioned.
-        if (status != DocumentationStatus.MarkdownEditing) await WritePdfDocumentAsync(doc);
+        if (status != DocumentationStatus.Draft) await WritePdfDocumentAsync(doc);
 
         // Keeping the saved instance makes a later save update the same Id instead of creating a
         // second entry.
@@ -377,7 +377,7 @@ public sealed partial class DocumentationEditorViewModel : ViewModelBase, IEdito
             DocumentTypeId = "documentation", Title = doc.Title, Status = level, Date = doc.Date, Language = "de",
         };
         foreach (var section in ParseMarkdown(Body ?? "")) model.Sections.Add(section);
-        Signatures.ApplyTo(model, includeFresh: false);
+        Signatures.ApplyTo(model, defaultFields: false);
         return model;
     }
 

@@ -49,7 +49,7 @@ public static class DomainLabels
         var baseLabel = Role(v);
         // The lineage suffix is added only for roles that support it and only when a lineage is
         // set. Otherwise the bare role label is returned.
-        return !PersonRoles.SupportsLineage(v) || lineage == FamilyLineage.Unset
+        return !PersonRoles.SupportsLineage(v) || lineage == FamilyLineage.Unspecified
             ? baseLabel
             : CoreStrings.Format("Role_WithLineageFormat", baseLabel, PersonRoles.LineageLabel(lineage));
     }

@@ -59,7 +59,7 @@ public sealed partial class EasyLanguageViewModel : ViewModelBase, IEditorDialog
         // Only scheduled appointments from today on count. The earliest date wins, then the
         // earliest planned start; with none, NextMeeting stays null.
         var nextMeeting = appointments
-            .Where(a => a.State == AppointmentState.Scheduled && a.Date >= _clock.Today)
+            .Where(a => a.State == AppointmentState.Planned && a.Date >= _clock.Today)
             .OrderBy(a => a.Date)
             .ThenBy(a => a.PlannedStart)
             .FirstOrDefault();

@@ -63,13 +63,13 @@ public sealed partial class FamilyMapViewModel : ViewModelBase, IEditorDialog
     partial void OnShowNamesChanged(bool value) => Rebuild();
 
     /// <summary>
-    /// OmitNames is the inverse of ShowNames. AnonymityId is null if the case has not been loaded.
+    /// Anonymous is the inverse of ShowNames. CaseAlias is null if the case has not been loaded.
     /// </summary>
     public Core.Domain.Export.DocumentModel BuildDocument(byte[] png) => FamilyMapDocument.Build(new FamilyMapDocumentRequest(
         Map, png,
-        PageTitle: Localization.Localizer.T("FM_PageTitle"),
-        Today: _clock.Today, Language: System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName,
-        OmitNames: !ShowNames, AnonymityId: _case?.Alias));
+        Title: Localization.Localizer.T("FM_PageTitle"),
+        Date: _clock.Today, Language: System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName,
+        Anonymous: !ShowNames, CaseAlias: _case?.Alias));
 
     [RelayCommand]
     private async Task SavePdf()

@@ -55,14 +55,14 @@ public sealed partial class GoalEditorViewModel : ViewModelBase, IEditorDialog
         _reviews = reviews;
 
         HeaderText = isNew
-            ? Localizer.T("Goals_NewHeader")
-            : Localizer.T("Goals_EditHeader");
+            ? Localizer.T("Goals_EditorNew")
+            : Localizer.T("Goals_EditorEdit");
         StatusOptions = Enumerable.Range(0, 5)
                                   .Select(i => Localizer.T("GoalStatus_" + i)).ToArray();
         // Entry 0 means "no predecessor", so option i maps to _predecessors[i - 1].
-        PredecessorOptions = new[] { Localizer.T("GoalStates_NoPredecessor") }
+        PredecessorOptions = new[] { Localizer.T("Goals_NoPredecessor") }
             .Concat(_predecessors.Select(g => g.Title)).ToArray();
-        ReviewOptions = new[] { Localizer.T("GoalStates_NoReview") }.Concat(
+        ReviewOptions = new[] { Localizer.T("Goals_NoReview") }.Concat(
             _reviews.Select(r => $"{r.Date:dd.MM.yyyy} · {r.Title}")).ToArray();
     }
 

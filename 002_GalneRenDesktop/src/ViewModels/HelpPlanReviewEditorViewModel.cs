@@ -35,6 +35,29 @@ public sealed partial class HelpPlanReviewEditorViewModel : ViewModelBase, IEdit
 
     public event Action? RequestClose;
 
+    public HelpPlanReviewEditorViewModel(IDataStore store, Guid caseId, HelpPlanReview? existing,
+        IReadOnlyList<Appointment> appointments)
+    {
+        _store = store;
+        _entity = existing ?? new HelpPlanReview { CaseId = caseId };
+        _isNew = existing is null;
+        _appointments = appointments.OrderByDescending(a => a.Date).ToList();
+        HeaderText = Localizer.T(_isNew ? "Reviews_EditorNew" : "Reviews_EditorEdit");
+        KindOptions = Enumerable.Range(0, 3).Select(i => Localizer.T("ReviewKind_" + i)).ToArray();
+        StatusOptions = Enumerable.Range(0, 3).Select(i => Localizer.T("ReviewStatus_" + i)).ToArray();
+        AppointmentOptions = new[] { Localizer.T("Reviews_NoAppointment") }
+            .Concat(_appointments.Select(a => $"{a.Date:dd.MM.yyyy} · {DomainLabels.Kind(a.Kind)}")).ToArray();
+        _title = _isNew ? KindOptions[0] : _entity.Title;
+        _summary = _entity.Summary ?? "";
+        _error = "";
+        _date = EditorHelpers.ToDto(_entity.Date);
+        _kindIndex = (int)_entity.Kind;
+        _statusIndex = (int)_entity.Status;
+        _hasNextDate = _entity.NextReviewDate is not null;
+        _nextDate = _entity.NextReviewDate is { } next ? EditorHelpers.ToDto(next) : null;
+        _appointmentIndex = _appointments.FindIndex(a => a.Id == _entity.AppointmentId) + 1;
+    }
+
     partial void OnKindIndexChanged(int value)
     {
         // Skips indices outside the list, such as -1.

@@ -10,7 +10,7 @@ namespace GalneRen.Desktop.ViewModels;
 // measure verbatim; prefilling from the catalog never keeps a live reference.
 public sealed partial class MeasureEditorViewModel(
     IDataStore store, Guid caseId, CaseMeasure? existing,
-    IReadOnlyList<MeasureCatalogEntry> catalog) : ViewModelBase, IEditorDialog
+    IReadOnlyList<MeasureCatalogEntry> catalog, IReadOnlyList<InstitutionReference> institutions) : ViewModelBase, IEditorDialog
 {
     private readonly IDataStore _store = store;
     private readonly Guid _caseId = caseId;
@@ -21,25 +21,29 @@ public sealed partial class MeasureEditorViewModel(
     public event Action? RequestClose;
 
     public string HeaderText { get; } = existing is null
-        ? Localizer.T("MeasureEditor_TitleNew")
-        : Localizer.T("MeasureEditor_TitleEdit");
-    public string[] CatalogOptions { get; }
-    public string[] Statuses { get; }
+        ? Localizer.T("MeasureEditor_New")
+        : Localizer.T("MeasureEditor_Edit");
+    public string[] CatalogOptions { get; } =
+        [Localizer.T("MeasureEditor_CatalogNone"), .. MeasureCatalogSorted(catalog).Select(c => c.Name)];
+    public string[] Statuses { get; } = DomainLabels.MeasureStatuses;
     public bool CanDelete => !_isNew;
-    public InstitutionPickerViewModel CostBearer { get; }
-    public InstitutionPickerViewModel ServiceProvider { get; }
+    public InstitutionPickerViewModel CostBearer { get; } = new(store, InstitutionType.CostBearer,
+        institutions.ToList(), existing?.CostBearerId, existing?.CostBearerName);
+    public InstitutionPickerViewModel ServiceProvider { get; } = new(store, InstitutionType.ServiceProvider,
+        institutions.ToList(), existing?.ServiceProviderId, existing?.ServiceProviderName);
 
     [ObservableProperty] private int _catalogIndex;
-    [ObservableProperty] private string _name;
-    [ObservableProperty] private string _area;
-    [ObservableProperty] private string _legalBasis;
-    [ObservableProperty] private int _statusIndex;
-    [ObservableProperty] private DateTimeOffset? _startDate;
-    [ObservableProperty] private bool _hasEndDate;
-    [ObservableProperty] private DateTimeOffset? _endDate;
-    [ObservableProperty] private string _approvedUnits;
-    [ObservableProperty] private string _unitType;
-    [ObservableProperty] private string _notes;
+    [ObservableProperty] private string _name = existing?.Name ?? "";
+    [ObservableProperty] private string _area = existing?.Area ?? "";
+    [ObservableProperty] private string _legalBasis = existing?.LegalBasis ?? "";
+    [ObservableProperty] private int _statusIndex = (int)(existing?.Status ?? default);
+    [ObservableProperty] private DateTimeOffset? _startDate = EditorHelpers.ToDto(existing?.StartDate ?? default);
+    [ObservableProperty] private bool _hasEndDate = existing?.EndDate is not null;
+    [ObservableProperty] private DateTimeOffset? _endDate = existing?.EndDate is { } end ? EditorHelpers.ToDto(end) : null;
+    [ObservableProperty] private string _approvedUnits =
+        existing?.ApprovedUnits?.ToString(System.Globalization.CultureInfo.CurrentCulture) ?? "";
+    [ObservableProperty] private string _unitType = existing?.ApprovedUnitType ?? "";
+    [ObservableProperty] private string _notes = existing?.Notes ?? "";
     [ObservableProperty] private string? _error;
 
     // Active catalog entries, ordered by sort order and then by name.

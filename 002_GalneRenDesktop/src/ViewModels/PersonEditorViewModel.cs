@@ -148,21 +148,21 @@ public sealed partial class PersonEditorViewModel : ViewModelBase, IEditorDialog
         var current = (PersonGender)Math.Clamp(GenderIndex, 0, GenderOptions.Length - 1);
         // Without a previous role nothing counts as implied, so only an unset gender follows the
         // role.
-        var wasImplied = previous is { } p ? PersonRoles.ImpliedGender(p) : PersonGender.NotStated;
+        var wasImplied = previous is { } p ? PersonRoles.ImpliedGender(p) : PersonGender.Unspecified;
         // A chosen gender is never overridden; a gender implied by the role
         // still follows it.
-        if (implied != PersonGender.NotStated)
+        if (implied != PersonGender.Unspecified)
         {
             // The role's implied gender is applied only while no gender is chosen or the current
             // one came from the previous role, so a gender picked by hand stays.
-            if (current == PersonGender.NotStated || current == wasImplied)
+            if (current == PersonGender.Unspecified || current == wasImplied)
                 GenderIndex = (int)implied;
         }
-        else if (wasImplied != PersonGender.NotStated && current == wasImplied)
+        else if (wasImplied != PersonGender.Unspecified && current == wasImplied)
         {
             // When the new role implies no gender, a gender left over from the old role is reset
             // to NotStated; a hand-picked gender remains.
-            GenderIndex = (int)PersonGender.NotStated;
+            GenderIndex = (int)PersonGender.Unspecified;
         }
     }
 
@@ -290,6 +290,60 @@ public sealed partial class PersonEditorViewModel : ViewModelBase, IEditorDialog
         if (OwnAddressIsEmpty()) UseHouseholdAddress = true;
     }
 
+    public PersonEditorViewModel(IDataStore store, Guid caseId, IReadOnlyList<Household> households,
+        Person? existing, IReadOnlyList<PhoneContact> phones, IReadOnlyList<EmailContact> emails)
+    {
+        _store = store;
+        _caseId = caseId;
+        _entity = existing ?? new Person { CaseId = caseId };
+        _households = households.ToList();
+        _originalPhoneIds = phones.Select(p => p.Id).ToList();
+        _originalEmailIds = emails.Select(e => e.Id).ToList();
+        HeaderText = Localizer.T(existing is null ? "PersonEditor_New" : "PersonEditor_Edit");
+        RoleOptions = RoleChoices.Select(r => DomainLabels.Role(r)).ToArray();
+        GenderOptions = DomainLabels.Genders;
+        MaritalStatusOptions = DomainLabels.MaritalStatuses;
+        LineageOptions = DomainLabels.Lineages;
+        Phones = new ObservableCollection<PhoneEditRow>(phones.OrderBy(p => p.SortOrder).Select(p =>
+            new PhoneEditRow { Id = p.Id, LabelIndex = (int)p.Label, Number = p.RawNumber, IsPrimary = p.IsPrimary }));
+        Emails = new ObservableCollection<EmailEditRow>(emails.OrderBy(e => e.SortOrder).Select(e =>
+            new EmailEditRow { Id = e.Id, LabelIndex = (int)e.Label, Address = e.Address, IsPrimary = e.IsPrimary }));
+        _householdNames = BuildHouseholdNames();
+        _householdIndex = _households.FindIndex(h => h.Id == _entity.HouseholdId) + 1;
+        _givenName = _entity.GivenName ?? "";
+        _familyName = _entity.FamilyName ?? "";
+        _hasBirthDate = _entity.BirthDate is not null;
+        _birthDate = _entity.BirthDate is { } birth ? EditorHelpers.ToDto(birth) : null;
+        _hasDeathDate = _entity.DeathDate is not null;
+        _deathDate = _entity.DeathDate is { } death ? EditorHelpers.ToDto(death) : null;
+        _isActive = _entity.IsActive;
+        _isChild = _entity.IsChild;
+        _birthPlace = _entity.BirthPlace ?? "";
+        _nationality = _entity.Nationality ?? "";
+        _healthInsurance = _entity.HealthInsurance ?? "";
+        _childBenefitNumber = _entity.ChildBenefitNumber ?? "";
+        _organization = _entity.Organization ?? "";
+        _useHouseholdAddress = _entity.UseHouseholdAddress;
+        var address = _entity.PrimaryAddress;
+        _street = address?.Street ?? "";
+        _houseNumber = address?.HouseNumber ?? "";
+        _postalCode = address?.PostalCode ?? "";
+        _city = address?.City ?? "";
+        _additionalLine = address?.AdditionalLine ?? "";
+        _countryCode = "DE";
+        _error = "";
+        _genderIndex = (int)_entity.Gender;
+        _maritalStatusIndex = (int)_entity.MaritalStatus;
+        _lineageIndex = (int)_entity.Lineage;
+        // The stored role is shown without applying its defaults over the stored flags.
+        _suppressRoleDefault = true;
+        RoleIndex = Math.Max(0, IndexOfRole(_entity.Role));
+        _lastRole = SelectedRole;
+        _suppressRoleDefault = false;
+        UpdateRoleDependentState();
+        ApplyCountry(address?.CountryCode);
+    }
+
     /// <summary>Raised when the dialog should close.</summary>
     public event Action? RequestClose;
 
@@ -353,61 +407,43 @@ public sealed partial class PersonEditorViewModel : ViewModelBase, IEditorDialog
         var resolvedFamilyName = !string.IsNullOrWhiteSpace(FamilyName)
             ? FamilyName.Trim()
             : selectedHousehold?.FamilyName.Trim() ?? string.Empty;
-        // True only when the lineage row is shown, the lineage is descendant, the role classifies
-        // as minor, and the birth date is missing or later than 16 years before today; someone
-        // born exactly 16 years ago today does not count.
-        var builderMinor = ShowLineage
-            && PersonRoles.IsDescendantLine(PersonRoles.LineageFor(LineageIndex))
-            && MinorClassifier.ClassifyFromQuelle(SelectedRole, null, true)
-                == MinorClassification.Minor
-            && (BirthDate == null || BirthDate.Value.Date > DateTime.Today.AddYears(-16));
-        var message = CaseFormValidator.PersonError(
-            resolvedFamilyName,
-            selectedHousehold == null ? null : true,
-            selectedHousehold == null ? null : GenderIndex is >= 1 and <= 3,
-            HasBirthDate ? BirthDate?.DateTime : null,
-            builderMinor ? true : HasDeathDate ? DeathDate?.DateTime : null);
-        if (message != null)
+        // A death date before the birth date is refused.
+        if (HasBirthDate && HasDeathDate && DeathDate?.Date < BirthDate?.Date)
         {
-            Error = message;
+            Error = Localizer.T("PersonEditor_ErrDeathBeforeBirth");
             return;
         }
         // Still checked after the validator, so a person never saves without a family name from
         // either the field or the household.
         if (string.IsNullOrWhiteSpace(resolvedFamilyName))
         {
-            Error = Localizer.T("Person_FamilyNameRequired");
+            Error = Localizer.T("PersonEditor_ErrName");
             return;
         }
         Error = null;
-        var style = NameFormatter.DefaultStyle;
         var given = GivenName.Trim();
-        // The chained assignments keep the first display-name entry in step with the person;
-        // DisplayNames must hold at least one entry.
-        _entity.GivenName = _entity.DisplayNames[0].GivenName = given;
-        _entity.FamilyName = _entity.DisplayNames[0].FamilyName = resolvedFamilyName;
-        _entity.FormattingStyle = _entity.DisplayNames[0].FormattingStyle = style;
-        _entity.OriginalSpelling = null;
+        _entity.GivenName = given;
+        _entity.FamilyName = resolvedFamilyName;
         _entity.DisplayName = BuildDisplayName(given, resolvedFamilyName);
         _entity.HouseholdId = selectedHousehold?.Id;
         _entity.Role = SelectedRole;
         _entity.IsChild = IsChild;
         // Relies on BirthDate holding a value whenever HasBirthDate is set; the same holds for the
         // death date below.
-        _entity.BirthDate = HasBirthDate ? BirthDate!.Value.DateTime : null;
-        _entity.DeathDate = HasDeathDate ? DeathDate!.Value.DateTime : null;
+        _entity.BirthDate = HasBirthDate ? EditorHelpers.ToDate(BirthDate) : null;
+        _entity.DeathDate = HasDeathDate ? EditorHelpers.ToDate(DeathDate) : null;
+        _entity.IsActive = IsActive;
+        _entity.UseHouseholdAddress = UseHouseholdAddress;
         // Radio indexes map straight onto the enum values, so the option lists must stay in enum
         // order.
         _entity.Gender = (PersonGender)GenderIndex;
         _entity.MaritalStatus = (MaritalStatus)MaritalStatusIndex;
-        _entity.Lineage = PersonRoles.LineageFor(LineageIndex);
-        // These details are mirrored into the last birth-name entry; BirthNameEntries must not be
-        // empty.
-        _entity.BirthPlace = _entity.BirthNameEntries[^1].BirthPlace = string.IsNullOrWhiteSpace(BirthPlace) ? null : BirthPlace.Trim();
-        _entity.Nationality = _entity.BirthNameEntries[^1].Nationality = string.IsNullOrWhiteSpace(Nationality) ? null : Nationality.Trim();
-        _entity.HealthInsurance = _entity.BirthNameEntries[^1].HealthInsurance = string.IsNullOrWhiteSpace(HealthInsurance) ? null : HealthInsurance.Trim();
-        _entity.ChildBenefitNumber = _entity.BirthNameEntries[^1].ChildBenefitNumber = string.IsNullOrWhiteSpace(ChildBenefitNumber) ? null : ChildBenefitNumber.Trim();
-        _entity.Organization = _entity.BirthNameEntries[^1].Organization = string.IsNullOrWhiteSpace(Organization)
+        _entity.Lineage = (FamilyLineage)LineageIndex;
+        _entity.BirthPlace = string.IsNullOrWhiteSpace(BirthPlace) ? null : BirthPlace.Trim();
+        _entity.Nationality = string.IsNullOrWhiteSpace(Nationality) ? null : Nationality.Trim();
+        _entity.HealthInsurance = string.IsNullOrWhiteSpace(HealthInsurance) ? null : HealthInsurance.Trim();
+        _entity.ChildBenefitNumber = string.IsNullOrWhiteSpace(ChildBenefitNumber) ? null : ChildBenefitNumber.Trim();
+        _entity.Organization = string.IsNullOrWhiteSpace(Organization)
             ? null : Organization.Trim();
         // The person's own address is only stored when not using the
         // household address and street, postal code and city are filled in.
@@ -416,24 +452,19 @@ public sealed partial class PersonEditorViewModel : ViewModelBase, IEditorDialog
         // address fields are cleared.
         var hasOwnAddress = !UseHouseholdAddress && line1.Length > 0
                             && PostalCode.Trim().Length > 0 && City.Trim().Length > 0;
-        if (hasOwnAddress)
-        {
-            _entity.AddressLine = line1;
-            _entity.PostalCode = PostalCode.Trim();
-            _entity.City = City.Trim();
-            _entity.AdditionalLine = AdditionalLine.Trim();
-            _entity.CountryCode = null;
-        }
-        else
-        {
-            _entity.AddressLine = null;
-            _entity.PostalCode = null;
-            _entity.City = null;
-            _entity.AdditionalLine = null;
-            _entity.CountryCode = null;
-        }
+        _entity.PrimaryAddress = hasOwnAddress
+            ? new Address
+            {
+                Street = Street.Trim(),
+                HouseNumber = HouseNumber.Trim(),
+                PostalCode = PostalCode.Trim(),
+                City = City.Trim(),
+                AdditionalLine = AdditionalLine.Trim(),
+                CountryCode = _countryCode,
+            }
+            : null;
         // The person is written before the contacts, which refer to its id.
-        await _store.People.UpsertAsync(_entity);
+        await _store.Persons.UpsertAsync(_entity);
         // Only a primary row with a non-blank value counts; if the primary row is blank, no
         // contact is stored as primary.
         await SaveContactsAsync(

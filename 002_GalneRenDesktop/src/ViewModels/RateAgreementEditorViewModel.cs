@@ -39,6 +39,31 @@ public sealed partial class RateAgreementEditorViewModel : ViewModelBase, IEdito
     public bool NoItems => Items.Count == 0;
     public event Action? RequestClose;
 
+    public RateAgreementEditorViewModel(IDataStore store, Guid caseId, Guid measureId, RateAgreement? agreement,
+        IReadOnlyList<ServiceRateItem> items, List<ActivityType> activities, bool canManage, bool canViewAmounts,
+        BillingBasis basis)
+    {
+        _store = store;
+        _caseId = caseId;
+        _measureId = measureId;
+        _entity = agreement ?? new RateAgreement { CaseId = caseId, CaseMeasureId = measureId };
+        _activities = activities;
+        _basis = basis;
+        _originalItemIds = items.Select(i => i.Id).ToHashSet();
+        CanManage = canManage;
+        CanViewAmounts = canViewAmounts;
+        HeaderText = Localizer.T(agreement is null ? "Rates_New" : "Rates_Edit");
+        Name = _entity.Name;
+        CostBearerName = _entity.CostBearerName;
+        Currency = _entity.Currency;
+        StartDate = EditorHelpers.ToDto(_entity.StartDate);
+        HasEndDate = _entity.EndDate is not null;
+        EndDate = _entity.EndDate is { } end ? EditorHelpers.ToDto(end) : null;
+        IsActive = _entity.IsActive;
+        Items = new ObservableCollection<RateItemRow>(
+            items.OrderBy(i => i.SortOrder).Select(i => new RateItemRow(activities, canViewAmounts, i, basis)));
+    }
+
     [RelayCommand]
     private void AddItem()
     {

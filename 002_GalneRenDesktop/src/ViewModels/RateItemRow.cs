@@ -31,7 +31,7 @@ public sealed partial class RateItemRow : ObservableObject
             _basis = basis;
         }
 
-        ActivityOptions = ["Rates_ItemActivityAny".T()]
+        ActivityOptions = new[] { Localizer.T("Rates_ItemActivityAny") }
             .Concat(activities.Select(DomainLabels.Activity))
             .ToArray();
 
@@ -104,7 +104,7 @@ public sealed partial class RateItemRow : ObservableObject
     {
         _entity.RateAgreementId = agreementId;
         _entity.CaseId = caseId;
-        _entity.Name = string.IsNullOrWhiteSpace(Name) ? "Rates_ItemName".T() : Name.Trim();
+        _entity.Name = string.IsNullOrWhiteSpace(Name) ? Localizer.T("Rates_ItemName") : Name.Trim();
         _entity.ActivityTypeId = SelectedActivityId;
         _entity.BillingUnit = (BillingUnit)UnitIndex;
         _entity.UnitPrice = ParseDecimal(UnitPrice);

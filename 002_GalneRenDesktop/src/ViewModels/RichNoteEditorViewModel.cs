@@ -230,13 +230,13 @@ public sealed partial class RichNoteEditorViewModel : ViewModelBase, IEditorDial
         // The stored document's case wins over the constructor's caseId. Base is null for a new
         // document.
         return new RichNoteDraft(
-            Id: _existing?.Id,
+            DocumentId: _existing?.Id,
             CaseId: _existing?.CaseId ?? _caseId,
             AppointmentId: _existing?.AppointmentId,
             Title: DocTitle.Trim(),
             Blocks: drafts,
             Pseudonymize: Pseudonymize,
-            Base: _existing is null ? null : RichNoteRevision.For(_existing));
+            BaseRevision: _existing is null ? null : RichNoteRevision.For(_existing));
     }
 
     [RelayCommand]

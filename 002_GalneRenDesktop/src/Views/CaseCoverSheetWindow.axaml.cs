@@ -5,7 +5,7 @@ using GalneRen.Desktop.ViewModels;
 
 namespace GalneRen.Desktop.Views;
 
-public class CaseCoverSheetWindow : Window
+public partial class CaseCoverSheetWindow : Window
 {
     public CaseCoverSheetWindow()
     {

@@ -20,8 +20,7 @@ namespace GalneRen.Desktop.Views
         {
             /// <summary>
             /// Builds one case file entry row. Row visuals and bindings resolve against the row's
-            /// own data context, but command paths start with "DataContext.", so they depend on the
-            /// binding source those paths reach.
+            /// own data context; the commands come from the row's Actions.
             /// </summary>
             public static object Build_19(IServiceProvider serviceProvider)
             {
@@ -49,7 +48,7 @@ namespace GalneRen.Desktop.Views
                 header.Children.Add(titleBadge);
 
                 var titleText = new TextBlock { FontSize = 11 };
-                titleText.Bind(TextBlock.TextProperty, new Binding("Title"));
+                titleText.Bind(TextBlock.TextProperty, new Binding("Format"));
                 BindResource(titleText, TextBlock.ForegroundProperty, "Brand");
                 titleBadge.Child = titleText;
 
@@ -76,7 +75,7 @@ namespace GalneRen.Desktop.Views
                     VerticalAlignment = VerticalAlignment.Center
                 };
                 Grid.SetColumn(subtitleText, 0);
-                subtitleText.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+                subtitleText.Bind(TextBlock.TextProperty, new Binding("Title"));
                 BindResource(subtitleText, TextBlock.ForegroundProperty, "TextPrimary");
                 subtitleRow.Children.Add(subtitleText);
 
@@ -89,9 +88,8 @@ namespace GalneRen.Desktop.Views
                 };
                 Grid.SetColumn(signedBadge, 1);
                 BindResource(signedBadge, Border.BackgroundProperty, "BrandSoft");
-                // Visibility comes straight from "Detail", so the badge shows only when that value
-                // converts to true.
-                signedBadge.Bind(Visual.IsVisibleProperty, new Binding("Detail"));
+                // The badge shows only for a signed entry.
+                signedBadge.Bind(Visual.IsVisibleProperty, new Binding("IsSigned"));
                 subtitleRow.Children.Add(signedBadge);
 
                 var signedText = new TextBlock { FontSize = 10 };
@@ -104,7 +102,7 @@ namespace GalneRen.Desktop.Views
                     FontSize = 12,
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
-                metaText.Bind(TextBlock.TextProperty, new Binding("Meta"));
+                metaText.Bind(TextBlock.TextProperty, new Binding("Provenance"));
                 BindResource(metaText, TextBlock.ForegroundProperty, "TextMuted");
                 details.Children.Add(metaText);
 
@@ -113,10 +111,10 @@ namespace GalneRen.Desktop.Views
                     FontSize = 12,
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
-                notesText.Bind(TextBlock.TextProperty, new Binding("Notes"));
+                notesText.Bind(TextBlock.TextProperty, new Binding("Status"));
                 // The notes line is hidden rather than left as an empty line when "HasNotes" is
                 // false, so the row does not keep a blank gap.
-                notesText.Bind(Visual.IsVisibleProperty, new Binding("HasNotes"));
+                notesText.Bind(Visual.IsVisibleProperty, new Binding("HasStatus"));
                 BindResource(notesText, TextBlock.ForegroundProperty, "Brand");
                 details.Children.Add(notesText);
 
@@ -131,7 +129,7 @@ namespace GalneRen.Desktop.Views
                 BindTranslation(serviceProvider, openButton, ContentControl.ContentProperty, "Common_Open");
                 // The command parameter is bound to the row's own data context, so the command
                 // receives the entry that was clicked.
-                openButton.Bind(Button.CommandProperty, new Binding("DataContext.OpenCommand"));
+                openButton.Bind(Button.CommandProperty, new Binding("Actions.Open"));
                 openButton.Bind(Button.CommandParameterProperty, new Binding());
                 header.Children.Add(openButton);
 
@@ -152,27 +150,27 @@ namespace GalneRen.Desktop.Views
 
                 var actionsFlyout = new MenuFlyout();
                 // A null visibility path leaves that item always visible. Rename and edit are the
-                // only items hidden, by "RenameVisible" and "NotesEmpty".
-                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "CaseFile_Evidence", "DataContext.EvidenceCommand", null));
-                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "CaseFile_Rename", "DataContext.RenameCommand", "RenameVisible"));
-                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "Common_Edit", "DataContext.EditNotesCommand", "NotesEmpty"));
-                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "Detail_RevealInFinder", "DataContext.RevealInFinderCommand", null));
+                // only items hidden, by "CanRename" and "CanEdit".
+                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "CaseFile_Evidence", "Actions.Evidence", null));
+                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "CaseFile_Rename", "Actions.Rename", "CanRename"));
+                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "Common_Edit", "Actions.Edit", "CanEdit"));
+                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "Detail_RevealInFinder", "Actions.Reveal", null));
                 // The separator keeps delete apart from the other actions.
                 actionsFlyout.Items.Add(new Separator());
-                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "Common_Delete", "DataContext.DeleteFileCommand", null));
+                actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "Common_Delete", "Actions.Delete", null));
                 moreButton.Flyout = actionsFlyout;
 
                 var evidenceExpander = new Expander { HorizontalAlignment = HorizontalAlignment.Stretch };
-                // The header shows the bare evidence count, with no label text.
-                evidenceExpander.Bind(HeaderedContentControl.HeaderProperty, new Binding("Evidence.Count"));
-                evidenceExpander.Bind(Visual.IsVisibleProperty, new Binding("ShowEvidence"));
+                // The header names the earlier versions and their count.
+                evidenceExpander.Bind(HeaderedContentControl.HeaderProperty, new Binding("HistoryHeader"));
+                evidenceExpander.Bind(Visual.IsVisibleProperty, new Binding("HasHistory"));
                 content.Children.Add(evidenceExpander);
 
                 var evidenceList = new ItemsControl
                 {
-                    ItemTemplate = new FuncDataTemplate<CaseFileEntryRow>((_, _) => (Control)Build_20(serviceProvider))
+                    ItemTemplate = new FuncDataTemplate<CaseFileEntryRow>((_, _) => (Control)Build_19(serviceProvider))
                 };
-                evidenceList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Evidence"));
+                evidenceList.Bind(ItemsControl.ItemsSourceProperty, new Binding("History"));
                 evidenceExpander.Content = evidenceList;
 
                 return root;

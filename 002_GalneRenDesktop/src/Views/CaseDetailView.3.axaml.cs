@@ -39,7 +39,7 @@ public partial class CaseDetailView : UserControl
         grid.Children.Add(info);
 
         var title = new TextBlock();
-        title.Bind(TextBlock.TextProperty, new Binding("RecipientName"));
+        title.Bind(TextBlock.TextProperty, new Binding("DisplayName"));
         title[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("TextPrimary");
         info.Children.Add(title);
 
@@ -54,7 +54,7 @@ public partial class CaseDetailView : UserControl
         {
             FontSize = 12
         };
-        detail.Bind(TextBlock.TextProperty, new Binding("RoleLabel"));
+        detail.Bind(TextBlock.TextProperty, new Binding("RangeText"));
         detail[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("TextMuted");
         details.Children.Add(detail);
 
@@ -62,7 +62,7 @@ public partial class CaseDetailView : UserControl
         {
             FontSize = 12
         };
-        status.Bind(TextBlock.TextProperty, new Binding("StatusLabel"));
+        status.Bind(TextBlock.TextProperty, new Binding("StateText"));
         status[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("Brand");
         details.Children.Add(status);
 
@@ -85,7 +85,7 @@ public partial class CaseDetailView : UserControl
         revokeButton.Bind(Visual.IsVisibleProperty, new Binding("CanRevoke"));
         // The row's DataContext is the grant, so the command is looked up on the DataContext of
         // the nearest UserControl ancestor.
-        revokeButton.Bind(Button.CommandProperty, new Binding("DataContext.RevokeShareDelegationCommand")
+        revokeButton.Bind(Button.CommandProperty, new Binding("DataContext.RevokeDelegationCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {

@@ -45,7 +45,7 @@ public partial class CaseDetailView : UserControl
                 VerticalAlignment = VerticalAlignment.Center
             };
             Grid.SetColumn(colorDot, 0);
-            colorDot.Bind(Border.BackgroundProperty, new Binding("Color"));
+            colorDot.Bind(Border.BackgroundProperty, new Binding("StatusBrush"));
             header.Children.Add(colorDot);
 
             var title = new TextBlock
@@ -62,8 +62,8 @@ public partial class CaseDetailView : UserControl
             header.Children.Add(title);
 
             var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
-            actions.Children.Add(CreateActionButton("Common_Edit", "NavigateToGoalsCommand", serviceProvider));
-            actions.Children.Add(CreateActionButton("Common_Delete", "DeleteCaseCommand", serviceProvider));
+            actions.Children.Add(CreateActionButton("Common_Edit", "EditGoalCommand", serviceProvider));
+            actions.Children.Add(CreateActionButton("Common_Delete", "DeleteGoalCommand", serviceProvider));
             content.Children.Add(actions);
 
             var statusRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
@@ -76,13 +76,13 @@ public partial class CaseDetailView : UserControl
             };
             statusBadge.Bind(Border.BackgroundProperty, new DynamicResourceExtension("SurfaceAlt"));
             var statusText = new TextBlock { FontSize = 11 };
-            statusText.Bind(TextBlock.TextProperty, new Binding("StatusDisplay"));
+            statusText.Bind(TextBlock.TextProperty, new Binding("Status"));
             statusText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextMuted"));
             statusBadge.Child = statusText;
             statusRow.Children.Add(statusBadge);
 
             var createdAt = new TextBlock { FontSize = 12, VerticalAlignment = VerticalAlignment.Center };
-            createdAt.Bind(TextBlock.TextProperty, new Binding("CreatedAtDisplay"));
+            createdAt.Bind(TextBlock.TextProperty, new Binding("Range"));
             createdAt.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextMuted"));
             statusRow.Children.Add(createdAt);
 
@@ -91,21 +91,21 @@ public partial class CaseDetailView : UserControl
                 FontSize = 12,
                 Foreground = new ImmutableSolidColorBrush(0xFF3BA55D)
             };
-            endedAt.Bind(TextBlock.TextProperty, new Binding("EndedAtDisplay"));
+            endedAt.Bind(TextBlock.TextProperty, new Binding("Achieved"));
             // The end date line takes no vertical space while HasEndedAt is false, because
             // StackPanel skips invisible children.
-            endedAt.Bind(Visual.IsVisibleProperty, new Binding("HasEndedAt"));
+            endedAt.Bind(Visual.IsVisibleProperty, new Binding("HasAchieved"));
             content.Children.Add(endedAt);
 
             var notes = new TextBlock { FontSize = 12, TextWrapping = TextWrapping.Wrap };
-            notes.Bind(TextBlock.TextProperty, new Binding("Notes"));
+            notes.Bind(TextBlock.TextProperty, new Binding("Description"));
             notes.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextPrimary"));
-            notes.Bind(Visual.IsVisibleProperty, new Binding("HasNotes"));
+            notes.Bind(Visual.IsVisibleProperty, new Binding("HasDescription"));
             content.Children.Add(notes);
 
             // Predecessor and review rows appear only when their Has flags are true.
-            content.Children.Add(CreateLabeledRow("HasPredecessor", "Goals_Predecessor", "PredecessorStatusDisplay", serviceProvider));
-            content.Children.Add(CreateLabeledRow("HasReview", "Goals_Review", "ReviewStatusDisplay", serviceProvider));
+            content.Children.Add(CreateLabeledRow("HasPredecessor", "Goals_Predecessor", "Predecessor", serviceProvider));
+            content.Children.Add(CreateLabeledRow("HasReview", "Goals_Review", "Review", serviceProvider));
 
             return card;
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Platform.Storage;
 using GalneRen.Desktop.ViewModels;
@@ -19,6 +20,14 @@ public partial class CaseDetailView : UserControl
         Audio,
         Document,
     }
+
+    /// <summary>Row templates the layout uses, built in code.</summary>
+    public static IDataTemplate GoalTemplate { get; } =
+        new FuncDataTemplate<GoalRow>((_, _) => (Control)XamlClosure_6.Build_10(null!));
+    public static IDataTemplate CaseFileEntryTemplate { get; } =
+        new FuncDataTemplate<CaseFileEntryRow>((_, _) => (Control)XamlClosure_6.Build_19(null!));
+    public static IDataTemplate DelegationTemplate { get; } =
+        new FuncDataTemplate<DelegationRow>((_, _) => BuildShareDelegationRow(null!));
 
     public CaseDetailView()
     {

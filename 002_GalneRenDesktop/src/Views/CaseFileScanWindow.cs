@@ -7,7 +7,7 @@ using GalneRen.Desktop.Localization;
 
 namespace GalneRen.Desktop.Views;
 
-public class CaseFileScanWindow : Window
+public partial class CaseFileScanWindow : Window
 {
     public CaseFileScanWindow()
     {
@@ -17,15 +17,5 @@ public class CaseFileScanWindow : Window
         {
             if (DataContext is IEditorDialog d) d.RequestClose += Close;
         };
-    }
-
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.0.0")]
-    [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
     }
 }

@@ -49,7 +49,7 @@ public partial class CaseImportWindow : Window
         header.Children.Add(label);
         // Binding paths are plain strings, so renaming a property on the item breaks the binding
         // without a compile error.
-        label.Bind(TextBlock.TextProperty, new Binding("Label"));
+        label.Bind(TextBlock.TextProperty, new Binding("Prompt"));
         // Tracking the resource, instead of reading it once, lets the label follow later changes
         // to TextPrimary.
         label.Bind(TextBlock.ForegroundProperty, label.GetResourceObservable("TextPrimary"));
@@ -59,28 +59,28 @@ public partial class CaseImportWindow : Window
         header.Children.Add(requiredMark);
         requiredMark.Text = "*";
         requiredMark.Foreground = ErrorBrush;
-        requiredMark.Bind(Visual.IsVisibleProperty, new Binding("IsRequired"));
+        requiredMark.Bind(Visual.IsVisibleProperty, new Binding("Required"));
 
         // All three inputs are built for every field. The item's IsTextField, IsDateField and
         // IsChoiceField flags decide which ones show, and nothing here keeps those flags
         // exclusive.
         var textInput = new TextBox();
         field.Children.Add(textInput);
-        textInput.Bind(TextBox.TextProperty, new Binding("Text"));
+        textInput.Bind(TextBox.TextProperty, new Binding("Answer"));
         textInput.CornerRadius = new CornerRadius(8);
-        textInput.Bind(Visual.IsVisibleProperty, new Binding("IsTextField"));
+        textInput.Bind(Visual.IsVisibleProperty, new Binding("IsText"));
 
         var dateInput = new DatePicker();
         field.Children.Add(dateInput);
         dateInput.Bind(DatePicker.SelectedDateProperty, new Binding("Date"));
-        dateInput.Bind(Visual.IsVisibleProperty, new Binding("IsDateField"));
+        dateInput.Bind(Visual.IsVisibleProperty, new Binding("IsDate"));
         dateInput.HorizontalAlignment = HorizontalAlignment.Left;
 
         var choiceInput = new ComboBox();
         field.Children.Add(choiceInput);
-        choiceInput.Bind(ItemsControl.ItemsSourceProperty, new Binding("Options"));
-        choiceInput.Bind(ComboBox.SelectedIndexProperty, new Binding("SelectedIndex"));
-        choiceInput.Bind(Visual.IsVisibleProperty, new Binding("IsChoiceField"));
+        choiceInput.Bind(ItemsControl.ItemsSourceProperty, new Binding("ChoiceLabels"));
+        choiceInput.Bind(ComboBox.SelectedIndexProperty, new Binding("ChoiceIndex"));
+        choiceInput.Bind(Visual.IsVisibleProperty, new Binding("IsChoice"));
         choiceInput.HorizontalAlignment = HorizontalAlignment.Stretch;
 
         var error = new TextBlock();

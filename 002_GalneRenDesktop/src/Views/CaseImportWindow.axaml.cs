@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
@@ -25,6 +26,10 @@ public partial class CaseImportWindow : Window
     {
         InitializeComponent();
         TabNavigation.Enable(this);
+        // The review lists' rows are built in code.
+        PersonsList.ItemTemplate = new FuncDataTemplate<CaseImportPersonRow>((_, _) => (Control)XamlClosure_10.Build_3(null!));
+        QuestionsList.ItemTemplate = FieldTemplate;
+        WarningsList.ItemTemplate = MessageTemplate;
         DataContextChanged += (_, _) =>
         {
             if (DataContext is IEditorDialog dialog)

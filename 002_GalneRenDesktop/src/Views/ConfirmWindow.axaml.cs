@@ -11,14 +11,14 @@ public partial class ConfirmWindow : Window
         InitializeComponent();
     }
 
-    public ConfirmWindow(string title, string message, string okText, string cancelText, bool danger = false) : this()
+    public ConfirmWindow(string title, string message, string okText, string cancelText, bool destructive = false) : this()
     {
         TitleText.Text = title;
         MessageText.Text = message;
         OkButton.Content = okText;
         CancelButton.Content = cancelText;
 
-        if (danger)
+        if (destructive)
         {
             // Overrides the Brand background from the markup to flag a destructive action.
             OkButton.Background = SolidColorBrush.Parse("#D9534F");

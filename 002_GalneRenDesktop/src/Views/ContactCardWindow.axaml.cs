@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using GalneRen.Desktop.Services;
+using GalneRen.Desktop.ViewModels;
 
 namespace GalneRen.Desktop.Views;
 
@@ -10,5 +11,12 @@ public partial class ContactCardWindow : Window
         InitializeComponent();
         // Called after InitializeComponent, once the XAML control tree exists.
         TabNavigation.Enable(this);
+        // The view model closes the window and asks for its QR code to be shown.
+        DataContextChanged += (_, _) =>
+        {
+            if (DataContext is not ContactCardViewModel vm) return;
+            vm.RequestClose += Close;
+            vm.QrRequested += preview => _ = new ContactQrWindow { DataContext = preview }.ShowDialog(this);
+        };
     }
 }

@@ -7,7 +7,7 @@ using GalneRen.Desktop.ViewModels;
 
 namespace GalneRen.Desktop.Views;
 
-public class EasyLanguageWindow : Window
+public partial class EasyLanguageWindow : Window
 {
     public EasyLanguageWindow()
     {
@@ -17,15 +17,5 @@ public class EasyLanguageWindow : Window
         {
             if (DataContext is IEditorDialog dlg) dlg.RequestClose += Close;
         };
-    }
-
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.0.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-        }
     }
 }

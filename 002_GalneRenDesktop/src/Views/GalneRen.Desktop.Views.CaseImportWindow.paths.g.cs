@@ -3,6 +3,7 @@ using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Input;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
@@ -24,7 +25,7 @@ namespace GalneRen.Desktop.Views
                     VerticalAlignment = VerticalAlignment.Center
                 };
                 Grid.SetColumn(includeCheckBox, 0);
-                includeCheckBox.Bind(ToggleButton.IsCheckedProperty, new Binding("IsChecked"));
+                includeCheckBox.Bind(ToggleButton.IsCheckedProperty, new Binding("Include"));
                 ApplyTranslation(includeCheckBox, ToolTip.TipProperty, "Import_Include", serviceProvider);
                 ApplyTranslation(includeCheckBox, AutomationProperties.NameProperty, "Import_Include", serviceProvider);
 
@@ -33,8 +34,8 @@ namespace GalneRen.Desktop.Views
                     CornerRadius = new CornerRadius(8)
                 };
                 Grid.SetColumn(rawTextBox, 1);
-                rawTextBox.Bind(TextBox.TextProperty, new Binding("RawText"));
-                rawTextBox.Bind(InputElement.IsEnabledProperty, new Binding("IsChecked"));
+                rawTextBox.Bind(TextBox.TextProperty, new Binding("DisplayName"));
+                rawTextBox.Bind(InputElement.IsEnabledProperty, new Binding("Include"));
 
                 var aiBadgeText = new TextBlock
                 {
@@ -54,7 +55,7 @@ namespace GalneRen.Desktop.Views
                     Child = aiBadgeText
                 };
                 Grid.SetColumn(aiBadge, 2);
-                aiBadge.Bind(Visual.IsVisibleProperty, new Binding("IsAiSuggested"));
+                aiBadge.Bind(Visual.IsVisibleProperty, new Binding("IsFromAi"));
 
                 var headerGrid = new Grid
                 {
@@ -71,25 +72,25 @@ namespace GalneRen.Desktop.Views
                 };
                 Grid.SetColumn(roleComboBox, 0);
                 roleComboBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("RoleOptions"));
-                roleComboBox.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("SelectedRoleIndex"));
+                roleComboBox.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("RoleIndex"));
 
                 var childComboBox = new ComboBox
                 {
                     HorizontalAlignment = HorizontalAlignment.Stretch
                 };
                 Grid.SetColumn(childComboBox, 1);
-                childComboBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("ChildOptions"));
-                childComboBox.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("SelectedChildIndex"));
-                childComboBox.Bind(Visual.IsVisibleProperty, new Binding("HasChildren"));
+                childComboBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("LineageOptions"));
+                childComboBox.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("LineageIndex"));
+                childComboBox.Bind(Visual.IsVisibleProperty, new Binding("ShowLineage"));
 
                 var useBirthDateCheckBox = new CheckBox();
                 ApplyTranslation(useBirthDateCheckBox, ContentControl.ContentProperty, "PersonEditor_BirthDate", serviceProvider);
-                useBirthDateCheckBox.Bind(ToggleButton.IsCheckedProperty, new Binding("UseBirthDate"));
+                useBirthDateCheckBox.Bind(ToggleButton.IsCheckedProperty, new Binding("HasBirthDate"));
                 useBirthDateCheckBox.Bind(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("TextPrimary"));
 
                 var birthDatePicker = new DatePicker();
                 birthDatePicker.Bind(DatePicker.SelectedDateProperty, new Binding("BirthDate"));
-                birthDatePicker.Bind(Visual.IsVisibleProperty, new Binding("UseBirthDate"));
+                birthDatePicker.Bind(Visual.IsVisibleProperty, new Binding("HasBirthDate"));
 
                 var birthDatePanel = new StackPanel
                 {
@@ -105,14 +106,14 @@ namespace GalneRen.Desktop.Views
                     ColumnDefinitions = new ColumnDefinitions("*,*,Auto"),
                     ColumnSpacing = 8
                 };
-                detailsGrid.Bind(InputElement.IsEnabledProperty, new Binding("IsChecked"));
+                detailsGrid.Bind(InputElement.IsEnabledProperty, new Binding("Include"));
                 detailsGrid.Children.Add(roleComboBox);
                 detailsGrid.Children.Add(childComboBox);
                 detailsGrid.Children.Add(birthDatePanel);
 
                 // Hint lines.
-                var birthDateHint = CreateHintText("BirthDateHint", "HasBirthDateHint");
-                var classificationHint = CreateHintText("ClassificationHint", "HasClassificationHint");
+                var birthDateHint = CreateHintText("AddressText", "HasAddress");
+                var classificationHint = CreateHintText("Details", "HasDetails");
 
                 var rowPanel = new StackPanel
                 {

@@ -24,8 +24,8 @@ public partial class PersonEditorWindow : Window
         var kind = new ComboBox();
         row.Children.Add(kind);
         Grid.SetColumn(kind, 0);
-        kind.Bind(ItemsControl.ItemsSourceProperty, new Binding("Kinds"));
-        kind.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("KindIndex"));
+        kind.Bind(ItemsControl.ItemsSourceProperty, new Binding("LabelOptions"));
+        kind.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("LabelIndex"));
         kind.HorizontalAlignment = HorizontalAlignment.Stretch;
 
         var number = new TextBox();
@@ -47,7 +47,7 @@ public partial class PersonEditorWindow : Window
         primary.Bind(ToggleButton.IsCheckedProperty, new Binding("IsPrimary") { Mode = BindingMode.OneWay });
         primary.VerticalAlignment = VerticalAlignment.Center;
         primary.Bind(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("TextPrimary"));
-        primary.Bind(Button.CommandProperty, WindowCommand("SetPrimaryPhoneCommand"));
+        primary.Bind(Button.CommandProperty, WindowCommand("MakePhonePrimaryCommand"));
         // An empty binding passes the row's own data context, so the command knows which row was
         // chosen.
         primary.Bind(Button.CommandParameterProperty, new Binding());

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
 
@@ -13,6 +14,8 @@ public partial class PersonEditorWindow : Window
     public PersonEditorWindow()
     {
         InitializeComponent();
+        // The phone rows are built in code.
+        PhonesList.ItemTemplate = new FuncDataTemplate<PhoneEditRow>((_, _) => BuildPhoneRow());
         // Tab/Shift+Tab auch im geöffneten Dialog.
         TabNavigation.Enable(this);
 
