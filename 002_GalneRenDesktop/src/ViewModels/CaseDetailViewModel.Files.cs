@@ -14,6 +14,11 @@ public sealed partial class CaseDetailViewModel
 {
     private static readonly string[] VideoExtensions = [".mp4", ".mov", ".m4v"];
 
+    /// <summary>Each query edit and each sort change re-runs the documentation filter.</summary>
+    partial void OnDocumentationQueryChanged(string value) => ShowDocumentations();
+
+    partial void OnDocumentationSortChanged(CaseFileSortOption value) => ShowDocumentations();
+
     /// <summary>The case colour; a missing or unreadable value gives the app's default tone.</summary>
     private static IBrush ParseBrush(string? hex)
     {
