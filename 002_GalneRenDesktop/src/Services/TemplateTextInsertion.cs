@@ -138,6 +138,12 @@ public static class TemplateTextInsertion
     /// <summary>Open the Search picker over the box's window; insert whatever is picked.</summary>
     private static async Task OpenPickerAsync(TextBox box, string? initialQuery = null)
     {
+        // Ctrl+Shift+T reaches here without the menu: the picker lists snippets, so it needs the licence too.
+        if (!SnippetsEnabled())
+        {
+            return;
+        }
+
         var (all, ctx) = await LoadAsync();
 
         var vm = new TemplateTextPickerViewModel(all, ctx);

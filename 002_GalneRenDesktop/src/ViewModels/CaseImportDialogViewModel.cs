@@ -20,6 +20,7 @@ public sealed partial class CaseImportPersonRow : ObservableObject
 	{
 		this.Draft = draft;
 		this._displayName = draft.DisplayName;
+		this._include = draft.Include;
 		this._hasBirthDate = draft.BirthDate.HasValue;
 		// Midnight with a zero offset, so that ApplyTo and the picker get the same calendar date
 		// back from DateTime.

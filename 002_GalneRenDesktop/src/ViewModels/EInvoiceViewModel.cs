@@ -235,7 +235,8 @@ public sealed partial class EInvoiceViewModel : ViewModelBase, IEditorDialog
         // A blank name is never looked up, so no routing ID is filled in from a nameless entry.
         BuyerReference = string.IsNullOrWhiteSpace(BuyerName) ? "" : _leitweg.Get(BuyerName) ?? "";
         InvoiceNumber = _numbers.Suggest(RecipientKey, _resolution.NumberPrefix, _resolution.NextNumber, CurrentIssueDate);
-        _lines = recipient?.Lines ?? [];
+        // As with the buyer name, a single recipient needs no selection: its lines are the invoice's.
+        _lines = recipient?.Lines ?? (_recipients.Count == 1 ? _recipients[0].Lines : []);
         Lines.Clear();
         string currency = recipient?.Currency ?? _draft.Currency ?? "EUR";
         foreach (EInvoiceLine line in _lines)
