@@ -1,5 +1,6 @@
 // Stands in for the organisation server's case sharing, transfer and delegation, its colleague
-// directory and contact cards, text snippets, org templates (files of the folder "OrgTemplates"),
+// directory and contact cards, text snippets, org templates (files of the folder "OrgTemplates", a
+// PDF form's field mapping beside it as "<file>.json"),
 // invoice issuer and managed settings (from the settings), policy, crash reports, support
 // requests and data room (the subfolders of the folder "DataRoom").
 using System.Security.Cryptography;
@@ -314,6 +315,7 @@ public sealed partial class OrgServer
                     Kind = Path.GetExtension(path).Equals(".pdf", StringComparison.OrdinalIgnoreCase)
                         ? OrgTemplateKind.PdfFormTemplate : OrgTemplateKind.DocxTemplate,
                     Name = Path.GetFileNameWithoutExtension(path),
+                    PayloadJson = File.Exists(path + ".json") ? File.ReadAllText(path + ".json") : null,
                     ContentHash = Convert.ToHexStringLower(SHA256.HashData(bytes)),
                     SizeBytes = bytes.Length,
                     Revision = File.GetLastWriteTimeUtc(path).Ticks,
@@ -393,7 +395,7 @@ public sealed partial class OrgServer
 
     private IEnumerable<string> TemplateFiles()
         => _config["OrgTemplates"] is { } folder && Directory.Exists(folder)
-            ? Directory.EnumerateFiles(folder).Order(StringComparer.Ordinal)
+            ? Directory.EnumerateFiles(folder).Where(f => !f.EndsWith(".json", StringComparison.OrdinalIgnoreCase)).Order(StringComparer.Ordinal)
             : [];
 
     // ----- data room -------------------------------------------------------------------------

@@ -5,6 +5,8 @@ using Avalonia.Threading;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Abstractions.Export;
 using GalneRen.Core.Domain;
+using GalneRen.Core.Services;
+using GalneRen.Core.Services.Reporting;
 using GalneRen.Core.Services.Casework;
 using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
@@ -39,9 +41,11 @@ public sealed class DocumentationTests : AppServicesTest
         Dispatcher.UIThread.RunJobs();
         Assert.Empty(window.OwnedWindows);
 
-        // The insertion itself puts the text at the caret and records the use.
+        // Beyond the gate the picker finds the snippet and the insertion puts it at the caret and records the use.
+        var picker = new TemplateTextPickerViewModel(await Store.GetTemplateTextsAsync(), TemplateTextUserContext.Empty) { Query = "zuverlässig" };
+        picker.PickCommand.Execute(Assert.Single(picker.Results));
         body.CaretIndex = body.Text.Length;
-        await TemplateTextInsertion.InsertAsync(body, snippet);
+        await TemplateTextInsertion.InsertAsync(body, picker.Picked!);
         Assert.EndsWith(snippet.Text, editor.Body);
         Assert.Equal(1, (await Store.TemplateTexts.GetAsync(snippet.Id))!.UsageCount);
 
@@ -56,6 +60,26 @@ public sealed class DocumentationTests : AppServicesTest
         Assert.Contains("Hausbesuch Kranz", text);
         Assert.Contains("Verlauf", text);
         Assert.Contains("Die Mutter nimmt die Termine zuverlässig wahr.", text);
+    }
+
+    [AvaloniaFact]
+    public async Task Phrases_picked_for_a_time_entry_fill_its_activity_text_and_count_as_used()
+    {
+        var editor = new TimeEditorViewModel(Store, [new CaseOption(Guid.Empty, "—")], await ActivityTypeChoices.AllAsync(Store), null!, null);
+        ActivityPhrasePickerWindow? window = null;
+        using var opened = Window.WindowOpenedEvent.AddClassHandler<ActivityPhrasePickerWindow>((w, _) => window = w);
+
+        var choose = editor.ChoosePhraseCommand.ExecuteAsync(null);
+        for (var i = 0; i < 200 && window is null; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(10); }
+        var picker = (ActivityPhrasePickerViewModel)window!.DataContext!;
+        var phrases = picker.Groups[0].Items.Take(2).ToList();
+        phrases.ForEach(p => p.IsSelected = true);
+        picker.PickCommand.Execute(null);
+        await choose;
+
+        Assert.Equal(ActivityPhraseCatalog.Join(phrases.Select(p => p.Text)), editor.ActivityDescription);
+        foreach (var phrase in phrases)
+            Assert.Equal(1, (await Store.TemplateTexts.GetAsync(phrase.Template!.Id))!.UsageCount);
     }
 
     [AvaloniaFact]

@@ -97,10 +97,13 @@ public sealed class ExportTests : AppServicesTest
         Assert.Equal(Localizer.T("CaseFile_Fill_Saved"), caseFile.Notice);
         var entry = Assert.Single(caseFile.Entries);
         Assert.Equal("Anna Muster", Assert.Single((await Store.StoredDocuments.GetAsync(entry.Id))!.Signatures).SignerName);
-        // Signed, the form is flattened: the values are drawn on the page.
-        var text = PdfText.Of((await Get<IDocumentLibrary>().OpenAsync(entry.Id, ExportFormat.Pdf)).Content);
-        Assert.Contains("Familie Quast", text);
-        Assert.Contains("Schule und Kita", text);
+        // Signed, the form is flattened: the values and the signature are drawn on the page.
+        var filled = (await Get<IDocumentLibrary>().OpenAsync(entry.Id, ExportFormat.Pdf)).Content;
+        Assert.Contains("Familie Quast", PdfText.Of(filled));
+        Assert.Contains("Schule und Kita", PdfText.Of(filled));
+        using var page = PdfReader.Open(new MemoryStream(filled), PdfDocumentOpenMode.Import);
+        var drawn = page.Pages[0].Resources.Elements.GetDictionary("/XObject")!.Elements.Values;
+        Assert.Contains(drawn, x => ((PdfDictionary)((PdfReference)x!).Value).Elements.GetName("/Subtype") == "/Image");
     }
 
     [AvaloniaFact]
