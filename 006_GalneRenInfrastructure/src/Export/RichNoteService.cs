@@ -10,8 +10,8 @@ namespace GalneRen.Infrastructure.Export;
 /// <summary>
 /// Speichert eine Notiz aus dem Notizeditor als Dokument des Falls: die Blöcke als Quelltext
 /// (<see cref="RichNoteSerializer"/>), jede neue Zeichnung als Bild- und Strichdatei in der
-/// Dokumentablage und dazu eine PDF-Fassung zum Öffnen und Teilen. Eine bestehende Notiz wird nur
-/// überschrieben, wenn sie seit dem Öffnen unverändert ist (<see cref="RichNoteRevision"/>).
+/// Dokumentablage und dazu eine PDF- und eine DOCX-Fassung zum Öffnen und Teilen. Eine bestehende
+/// Notiz wird nur überschrieben, wenn sie seit dem Öffnen unverändert ist (<see cref="RichNoteRevision"/>).
 /// </summary>
 public sealed class RichNoteService : IRichNoteService
 {
@@ -101,21 +101,25 @@ public sealed class RichNoteService : IRichNoteService
 
         try
         {
-            var pdf = await RenderAsync(document, note, images, ct).ConfigureAwait(false);
-            var pdfBlob = await _blobs.WriteAsync(pdf, "pdf", ct).ConfigureAwait(false);
-            written.Add(pdfBlob);
-            document.Files =
-            [
-                new StoredDocumentFile
+            // The PDF comes first: it is the file a row opens; the DOCX goes beside it.
+            var files = new List<StoredDocumentFile>();
+            foreach (var format in new[] { ExportFormat.Pdf, ExportFormat.Docx })
+            {
+                var bytes = await RenderAsync(document, note, images, format, ct).ConfigureAwait(false);
+                var extension = FileNameBuilder.Extension(format);
+                var blob = await _blobs.WriteAsync(bytes, extension, ct).ConfigureAwait(false);
+                written.Add(blob);
+                files.Add(new StoredDocumentFile
                 {
-                    Format = ExportFormat.Pdf,
-                    FileName = FileNameBuilder.Sanitize(document.Title) + ".pdf",
-                    BlobName = pdfBlob,
-                    MimeType = "application/pdf",
-                    SizeBytes = pdf.LongLength,
-                    ContentSha256 = Convert.ToHexStringLower(SHA256.HashData(pdf)),
-                },
-            ];
+                    Format = format,
+                    FileName = FileNameBuilder.Sanitize(document.Title) + "." + extension,
+                    BlobName = blob,
+                    MimeType = FileNameBuilder.MimeType(format),
+                    SizeBytes = bytes.LongLength,
+                    ContentSha256 = Convert.ToHexStringLower(SHA256.HashData(bytes)),
+                });
+            }
+            document.Files = files;
             await _store.StoredDocuments.UpsertAsync(document, ct).ConfigureAwait(false);
         }
         catch
@@ -136,7 +140,8 @@ public sealed class RichNoteService : IRichNoteService
         return document;
     }
 
-    private async Task<byte[]> RenderAsync(StoredDocument document, RichNote note, IReadOnlyDictionary<string, byte[]> images, CancellationToken ct)
+    private async Task<byte[]> RenderAsync(StoredDocument document, RichNote note, IReadOnlyDictionary<string, byte[]> images,
+        ExportFormat format, CancellationToken ct)
     {
         var model = RichNoteDocumentBuilder.Build(document.Title, note,
             ink => images.TryGetValue(ink.ImageBlobName, out var png) ? png : null, _clock.Today);
@@ -145,9 +150,9 @@ public sealed class RichNoteService : IRichNoteService
             var people = await _store.GetPersonsForCaseAsync(caseId, ct).ConfigureAwait(false);
             model = _pseudonymizer.Apply(model, new ExportCleanupOptions { PseudonymizeNames = true }, people, []);
         }
-        var renderer = _renderers.FirstOrDefault(r => r.SupportedFormats.Contains(ExportFormat.Pdf))
-            ?? throw new InvalidOperationException("No PDF renderer is registered.");
-        return renderer.Render(model, ExportFormat.Pdf);
+        var renderer = _renderers.FirstOrDefault(r => r.SupportedFormats.Contains(format))
+            ?? throw new InvalidOperationException($"No {format} renderer is registered.");
+        return renderer.Render(model, format);
     }
 
     private async Task TryDeleteAsync(string blob)

@@ -5,6 +5,7 @@ using Avalonia.Threading;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Abstractions.Export;
 using GalneRen.Core.Domain;
+using GalneRen.Core.Domain.Export;
 using GalneRen.Core.Services;
 using GalneRen.Core.Services.Reporting;
 using GalneRen.Core.Services.Casework;
@@ -60,6 +61,31 @@ public sealed class DocumentationTests : AppServicesTest
         Assert.Contains("Hausbesuch Kranz", text);
         Assert.Contains("Verlauf", text);
         Assert.Contains("Die Mutter nimmt die Termine zuverlässig wahr.", text);
+    }
+
+    [AvaloniaFact]
+    public async Task A_free_text_note_with_handwriting_is_filed_as_pdf_and_docx()
+    {
+        var kase = await NewCaseAsync("Familie Kranz");
+        var ink = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+        var note = new RichNoteEditorViewModel(Get<IRichNoteService>(), Get<IDocumentBlobStore>(), kase.Id, null)
+        {
+            DocTitle = "Notiz Hausbesuch",
+            CaptureInk = _ => Task.FromResult<DesktopInkCapture?>(new DesktopInkCapture(ink, 1, 1,
+                RichNoteInkStrokes.From(RichNoteInkStrokes.PointsFormat, 1, 1, [1, 2, 3]))),
+        };
+        await note.LoadTask;
+        ((RichNoteTextRow)note.Blocks[0]).Text = "Die Kinder wirkten entspannt.";
+        await note.AddInkCommand.ExecuteAsync(null);
+        await note.SaveCommand.ExecuteAsync(null);
+
+        var stored = Assert.Single(await Store.GetStoredDocumentsForCaseAsync(kase.Id));
+        Assert.Equal(note.Saved!.Id, stored.Id);
+        var library = Get<IDocumentLibrary>();
+        Assert.Contains("Die Kinder wirkten entspannt.", PdfText.Of((await library.OpenAsync(stored.Id, ExportFormat.Pdf)).Content));
+        using var word = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(new MemoryStream((await library.OpenAsync(stored.Id, ExportFormat.Docx)).Content), false);
+        Assert.Contains("Die Kinder wirkten entspannt.", word.MainDocumentPart!.Document.Body!.InnerText);
+        Assert.NotEmpty(word.MainDocumentPart.ImageParts);
     }
 
     [AvaloniaFact]
