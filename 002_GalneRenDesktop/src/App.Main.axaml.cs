@@ -47,6 +47,11 @@ public partial class App
             {
                 appLock.Lock();
             }
+            // A licence whose grace has run out asks to be validated before work goes on.
+            var license = services.GetRequiredService<GalneRen.Client.Core.ILicenseService>();
+            if (LicenseValidationWindow.IsLocked(await license.GetStatusAsync()))
+                await DesktopDialogs.ShowAsync(new LicenseValidationWindow(license), main);
+            services.GetRequiredService<GalneRen.Desktop.Services.Updates.DesktopUpdateService>().Start();
             DesktopEvents.RaiseDataChanged();
         };
         return main;

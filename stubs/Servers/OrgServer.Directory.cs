@@ -1,7 +1,9 @@
 // Stands in for the organisation server's case sharing, transfer and delegation, its colleague
 // directory and contact cards, text snippets, org templates (files of the folder "OrgTemplates"),
-// invoice issuer and managed settings (from the settings), policy, crash reports, support
-// requests and data room (the subfolders of the folder "DataRoom").
+// invoice issuer and managed settings (from the settings), policy, licensing status (licensing is
+// enforced and the organisation holds no seat and no own Pro: every licence is the licensing
+// server's to refuse), crash reports, support requests and data room (the subfolders of the folder
+// "DataRoom").
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -81,6 +83,19 @@ public sealed partial class OrgServer
                 if (request.KeepAccess)
                 {
                     access.SharedWith.Add(access.OwnerId);
+                }
+                else
+                {
+                    // The former owner's devices are told to let the case go.
+                    _state.Changes.Add(new LoggedChange("", new SyncChangeItem
+                    {
+                        Kind = SyncChangeKind.AccessRevoked,
+                        ServerChangeSequence = _state.Changes.Count + 1L,
+                        EntityId = caseId,
+                        EntityType = "Case",
+                        CaseId = caseId,
+                        ServerModifiedAt = DateTimeOffset.UtcNow,
+                    }, access.OwnerId));
                 }
 
                 access.OwnerId = request.UserId;
@@ -356,6 +371,15 @@ public sealed partial class OrgServer
             AppLockRequired = _config.GetValue("Policy:AppLockRequired", false),
             SyncIntervalSeconds = 300,
             AllowSupportRequests = _config.GetValue("Policy:AllowSupportRequests", true),
+        });
+
+        api.MapGet("/licensing/status", () => new LicensingStatusResponse
+        {
+            LicensingEnabled = true,
+            HasSeat = false,
+            OwnProAllowed = true,
+            OwnProLinked = false,
+            OwnProActive = false,
         });
 
         api.MapPost("/diagnostics/crash-report", (CrashReportRequest report) =>

@@ -434,6 +434,7 @@ public sealed partial class OrgServer
             }
 
             var origin = Origin(context);
+            var user = CurrentUser(context);
             lock (_state)
             {
                 var head = (long)_state.Changes.Count;
@@ -444,14 +445,16 @@ public sealed partial class OrgServer
                         "The change log does not reach this far; pull everything again.");
                 }
 
-                // Each device gets the changes of the others; a full resync gets everything.
+                // Each device gets the changes of the others; a full resync gets everything. A case
+                // reaches only those with access to it, a revoked access only its user.
                 var max = Math.Clamp(request.MaxBatch, 1, 500);
                 var items = new List<SyncChangeItem>();
                 var next = request.SinceSequence;
                 while (next < head && items.Count < max)
                 {
                     var change = _state.Changes[(int)next++];
-                    if (request.FullResync || change.Origin != origin)
+                    if (change.ForUser is { } addressee ? addressee == user
+                        : (request.FullResync || change.Origin != origin) && MaySee(user, change.Item))
                     {
                         items.Add(change.Item);
                     }
@@ -483,6 +486,13 @@ public sealed partial class OrgServer
             start = end;
         }
     }
+
+    /// <summary>Whether a change reaches the user: a change of a case only reaches its owner, those it is shared with and active stand-ins.</summary>
+    private bool MaySee(Guid user, SyncChangeItem item)
+        => (item.CaseId ?? (item.EntityType == "Case" ? item.EntityId : null)) is not { } caseId
+            || !_state.Cases.TryGetValue(caseId, out var access)
+            || access.OwnerId == user || access.SharedWith.Contains(user)
+            || access.Delegations.Select(WithState).Any(d => d.UserId == user && d.State == CaseDelegationStates.Active);
 
     private bool IsThisServer(string? instanceId) => string.IsNullOrEmpty(instanceId) || instanceId == _instanceId;
 

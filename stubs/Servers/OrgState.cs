@@ -44,8 +44,11 @@ public sealed class SyncedEntity
     public VisibilityScope? Visibility { get; set; }
 }
 
-/// <summary>One entry of the change log, with the device (or session) it came from.</summary>
-public sealed record LoggedChange(string Origin, SyncChangeItem Item);
+/// <summary>
+/// One entry of the change log, with the device (or session) it came from; an entry meant for one
+/// user only (a revoked access) names that user.
+/// </summary>
+public sealed record LoggedChange(string Origin, SyncChangeItem Item, Guid? ForUser = null);
 
 /// <summary>Who owns a case and with whom it is shared.</summary>
 public sealed class CaseAccess

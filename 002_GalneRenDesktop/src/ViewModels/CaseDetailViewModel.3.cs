@@ -41,8 +41,9 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
 
     private async Task LoadParticipantsAsync(DesktopSyncService? sync)
     {
-        Participants.Clear();
         var list = sync == null ? null : await sync.TryGetCaseParticipantsAsync(_case.Id);
+        // Cleared after the fetch, so two loads running at once do not both fill the list.
+        Participants.Clear();
         foreach (var row in CaseOwnership.Rows(list))
             Participants.Add(row);
         HasParticipants = Participants.Count > 0;
@@ -52,10 +53,10 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
     private async Task LoadDelegationsAsync()
     {
         var sync = OptionalService<DesktopSyncService>();
-        Delegations.Clear();
         DelegationError = "";
         await LoadParticipantsAsync(sync);
         var list = sync == null ? null : await sync.TryGetCaseDelegationsAsync(_case.Id);
+        Delegations.Clear();
         // A null list means delegations could not be fetched, for example with no sync service. An
         // empty list is still treated as available.
         if (list == null)
