@@ -47,8 +47,44 @@ public partial class App
             {
                 appLock.Lock();
             }
+            // The stored language, once the onboarding has chosen it.
+            Localization.Localizer.Instance.SetLanguage(Localization.Localizer.Instance.Resolve(state.Settings.UiLanguage));
             DesktopEvents.RaiseDataChanged();
+            StartReminders(services, appLock, shell, main);
         };
         return main;
+    }
+
+    /// <summary>
+    /// Announces due appointments and today's birthdays in the reminder window, checked once a
+    /// minute; while the app is locked the window shows the neutral lines only.
+    /// </summary>
+    private static void StartReminders(IServiceProvider services, DesktopAppLock appLock, ShellViewModel shell, MainWindow main)
+    {
+        var reminders = services.GetRequiredService<DesktopReminderService>();
+        var presenter = new ReminderPresenter(() => !appLock.IsLocked);
+        appLock.LockStateChanged += (_, _) => Dispatcher.UIThread.Post(presenter.Refresh);
+        async void Present()
+        {
+            try
+            {
+                var window = await presenter.PresentDueAsync(reminders);
+                if (window is not null)
+                    window.OpenRequested += () =>
+                    {
+                        main.Activate();
+                        shell.SelectedSection = shell.Sections[0];
+                    };
+            }
+            catch (Exception ex)
+            {
+                DesktopDiagnostics.Record(ex, "Reminders");
+            }
+        }
+        var timer = new DispatcherTimer { Interval = TimeSpan.FromMinutes(1) };
+        timer.Tick += (_, _) => Present();
+        timer.Start();
+        main.Closed += (_, _) => timer.Stop();
+        Present();
     }
 }

@@ -28,6 +28,8 @@ public sealed partial class NavItem : ObservableObject
     {
         Key = key;
         _titleKey = titleKey;
+        // The title follows a language switch.
+        Localizer.Instance.PropertyChanged += (_, _) => OnPropertyChanged(nameof(Title));
     }
 
     public string Key { get; }
