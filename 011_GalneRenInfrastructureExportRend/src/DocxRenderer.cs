@@ -609,7 +609,7 @@ public sealed class DocxRenderer : IDocumentRenderer
         }
     }
 
-    private static string MetaLine(DocumentModel model)
+    internal static string MetaLine(DocumentModel model)
     {
         var parts = new List<string>();
         if (model.Metadata.CaseReference is { } caseRef)

@@ -44,7 +44,7 @@ public sealed class PdfRenderer : IDocumentRenderer
             }
 
             writer.Text([(model.Title, writer.Title)], XBrushes.Black);
-            writer.Text([(MetaLine(model), writer.Small)], PageWriter.Grey);
+            writer.Text([(DocxRenderer.MetaLine(model), writer.Small)], PageWriter.Grey);
             writer.Space(6);
 
             foreach (DocumentSection section in model.Sections)
@@ -200,28 +200,6 @@ public sealed class PdfRenderer : IDocumentRenderer
         {
             document.Info.Keywords = IdentificationKeywords(identification);
         }
-    }
-
-    private static string MetaLine(DocumentModel model)
-    {
-        var parts = new List<string>();
-        if (model.Metadata.CaseReference is { } caseRef)
-        {
-            parts.Add(CoreStrings.Get("Rep_Case") + ": " + caseRef);
-        }
-
-        parts.Add(CoreStrings.Get("Rep_Date") + ": " + model.Date.ToString("dd.MM.yyyy", De));
-        if (model.PeriodFrom is { } from && model.PeriodTo is { } to)
-        {
-            parts.Add($"{CoreStrings.Get("Rep_Period")}: {from.ToString("dd.MM.yyyy", De)} – {to.ToString("dd.MM.yyyy", De)}");
-        }
-
-        if (model.Metadata.Author is { Length: > 0 } author)
-        {
-            parts.Add(CoreStrings.Get("Rep_Worker") + ": " + author);
-        }
-
-        return string.Join("   ·   ", parts);
     }
 
     /// <summary>
