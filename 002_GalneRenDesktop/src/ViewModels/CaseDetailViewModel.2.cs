@@ -68,6 +68,16 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
         ShowProBadges = !DesktopProGate.IsEnabled(ProFeature.ReportAssistant);
     }
 
+    /// <summary>Opens the case editor on this case; the detail and the list follow what was saved.</summary>
+    [RelayCommand]
+    private async Task EditCurrentCase()
+    {
+        var editor = new CaseEditorViewModel(_store, _case);
+        await DesktopDialogs.ShowAsync(new GalneRen.Desktop.Views.CaseEditorWindow { DataContext = editor });
+        await ActivateAsync();
+        Changed?.Invoke();
+    }
+
     private async Task LoadCaseDeadlinesAsync()
     {
         // Cleared first so repeated activation does not duplicate rows.

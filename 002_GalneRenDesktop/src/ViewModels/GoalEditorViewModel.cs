@@ -64,6 +64,19 @@ public sealed partial class GoalEditorViewModel : ViewModelBase, IEditorDialog
             .Concat(_predecessors.Select(g => g.Title)).ToArray();
         ReviewOptions = new[] { Localizer.T("Goals_NoReview") }.Concat(
             _reviews.Select(r => $"{r.Date:dd.MM.yyyy} · {r.Title}")).ToArray();
+        // The fields start from the goal as stored; a new goal starts today.
+        _title = entity.Title;
+        _description = entity.Description ?? "";
+        _start = EditorHelpers.ToDto(entity.StartDate);
+        _hasTarget = entity.TargetDate is not null;
+        _target = entity.TargetDate is { } target ? EditorHelpers.ToDto(target) : null;
+        _statusIndex = (int)entity.Status;
+        _predecessorIndex = _predecessors.FindIndex(g => g.Id == entity.PredecessorGoalId) + 1;
+        _reviewIndex = _reviews.FindIndex(r => r.Id == entity.ReviewId) + 1;
+        _hasAchieved = entity.AchievedDate is not null;
+        _achieved = entity.AchievedDate is { } achieved ? EditorHelpers.ToDto(achieved) : null;
+        _newStepText = "";
+        _error = "";
     }
 
     public string HeaderText { get; }

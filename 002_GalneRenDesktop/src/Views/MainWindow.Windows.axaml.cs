@@ -81,6 +81,19 @@ public partial class MainWindow : Window
         await DesktopDialogs.ShowAsync(new BirthdaysWindow { DataContext = vm }, this);
     }
 
+    private async void OnOpenContactCard(object? sender, RoutedEventArgs e)
+    {
+        var vm = Services.GetRequiredService<ContactCardViewModel>();
+        await vm.LoadAsync();
+        // The own card is kept only under a licence; without one the upsell shows instead.
+        if (!vm.IsLicensed)
+        {
+            await DesktopProGate.ShowAsync(Client.Core.ProFeature.ContactCards);
+            return;
+        }
+        await DesktopDialogs.ShowAsync(new ContactCardWindow { DataContext = vm }, this);
+    }
+
     private async void OnOpenSupport(object? sender, RoutedEventArgs e)
     {
         var vm = Services.GetRequiredService<SupportViewModel>();
