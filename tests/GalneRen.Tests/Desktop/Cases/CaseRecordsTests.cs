@@ -2,6 +2,8 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using GalneRen.App.Services;
+using GalneRen.Core.Abstractions;
 using GalneRen.Core.Domain;
 using GalneRen.Core.Services;
 using GalneRen.Core.Services.Billing;
@@ -12,6 +14,7 @@ using GalneRen.Desktop.Views;
 using GalneRen.Infrastructure.Persistence;
 using GalneRen.Tests.Desktop.Shell;
 using GalneRen.Tests.Infrastructure;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace GalneRen.Tests.Desktop.Cases;
 
@@ -248,5 +251,30 @@ public sealed class CaseRecordsTests : IAsyncLifetime
         var text = string.Join("\n", (await _store.GetSectionsForDocumentationAsync(report.CreatedDocumentationId!.Value)).Select(s => s.Body));
         Assert.Contains("Tagesstruktur", text);
         Assert.Contains(DateOnly.FromDateTime(next.Date).ToString("d", System.Globalization.CultureInfo.CurrentCulture), text);
+    }
+
+    [AvaloniaFact]
+    public async Task Without_a_licence_the_own_contact_card_is_neither_loaded_nor_created()
+    {
+        var appData = Directory.CreateTempSubdirectory("card-").FullName;
+        Environment.SetEnvironmentVariable(DesktopHost.AppDataEnvironmentVariable, appData);
+        var services = DesktopHost.Build();
+        GalneRen.Desktop.App.Services = services;
+        try
+        {
+            await services.GetRequiredService<AppState>().EnsureInitializedAsync();
+            var card = services.GetRequiredService<ContactCardViewModel>();
+            await card.LoadAsync();
+            await card.ShowOwnQrCommand.ExecuteAsync(null);
+
+            Assert.False(card.IsLicensed);
+            Assert.False(card.HasDetails);
+            Assert.Equal(0, await services.GetRequiredService<IDataStore>().StaffContactCards.CountAsync());
+        }
+        finally
+        {
+            GalneRen.Desktop.App.Services = null;
+            try { Directory.Delete(appData, true); } catch (IOException) { }
+        }
     }
 }
