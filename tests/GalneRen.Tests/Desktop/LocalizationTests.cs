@@ -72,23 +72,23 @@ public sealed class LocalizationTests
         Assert.Equal("fr", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
         Assert.Equal("Enregistrer", Localizer.T("Common_Save"));
     }
+}
 
-    /// <summary>Puts back the language and cultures a test changed.</summary>
-    private sealed class LanguageRestore : IDisposable
+/// <summary>Puts back the language and cultures a test changed.</summary>
+internal sealed class LanguageRestore : IDisposable
+{
+    private readonly string _code = Localizer.Instance.LanguageCode;
+    private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+    private readonly CultureInfo _uiCulture = CultureInfo.CurrentUICulture;
+    private readonly CultureInfo? _default = CultureInfo.DefaultThreadCurrentCulture;
+    private readonly CultureInfo? _defaultUi = CultureInfo.DefaultThreadCurrentUICulture;
+
+    public void Dispose()
     {
-        private readonly string _code = Localizer.Instance.LanguageCode;
-        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
-        private readonly CultureInfo _uiCulture = CultureInfo.CurrentUICulture;
-        private readonly CultureInfo? _default = CultureInfo.DefaultThreadCurrentCulture;
-        private readonly CultureInfo? _defaultUi = CultureInfo.DefaultThreadCurrentUICulture;
-
-        public void Dispose()
-        {
-            Localizer.Instance.SetLanguage(_code);
-            CultureInfo.CurrentCulture = _culture;
-            CultureInfo.CurrentUICulture = _uiCulture;
-            CultureInfo.DefaultThreadCurrentCulture = _default;
-            CultureInfo.DefaultThreadCurrentUICulture = _defaultUi;
-        }
+        Localizer.Instance.SetLanguage(_code);
+        CultureInfo.CurrentCulture = _culture;
+        CultureInfo.CurrentUICulture = _uiCulture;
+        CultureInfo.DefaultThreadCurrentCulture = _default;
+        CultureInfo.DefaultThreadCurrentUICulture = _defaultUi;
     }
 }

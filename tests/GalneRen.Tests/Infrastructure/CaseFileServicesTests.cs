@@ -14,9 +14,6 @@ namespace GalneRen.Tests.Infrastructure;
 
 public sealed class CaseFileServicesTests
 {
-    private static readonly byte[] Png = Convert.FromBase64String(
-        "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
-
     private sealed class FixedText(string text) : IImageTextRecognizer
     {
         public Task<string> RecognizeAsync(byte[] image, CancellationToken ct = default) => Task.FromResult(text);
@@ -49,7 +46,7 @@ public sealed class CaseFileServicesTests
             (values[SampleFormTemplateGenerator.FieldCaseAlias], values[SampleFormTemplateGenerator.FieldScope]));
 
         // Signing the unchanged content keeps it; changing the content afterwards drops the signature.
-        var signature = new CapturedSignature("Ria Quellmann", DocumentSignerRole.Guardian, files.Clock.Now, Png);
+        var signature = new CapturedSignature("Ria Quellmann", DocumentSignerRole.Guardian, files.Clock.Now, TestImages.Png);
         var draft = await filler.GetRevisionAsync(stored);
         Assert.False(draft.DataChanged);
         var signed = await filler.ReviseAsync(stored, draft.ToRequest([signature]));
@@ -72,7 +69,7 @@ public sealed class CaseFileServicesTests
         await store.Cases.UpsertAsync(family);
         var scan = new CaseFileScanService(store, new MemoryBlobStore(), files.Clock, new FixedText("Bescheid des Jugendamts"));
 
-        var result = await scan.ImportScanAsync(family.Id, [new ScannedPage(Png), new ScannedPage(Png, RotationDegrees: 90)],
+        var result = await scan.ImportScanAsync(family.Id, [new ScannedPage(TestImages.Png), new ScannedPage(TestImages.Png, RotationDegrees: 90)],
             new CaseFileScanOptions("Hilfebescheid", CaseFileSection.ContractsAndConsents));
 
         Assert.Equal((2, CaseFileScanOcrStatus.Recognized, 2), (result.PageCount, result.OcrStatus, result.RecognizedPages));

@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using Avalonia.VisualTree;
 using GalneRen.App.Services;
 using GalneRen.Core.Abstractions;
@@ -12,9 +11,9 @@ using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
 using GalneRen.Desktop.Views;
 using GalneRen.Infrastructure.Persistence;
-using GalneRen.Tests.Desktop.Shell;
 using GalneRen.Tests.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
+using static GalneRen.Tests.Desktop.AppServicesTest;
 
 namespace GalneRen.Tests.Desktop.Cases;
 
@@ -44,16 +43,6 @@ public sealed class CaseRecordsTests : IAsyncLifetime
 
     private CaseDetailViewModel Detail() => new(_store, _paths, new DesktopDocumentBlobStore(_paths, _files.Attachments),
         _files.Attachments, new ContactActionService(), _case);
-
-    private static async Task SettleAsync(Func<bool> done)
-    {
-        for (var i = 0; i < 300 && !done(); i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(10);
-        }
-        Assert.True(done());
-    }
 
     /// <summary>Runs a command that opens an editor window, fills that editor and waits for the window to close.</summary>
     private static async Task InDialogAsync<TEditor>(Func<Task> open, Func<TEditor, Task> fill)

@@ -3,7 +3,6 @@ using GalneRen.Core.Domain;
 using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
 using GalneRen.Infrastructure.Persistence;
-using GalneRen.Tests.Desktop.Shell;
 using GalneRen.Tests.Infrastructure;
 
 namespace GalneRen.Tests.Desktop.Cases;

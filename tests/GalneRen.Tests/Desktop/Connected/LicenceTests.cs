@@ -14,7 +14,6 @@ using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
 using GalneRen.Infrastructure.Export.Rendering;
 using GalneRen.Licensing.Contracts;
-using GalneRen.Tests.Desktop.Shell;
 using GalneRen.Tests.Servers;
 
 namespace GalneRen.Tests.Desktop.Connected;

@@ -1,6 +1,5 @@
 using System.Text;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using GalneRen.App.Services;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Domain;
@@ -11,8 +10,8 @@ using GalneRen.Desktop.ViewModels;
 using Avalonia.Controls;
 using GalneRen.Core.Abstractions.Export;
 using GalneRen.Core.Security;
-using GalneRen.Tests.Desktop.Shell;
 using GalneRen.Tests.Servers;
+using static GalneRen.Tests.Desktop.AppServicesTest;
 
 namespace GalneRen.Tests.Desktop.Connected;
 
@@ -20,16 +19,6 @@ namespace GalneRen.Tests.Desktop.Connected;
 [Collection(AppServicesCollection.Name)]
 public sealed class OrganisationServerTests(StandIn server) : IClassFixture<StandIn>
 {
-    private static async Task SettleAsync(Func<bool> done)
-    {
-        for (var i = 0; i < 300 && !done(); i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(10);
-        }
-        Assert.True(done());
-    }
-
     private static Task<string> SyncAsync(ConnectedDesktop desktop) => desktop.Get<DesktopSyncService>().SyncNowAsync();
 
     [AvaloniaFact]

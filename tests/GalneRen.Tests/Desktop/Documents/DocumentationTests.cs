@@ -12,8 +12,8 @@ using GalneRen.Core.Services.Casework;
 using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
 using GalneRen.Desktop.Views;
-using GalneRen.Tests.Desktop.Shell;
 using GalneRen.Tests.Rendering;
+using static GalneRen.Tests.Desktop.Documents.DocumentCases;
 
 namespace GalneRen.Tests.Desktop.Documents;
 
@@ -67,7 +67,7 @@ public sealed class DocumentationTests : AppServicesTest
     public async Task A_free_text_note_with_handwriting_is_filed_as_pdf_and_docx()
     {
         var kase = await NewCaseAsync("Familie Kranz");
-        var ink = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+        var ink = TestImages.Png;
         var note = new RichNoteEditorViewModel(Get<IRichNoteService>(), Get<IDocumentBlobStore>(), kase.Id, null)
         {
             DocTitle = "Notiz Hausbesuch",
@@ -96,7 +96,7 @@ public sealed class DocumentationTests : AppServicesTest
         using var opened = Window.WindowOpenedEvent.AddClassHandler<ActivityPhrasePickerWindow>((w, _) => window = w);
 
         var choose = editor.ChoosePhraseCommand.ExecuteAsync(null);
-        for (var i = 0; i < 200 && window is null; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(10); }
+        await SettleAsync(() => window is not null);
         var picker = (ActivityPhrasePickerViewModel)window!.DataContext!;
         var phrases = picker.Groups[0].Items.Take(2).ToList();
         phrases.ForEach(p => p.IsSelected = true);

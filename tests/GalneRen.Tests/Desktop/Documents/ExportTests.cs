@@ -16,11 +16,11 @@ using GalneRen.Desktop.Localization;
 using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
 using GalneRen.Infrastructure.Export.Rendering;
-using GalneRen.Tests.Desktop.Shell;
 using GalneRen.Tests.Rendering;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Advanced;
 using PdfSharp.Pdf.IO;
+using static GalneRen.Tests.Desktop.Documents.DocumentCases;
 
 namespace GalneRen.Tests.Desktop.Documents;
 
@@ -28,9 +28,6 @@ namespace GalneRen.Tests.Desktop.Documents;
 [Collection(AppServicesCollection.Name)]
 public sealed class ExportTests : AppServicesTest
 {
-    private static readonly byte[] Png = Convert.FromBase64String(
-        "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
-
     [Fact]
     public async Task A_case_documentation_exports_to_each_format_and_as_a_package_that_opens_with_its_password()
     {
@@ -78,7 +75,7 @@ public sealed class ExportTests : AppServicesTest
         caseFile.ShowSignatureDialog = pad =>
         {
             pad.HasInk = true;
-            pad.RenderImage = () => Png;
+            pad.RenderImage = () => TestImages.Png;
             pad.SignCommand.Execute(null);
             return Task.CompletedTask;
         };

@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Abstractions.Export;
 using GalneRen.Core.Domain;
@@ -11,8 +10,8 @@ using GalneRen.Desktop.ViewModels;
 using GalneRen.Desktop.Views;
 using GalneRen.Infrastructure.Export;
 using GalneRen.Infrastructure.Export.Rendering;
-using GalneRen.Tests.Desktop.Shell;
 using PdfSharp.Pdf.IO;
+using static GalneRen.Tests.Desktop.Documents.DocumentCases;
 
 namespace GalneRen.Tests.Desktop.Documents;
 
@@ -32,7 +31,7 @@ public sealed class IntakeTests : AppServicesTest
         using var opened = Window.WindowOpenedEvent.AddClassHandler<CaseImportWindow>((w, _) => window = w);
 
         var command = cases.NewCaseFromCoverSheetCommand.ExecuteAsync(null);
-        for (var i = 0; i < 200 && window is null; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(10); }
+        await SettleAsync(() => window is not null);
         var import = (CaseImportViewModel)window!.DataContext!;
         await import.LoadFileAsync("Aktenvorblatt.docx", sheet.Content);
         Assert.True(import.HasFile, import.Error);

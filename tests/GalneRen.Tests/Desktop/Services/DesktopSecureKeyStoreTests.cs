@@ -23,12 +23,13 @@ public sealed class DesktopSecureKeyStoreTests : IDisposable
             () => new DesktopSecureKeyStore(_appData, _backend).GetOrCreateMasterKeyAsync());
         Assert.Empty(_backend.Values);
     }
+}
 
-    private sealed class MemoryBackend : ISecretBackend
-    {
-        public Dictionary<string, string> Values { get; } = [];
-        public string? Get(string account) => Values.GetValueOrDefault(account);
-        public void Set(string account, string value) => Values[account] = value;
-        public void Remove(string account) => Values.Remove(account);
-    }
+/// <summary>The keychain's entries in memory.</summary>
+internal sealed class MemoryBackend : ISecretBackend
+{
+    public Dictionary<string, string> Values { get; } = [];
+    public string? Get(string account) => Values.GetValueOrDefault(account);
+    public void Set(string account, string value) => Values[account] = value;
+    public void Remove(string account) => Values.Remove(account);
 }

@@ -15,14 +15,6 @@ public sealed class ServerSignInTests(StandIn server) : IClassFixture<StandIn>, 
 
     public async Task DisposeAsync() => await _temp.DisposeAsync();
 
-    private sealed class MemoryBackend : ISecretBackend
-    {
-        private readonly Dictionary<string, string> _values = [];
-        public string? Get(string account) => _values.GetValueOrDefault(account);
-        public void Set(string account, string value) => _values[account] = value;
-        public void Remove(string account) => _values.Remove(account);
-    }
-
     [Fact]
     public async Task A_wrong_password_is_refused_and_the_right_one_signs_in_with_a_token()
     {

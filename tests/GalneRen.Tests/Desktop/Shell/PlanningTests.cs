@@ -1,38 +1,18 @@
 using Avalonia.Headless.XUnit;
-using GalneRen.App.Services;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Domain;
 using GalneRen.Desktop.Localization;
-using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
-using Microsoft.Extensions.DependencyInjection;
-using DesktopApp = GalneRen.Desktop.App;
 
 namespace GalneRen.Tests.Desktop.Shell;
 
 /// <summary>Planning over the app's store: what the editors save is listed by day, the overdue part counted.</summary>
 [Collection(AppServicesCollection.Name)]
-public sealed class PlanningTests : IDisposable
+public sealed class PlanningTests : AppServicesTest
 {
-    private readonly string _appData = Directory.CreateTempSubdirectory("planning-").FullName;
-
-    public PlanningTests()
-    {
-        Environment.SetEnvironmentVariable(DesktopHost.AppDataEnvironmentVariable, _appData);
-        DesktopApp.Services = DesktopHost.Build();
-    }
-
-    public void Dispose()
-    {
-        try { Directory.Delete(_appData, true); } catch (IOException) { }
-    }
-
-    private static T Get<T>() where T : notnull => DesktopApp.Services!.GetRequiredService<T>();
-
     [AvaloniaFact]
     public async Task A_weekly_series_and_tasks_are_listed_by_day_with_the_overdue_task_first_and_counted()
     {
-        await Get<AppState>().EnsureInitializedAsync();
         var store = Get<IDataStore>();
         var today = Get<IClock>().Today;
         var family = new Case { Alias = "Familie Weber" };
@@ -73,11 +53,4 @@ public sealed class PlanningTests : IDisposable
         Assert.Equal(3, days.Count);
         Assert.All(days, d => Assert.Contains("Familie Weber", Assert.Single(d.Items).Title));
     }
-}
-
-/// <summary>The tests that set the app's service provider run one after another.</summary>
-[CollectionDefinition(Name)]
-public sealed class AppServicesCollection
-{
-    public const string Name = "Desktop app services";
 }

@@ -1,47 +1,18 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using Avalonia.VisualTree;
-using GalneRen.App.Services;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Domain;
-using DesktopApp = GalneRen.Desktop.App;
 using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
 using GalneRen.Desktop.Views;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace GalneRen.Tests.Desktop.Shell;
 
 /// <summary>The main window over the app's own services on a fresh data folder.</summary>
 [Collection(AppServicesCollection.Name)]
-public sealed class ShellTests : IDisposable
+public sealed class ShellTests : AppServicesTest
 {
-    private readonly string _appData = Directory.CreateTempSubdirectory("shell-").FullName;
-
-    public ShellTests()
-    {
-        Environment.SetEnvironmentVariable(DesktopHost.AppDataEnvironmentVariable, _appData);
-        DesktopApp.Services = DesktopHost.Build();
-    }
-
-    public void Dispose()
-    {
-        try { Directory.Delete(_appData, true); } catch (IOException) { }
-    }
-
-    private static T Get<T>() where T : notnull => DesktopApp.Services!.GetRequiredService<T>();
-
-    private static async Task SettleAsync(Func<bool> done)
-    {
-        for (var i = 0; i < 200 && !done(); i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(10);
-        }
-        Assert.True(done());
-    }
-
     [AvaloniaFact]
     public async Task Every_section_of_the_sidebar_opens_its_view()
     {
@@ -71,7 +42,6 @@ public sealed class ShellTests : IDisposable
     [AvaloniaFact]
     public async Task The_search_finds_cases_tasks_and_appointments_by_text_and_opens_a_task_in_planning()
     {
-        await Get<AppState>().EnsureInitializedAsync();
         var store = Get<IDataStore>();
         var family = new Case { Alias = "Familie Lorenz" };
         await store.Cases.UpsertAsync(family);
@@ -94,7 +64,6 @@ public sealed class ShellTests : IDisposable
     [AvaloniaFact]
     public async Task A_pin_set_in_the_onboarding_locks_the_window_and_only_the_right_one_unlocks_it()
     {
-        await Get<AppState>().EnsureInitializedAsync();
         var shell = Get<ShellViewModel>();
         var onboarding = Get<OnboardingViewModel>();
         onboarding.ProfessionalName = "Anna Muster";
@@ -120,7 +89,6 @@ public sealed class ShellTests : IDisposable
     [AvaloniaFact]
     public async Task Template_texts_and_the_practice_dashboard_stay_behind_the_licence_gate_without_a_licence()
     {
-        await Get<AppState>().EnsureInitializedAsync();
         var templates = Get<TemplateTextsViewModel>();
         await templates.ActivateAsync();
         templates.NewCommand.Execute(null);

@@ -1,38 +1,19 @@
 using Avalonia.Headless.XUnit;
-using GalneRen.App.Services;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Domain;
 using GalneRen.Core.Services;
-using DesktopApp = GalneRen.Desktop.App;
 using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace GalneRen.Tests.Desktop.Shell;
 
 /// <summary>The Today section and the reminder window over the app's own services.</summary>
 [Collection(AppServicesCollection.Name)]
-public sealed class TodayTests : IDisposable
+public sealed class TodayTests : AppServicesTest
 {
-    private readonly string _appData = Directory.CreateTempSubdirectory("today-").FullName;
-
-    public TodayTests()
-    {
-        Environment.SetEnvironmentVariable(DesktopHost.AppDataEnvironmentVariable, _appData);
-        DesktopApp.Services = DesktopHost.Build();
-    }
-
-    public void Dispose()
-    {
-        try { Directory.Delete(_appData, true); } catch (IOException) { }
-    }
-
-    private static T Get<T>() where T : notnull => DesktopApp.Services!.GetRequiredService<T>();
-
     [AvaloniaFact]
     public async Task What_was_entered_elsewhere_shows_today_and_a_due_appointment_is_announced_once()
     {
-        await Get<AppState>().EnsureInitializedAsync();
         var store = Get<IDataStore>();
         var clock = Get<IClock>();
         var today = clock.Today;

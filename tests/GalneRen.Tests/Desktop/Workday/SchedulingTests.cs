@@ -1,38 +1,17 @@
 using Avalonia.Headless.XUnit;
-using GalneRen.App.Services;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Domain;
-using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
-using GalneRen.Tests.Desktop.Shell;
-using Microsoft.Extensions.DependencyInjection;
-using DesktopApp = GalneRen.Desktop.App;
 
 namespace GalneRen.Tests.Desktop.Workday;
 
 /// <summary>The free-time search of the appointment editor over the app's store.</summary>
 [Collection(AppServicesCollection.Name)]
-public sealed class SchedulingTests : IDisposable
+public sealed class SchedulingTests : AppServicesTest
 {
-    private readonly string _appData = Directory.CreateTempSubdirectory("scheduling-").FullName;
-
-    public SchedulingTests()
-    {
-        Environment.SetEnvironmentVariable(DesktopHost.AppDataEnvironmentVariable, _appData);
-        DesktopApp.Services = DesktopHost.Build();
-    }
-
-    public void Dispose()
-    {
-        try { Directory.Delete(_appData, true); } catch (IOException) { }
-    }
-
-    private static T Get<T>() where T : notnull => DesktopApp.Services!.GetRequiredService<T>();
-
     [AvaloniaFact]
     public async Task The_first_free_hour_after_a_persons_commitment_and_an_own_appointment_is_proposed()
     {
-        await Get<AppState>().EnsureInitializedAsync();
         var store = Get<IDataStore>();
         var day = Get<IClock>().Today.AddDays(1);
         var family = new Case { Alias = "Familie Weber" };

@@ -1,15 +1,10 @@
 using Avalonia.Headless.XUnit;
-using GalneRen.App.Services;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Domain;
 using GalneRen.Core.Services;
 using GalneRen.Core.Services.Reporting;
 using GalneRen.Desktop.Localization;
-using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
-using GalneRen.Tests.Desktop.Shell;
-using Microsoft.Extensions.DependencyInjection;
-using DesktopApp = GalneRen.Desktop.App;
 
 namespace GalneRen.Tests.Desktop.Workday;
 
@@ -18,27 +13,11 @@ namespace GalneRen.Tests.Desktop.Workday;
 /// ShellTests): here the code behind the gate, over the app's store.
 /// </summary>
 [Collection(AppServicesCollection.Name)]
-public sealed class TemplatesAndPracticeTests : IDisposable
+public sealed class TemplatesAndPracticeTests : AppServicesTest
 {
-    private readonly string _appData = Directory.CreateTempSubdirectory("practice-").FullName;
-
-    public TemplatesAndPracticeTests()
-    {
-        Environment.SetEnvironmentVariable(DesktopHost.AppDataEnvironmentVariable, _appData);
-        DesktopApp.Services = DesktopHost.Build();
-    }
-
-    public void Dispose()
-    {
-        try { Directory.Delete(_appData, true); } catch (IOException) { }
-    }
-
-    private static T Get<T>() where T : notnull => DesktopApp.Services!.GetRequiredService<T>();
-
     [AvaloniaFact]
     public async Task Template_texts_are_stored_found_by_text_or_category_kept_unique_by_title_and_deleted()
     {
-        await Get<AppState>().EnsureInitializedAsync();
         var store = Get<IDataStore>();
         var context = TemplateTextUserContext.Empty;
         await ActivityPhraseSeeder.EnsureSeededAsync(store.TemplateTexts, null, DateTimeOffset.UtcNow);
@@ -64,7 +43,6 @@ public sealed class TemplatesAndPracticeTests : IDisposable
     [AvaloniaFact]
     public async Task The_dashboard_figures_add_up_the_months_stored_time_by_kind_and_case()
     {
-        await Get<AppState>().EnsureInitializedAsync();
         var store = Get<IDataStore>();
         var today = Get<IClock>().Today;
         var nord = new Case { Alias = "Familie Nord" };

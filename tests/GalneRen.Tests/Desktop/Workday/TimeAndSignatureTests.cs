@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using GalneRen.App.Services;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Domain;
 using GalneRen.Core.Security;
@@ -11,31 +10,13 @@ using GalneRen.Desktop.Localization;
 using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
 using GalneRen.Desktop.Views;
-using GalneRen.Tests.Desktop.Shell;
-using Microsoft.Extensions.DependencyInjection;
-using DesktopApp = GalneRen.Desktop.App;
 
 namespace GalneRen.Tests.Desktop.Workday;
 
 /// <summary>Time recorded in the time editor, listed in time tracking and signed by the client on the pad.</summary>
 [Collection(AppServicesCollection.Name)]
-public sealed class TimeAndSignatureTests : IDisposable
+public sealed class TimeAndSignatureTests : AppServicesTest
 {
-    private readonly string _appData = Directory.CreateTempSubdirectory("time-").FullName;
-
-    public TimeAndSignatureTests()
-    {
-        Environment.SetEnvironmentVariable(DesktopHost.AppDataEnvironmentVariable, _appData);
-        DesktopApp.Services = DesktopHost.Build();
-    }
-
-    public void Dispose()
-    {
-        try { Directory.Delete(_appData, true); } catch (IOException) { }
-    }
-
-    private static T Get<T>() where T : notnull => DesktopApp.Services!.GetRequiredService<T>();
-
     private static async Task<WorkTimeEntry> RecordAsync(Case kase, string minutes, string activity)
     {
         var store = Get<IDataStore>();
@@ -61,8 +42,7 @@ public sealed class TimeAndSignatureTests : IDisposable
         window.FindControl<SignaturePadControl>("Pad")!.AddStroke([new Point(20, 60), new Point(80, 30), new Point(140, 70)]);
         Assert.True(sheet.HasInk);
         // The headless platform draws no pixels, so the pad's image stands in as a one-pixel PNG.
-        sheet.RenderImage = () => Convert.FromBase64String(
-            "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+        sheet.RenderImage = () => TestImages.Png;
         sheet.SignerName = signer;
         await sheet.SignCommand.ExecuteAsync(null);
     }
@@ -70,7 +50,6 @@ public sealed class TimeAndSignatureTests : IDisposable
     [AvaloniaFact]
     public async Task Time_recorded_in_the_editor_is_listed_and_a_signature_drawn_on_the_pad_pins_it_and_verifies()
     {
-        await Get<AppState>().EnsureInitializedAsync();
         var store = Get<IDataStore>();
         var family = new Case { Alias = "Familie Nord" };
         await store.Cases.UpsertAsync(family);
@@ -104,7 +83,6 @@ public sealed class TimeAndSignatureTests : IDisposable
     [AvaloniaFact]
     public async Task A_sheet_whose_entry_changed_after_it_was_shown_is_not_signed()
     {
-        await Get<AppState>().EnsureInitializedAsync();
         var store = Get<IDataStore>();
         var family = new Case { Alias = "Familie Ost" };
         await store.Cases.UpsertAsync(family);
