@@ -1,4 +1,9 @@
 using GalneRen.App.Services;
+using GalneRen.App.Services.Sync;
+using GalneRen.Client.Core;
+using GalneRen.Core.Abstractions;
+using GalneRen.Infrastructure.Persistence.Sync;
+using GalneRen.Sync.Client;
 using GalneRen.Desktop.Services;
 using GalneRen.Desktop.Services.Licensing;
 using GalneRen.Desktop.ViewModels;
@@ -61,6 +66,28 @@ internal sealed class ConnectedDesktop : IAsyncDisposable
         await connect.ServerLoginCommand.ExecuteAsync(null);
         Assert.True(connect.IsAuthenticated, connect.ServerStatus);
     }
+
+    /// <summary>
+    /// Runs <paramref name="work"/> behind the licence gate: with the program's signed-in server
+    /// client, as DesktopSyncService builds it for the steps past the gate.
+    /// </summary>
+    public async Task<T> BehindTheGateAsync<T>(Func<ServerApiClient, ServerProfile, Task<T>> work)
+    {
+        var profile = Get<IServerProfileService>().Current!;
+        using var http = new HttpClient { BaseAddress = new Uri(profile.BaseUrl.TrimEnd('/') + "/") };
+        var api = new ServerApiClient(http, Get<DesktopServerAuth>(),
+            new DeviceProofSigner(new SecureStoreDeviceProofKeyStorage(Get<ISecureKeyValueStore>())))
+            { DeviceId = Get<AppState>().Settings.ServerDeviceId };
+        return await work(api, profile);
+    }
+
+    /// <summary>A sync pass past the gate: the program's sync engine over its own sync store.</summary>
+    public Task<SyncOutcome> SyncBehindTheGateAsync() => BehindTheGateAsync(async (api, profile) =>
+    {
+        var local = (StoreSyncLocalStore)Get<ISyncScopeManager>();
+        await local.EnsureAllCasesSyncedAsync();
+        return await new SyncEngine(api, local, profile).SyncAsync();
+    });
 
     public async ValueTask DisposeAsync()
     {

@@ -11,6 +11,7 @@ using Avalonia.Controls;
 using GalneRen.Core.Abstractions.Export;
 using GalneRen.Core.Security;
 using GalneRen.Tests.Servers;
+using GalneRen.Sync.Client;
 using static GalneRen.Tests.Desktop.AppServicesTest;
 
 namespace GalneRen.Tests.Desktop.Connected;
@@ -19,7 +20,7 @@ namespace GalneRen.Tests.Desktop.Connected;
 [Collection(AppServicesCollection.Name)]
 public sealed class OrganisationServerTests(StandIn server) : IClassFixture<StandIn>
 {
-    private static Task<string> SyncAsync(ConnectedDesktop desktop) => desktop.Get<DesktopSyncService>().SyncNowAsync();
+    private static Task SyncAsync(ConnectedDesktop desktop) => desktop.SyncBehindTheGateAsync();
 
     [AvaloniaFact]
     public async Task A_case_saved_on_one_data_folder_arrives_on_a_second_and_a_stale_edit_shows_a_conflict()
@@ -104,7 +105,11 @@ public sealed class OrganisationServerTests(StandIn server) : IClassFixture<Stan
         CrashReporter.Record(new InvalidOperationException("Export hängt"), "Test.Export");
         Assert.NotEmpty(Directory.GetFiles(DesktopCrashPaths.QueueDirectory));
 
-        await SyncAsync(desktop);
+        await desktop.BehindTheGateAsync(async (api, _) =>
+        {
+            await CrashReportUploader.UploadPendingAsync(api, new CrashDeviceInfo("1.0.0", "Linux", "Debian", "x64"), DesktopCrashPaths.QueueDirectory);
+            return true;
+        });
 
         Assert.Empty(Directory.GetFiles(DesktopCrashPaths.QueueDirectory));
         var about = new GalneRen.Desktop.Views.AboutWindow();
