@@ -62,7 +62,7 @@ public partial class MainWindow : Window
         var vm = new DataRoomViewModel(
             room.Client,
             room.Offline,
-            Path.Combine(Path.GetTempPath(), "focus-family-dataroom"),
+            Path.Combine(Path.GetTempPath(), "galneren-dataroom"),
             DesktopFiles.Open,
             async (file, name) => await DesktopFileSaver.SaveAsync(await File.ReadAllBytesAsync(file), name) is not null,
             () => !appLock.IsLocked,
