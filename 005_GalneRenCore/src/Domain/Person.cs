@@ -42,7 +42,7 @@ public sealed class Person : EntityBase
     public bool IsActive { get; set; } = true;
     public bool IsHouseholdMember { get; set; } = true;
     /// <summary>Eine Person mit eigener Anschrift nutzt die Haushaltsanschrift nicht mehr.</summary>
-    public bool UseHouseholdAddress { get; set; } = true;
+    public bool UseHouseholdAddress { get; set; }
     [Classified(DataSensitivity.HighlySensitive)]
     public Address? PrimaryAddress { get; set; }
 

@@ -7,6 +7,7 @@ using GalneRen.Core.Domain;
 using GalneRen.Core.Services;
 using GalneRen.Core.Services.Billing;
 using GalneRen.Core.Services.Casework;
+using GalneRen.Core.Services.Export;
 using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
 using GalneRen.Desktop.Views;
@@ -123,6 +124,33 @@ public sealed class CaseRecordsTests : IAsyncLifetime
             await person.SaveCommand.ExecuteAsync(null);
         });
         Assert.Equal("Anne Berg", Assert.Single(Assert.Single(detail.PersonGroups, g => g.HouseholdId == group.HouseholdId).People).Name);
+    }
+
+    [AvaloniaFact]
+    public async Task A_person_without_a_household_keeps_the_own_address_typed_in()
+    {
+        var detail = Detail();
+        await detail.ActivateAsync();
+
+        await InDialogAsync<PersonEditorViewModel>(() => detail.NewPersonCommand.ExecuteAsync(null), async person =>
+        {
+            Assert.True(person.ShowOwnAddress);
+            person.FamilyName = "Kranz";
+            person.Street = "Birkenweg";
+            person.HouseNumber = "9";
+            person.PostalCode = "54321";
+            person.City = "Neustadt";
+            await person.SaveCommand.ExecuteAsync(null);
+        });
+
+        var card = Assert.Single(Assert.Single(detail.PersonGroups).People);
+        Assert.Equal("Birkenweg 9, 54321 Neustadt", card.Address);
+        Assert.Equal(card.Address, CaseCoverSheetComposer.ResolveAddress((await _store.Persons.GetAsync(card.Id))!, new Dictionary<Guid, Household>()));
+        await InDialogAsync<PersonEditorViewModel>(() => detail.EditPersonCommand.ExecuteAsync(card), async person =>
+        {
+            Assert.Equal(("Birkenweg", "9", "54321", "Neustadt"), (person.Street, person.HouseNumber, person.PostalCode, person.City));
+            await person.SaveCommand.ExecuteAsync(null);
+        });
     }
 
     [AvaloniaFact]
