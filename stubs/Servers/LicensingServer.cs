@@ -1,7 +1,8 @@
 // Stands in for the licensing server. No licence is had here: it refuses every account, device,
 // validation and link request with the problem answer the licensing client reads (status, code,
-// title, detail); Pro billing answers unpaid (status: not active; checkout: a page where nothing
-// can be paid). It issues device challenges, which grant nothing by themselves.
+// title, detail), logging the refused account, device and validation requests; Pro billing
+// answers unpaid (status: not active; checkout: a page where nothing can be paid). It issues
+// device challenges, which grant nothing by themselves.
 using System.Security.Cryptography;
 using GalneRen.Licensing.Contracts;
 
@@ -40,8 +41,12 @@ public static class LicensingServer
 
         foreach (var path in Refused)
         {
-            app.MapPost(path, () => OrgServer.Problem(StatusCodes.Status401Unauthorized,
-                LicensingProblemCodes.IdentityInvalid, "This licensing server knows no account and issues no licence."));
+            app.MapPost(path, (HttpRequest request) =>
+            {
+                app.Logger.LogInformation("Refused {Path}: no account, no licence.", request.Path);
+                return OrgServer.Problem(StatusCodes.Status401Unauthorized,
+                    LicensingProblemCodes.IdentityInvalid, "This licensing server knows no account and issues no licence.");
+            });
         }
 
         foreach (var path in RecoveryRefused)

@@ -3,7 +3,8 @@
 // PDF form's field mapping beside it as "<file>.json"), invoice issuer and managed settings (from
 // the settings), policy, licensing status (licensing is enforced and the organisation holds no seat
 // and no own Pro: every licence is the licensing server's to refuse), crash reports, support
-// requests and data room (the subfolders of the folder "DataRoom").
+// requests, reported activity-type aliases, archived activity reports and data room (the
+// subfolders of the folder "DataRoom").
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -387,6 +388,36 @@ public sealed partial class OrgServer
         {
             lock (_state) _state.CrashReports.Add(report);
             return Results.Accepted();
+        });
+
+        api.MapPost("/org-templates/activity-type-aliases", (ActivityTypeAliasReport report) =>
+        {
+            lock (_state)
+            {
+                foreach (var alias in report.Aliases)
+                {
+                    _state.ActivityTypeAliases[alias.LocalId] = alias.ServerId;
+                }
+            }
+
+            return Results.NoContent();
+        });
+
+        // An archived activity report is kept once per number, version and format; a resend gets the kept copy's id.
+        api.MapPost("/activity-report-exports", (ActivityReportExportUploadRequest request) =>
+        {
+            lock (_state)
+            {
+                var kept = _state.ActivityReportExports.Where(e => e.Value.Number == request.Number
+                    && e.Value.Version == request.Version && e.Value.Format == request.Format).Select(e => e.Key).FirstOrDefault();
+                var resent = kept != Guid.Empty;
+                if (!resent)
+                {
+                    _state.ActivityReportExports[kept = Guid.NewGuid()] = request;
+                }
+
+                return new ActivityReportExportUploadResponse(kept, request.Number, request.Version, resent);
+            }
         });
 
     }

@@ -1,7 +1,7 @@
 // Stands in for the organisation's server (the host the desktop's sync client talks to): server
 // info, a plain sign-in service (configured users and passwords, codes and tokens it issues and
 // checks), device registration, sync push and pull, and file upload and download. The other
-// endpoints are in OrgServer.Directory.cs and OrgServer.Updates.cs.
+// endpoints are in OrgServer.Directory.cs, OrgServer.Licensing.cs and OrgServer.Updates.cs.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -41,6 +41,8 @@ public sealed partial class OrgServer
         _organizationId = new Guid(MD5.HashData(Encoding.UTF8.GetBytes(_instanceId)));
         _updatesFolder = config["Updates"];
         _updateKey = LoadOrCreateUpdateKey(_updatesFolder);
+        _state.SigningKeyPem ??= _signingKey.ExportPkcs8PrivateKeyPem();
+        _signingKey.ImportFromPem(_state.SigningKeyPem);
     }
 
     /// <summary>Two users, so that colleagues, sharing, transfer and delegation have a counterpart.</summary>
@@ -79,6 +81,7 @@ public sealed partial class OrgServer
         server.MapFiles(api);
         server.MapDirectory(api);
         server.MapDataRoom(api);
+        server.MapLicensing(api);
         server.MapSupport(app);
         server.MapUpdates(app);
         return app;

@@ -1,6 +1,7 @@
 // Stands in for the organisation server's storage: what it holds about sign-ins, devices, the
-// sync change log, files, cases and the directory. Kept in memory; with the setting "State" (a
-// folder) it is also written to state.json there after every change and read back at start.
+// sync change log, files, cases, the directory, reports and its own signing key. Kept in memory;
+// with the setting "State" (a folder) it is also written to state.json there after every change
+// and read back at start.
 using System.Text.Json;
 using GalneRen.Server.Contracts;
 
@@ -90,6 +91,11 @@ public sealed class OrgState
     public Dictionary<Guid, TextSnippetDto> TextSnippets { get; set; } = [];
     public List<CrashReportRequest> CrashReports { get; set; } = [];
     public List<JsonElement> SupportRequests { get; set; } = [];
+    /// <summary>Reported activity-type aliases: the server's id for a device's local id.</summary>
+    public Dictionary<Guid, Guid> ActivityTypeAliases { get; set; } = [];
+    public Dictionary<Guid, ActivityReportExportUploadRequest> ActivityReportExports { get; set; } = [];
+    /// <summary>The server's own signing key (PKCS#8 PEM).</summary>
+    public string? SigningKeyPem { get; set; }
 
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
 

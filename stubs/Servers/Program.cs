@@ -21,6 +21,8 @@ public static class StandInServers
         var licensing = LicensingServer.Build(args, org.Configuration["licensing-urls"] ?? NextPort(urls));
         await org.StartAsync();
         await licensing.StartAsync();
+        // The organisation server names the licensing server's actual address in its assertions.
+        org.Configuration["licensing-urls"] = licensing.Urls.First() + "/";
         return (org, licensing);
     }
 
