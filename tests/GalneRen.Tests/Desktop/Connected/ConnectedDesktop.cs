@@ -54,7 +54,10 @@ internal sealed class ConnectedDesktop : IAsyncDisposable
         return desktop;
     }
 
-    /// <summary>Connects to the organisation server and signs in through the server window's view model.</summary>
+    /// <summary>
+    /// Connects to the organisation server and signs in through the server window's view model; the
+    /// sync that follows the sign-in registers the device and stops at the licence gate.
+    /// </summary>
     public async Task SignInAsync(StandIn server)
     {
         var connect = Get<ServerConnectViewModel>();
@@ -64,7 +67,7 @@ internal sealed class ConnectedDesktop : IAsyncDisposable
         connect.LoginEmail = "fachkraft@example.org";
         connect.LoginPassword = "galneren";
         await connect.ServerLoginCommand.ExecuteAsync(null);
-        Assert.True(connect.IsAuthenticated, connect.ServerStatus);
+        Assert.True(Get<DesktopServerAuth>().IsAuthenticated, connect.ServerStatus);
     }
 
     /// <summary>

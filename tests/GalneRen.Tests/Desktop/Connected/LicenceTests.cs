@@ -1,6 +1,7 @@
 using System.Text;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
+using GalneRen.App.Services.Sync;
 using GalneRen.Client.Core;
 using GalneRen.Core.Abstractions;
 using GalneRen.Core.Abstractions.Export;
@@ -14,6 +15,7 @@ using GalneRen.Desktop.Services;
 using GalneRen.Desktop.ViewModels;
 using GalneRen.Infrastructure.Export.Rendering;
 using GalneRen.Licensing.Contracts;
+using GalneRen.Sync.Client;
 using GalneRen.Tests.Servers;
 
 namespace GalneRen.Tests.Desktop.Connected;
@@ -50,6 +52,25 @@ public sealed class LicenceTests(StandIn server) : IClassFixture<StandIn>
         var status = await desktop.Get<ILicenseService>().RefreshAsync(true);
         Assert.False(status.HasIdentity);
         Assert.False(status.PremiumActive);
+    }
+
+    [AvaloniaFact]
+    public async Task A_sync_after_sign_in_stops_at_the_licence_gate_and_behind_it_the_offline_grant_checks_out()
+    {
+        await using var desktop = await ConnectedDesktop.StartAsync(server);
+        await desktop.SignInAsync(server);
+        Assert.Equal(Localizer.T("Sync_LicenseRequired"), await desktop.Get<DesktopSyncService>().SyncNowAsync());
+        Assert.DoesNotContain(Directory.CreateDirectory(DesktopCrashPaths.QueueDirectory).GetFiles(),
+            f => File.ReadAllText(f.FullName).Contains("DesktopSync.OfflineAccessRefresh"));
+
+        var offline = new OfflineAccessManager(new SecureStoreOfflineAccessStorage(desktop.Get<ISecureKeyValueStore>()), TimeProvider.System);
+        var access = await desktop.BehindTheGateAsync(async (api, profile) =>
+        {
+            var user = (await api.GetMeAsync()).UserId;
+            await offline.RefreshAsync(api, profile.ServerInstanceId, user, api.DeviceId!.Value);
+            return await offline.EvaluateAsync(profile.ServerInstanceId, user, api.DeviceId.Value);
+        });
+        Assert.Equal(OfflineAccessState.Valid, access.State);
     }
 
     [AvaloniaFact]

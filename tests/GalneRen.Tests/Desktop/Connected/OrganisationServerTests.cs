@@ -71,7 +71,9 @@ public sealed class OrganisationServerTests(StandIn server) : IClassFixture<Stan
 
         var sync = desktop.Get<DesktopSyncService>();
         var colleague = Assert.Single(await sync.TryGetColleaguesAsync() ?? []);
-        Assert.Equal(CaseTransferOutcome.Transferred, await sync.TryTransferCaseAsync(family.Id, colleague.UserId, keepAccess: false));
+        Assert.Equal(CaseTransferOutcome.Transferred, await desktop.BehindTheGateAsync((api, _) =>
+            CaseTransfer.ExecuteAsync(api, family.Id, colleague.UserId, keepAccess: false)));
+        await SyncAsync(desktop);
         Assert.Null(await store.Cases.GetAsync(family.Id));
     }
 
