@@ -33,6 +33,7 @@ public sealed class OrganisationServerTests(StandIn server) : IClassFixture<Stan
 
         await using var second = await ConnectedDesktop.StartAsync(server);
         await second.SignInAsync(server);
+        await SyncAsync(second);
         var arrived = await second.Get<IDataStore>().Cases.GetAsync(family.Id);
         Assert.Equal("Familie Sonnenberg", arrived?.Alias);
 
