@@ -175,7 +175,7 @@ public sealed class StoreSyncLocalStore
             var type = state is null ? SyncOperationType.Create : SyncOperationType.Update;
             operations.Add(new PendingOperation(new SyncOperationDto
             {
-                OperationId = OperationId(item.Id, type, item.UpdatedTicks),
+                OperationId = OperationId(item.Id, type, item.UpdatedTicks, state?.Revision),
                 EntityId = item.Id,
                 EntityType = item.ServerType,
                 OperationType = type,
@@ -192,7 +192,7 @@ public sealed class StoreSyncLocalStore
             var id = Guid.Parse(state.EntityId);
             operations.Add(new PendingOperation(new SyncOperationDto
             {
-                OperationId = OperationId(id, SyncOperationType.Delete, state.SyncedTicks),
+                OperationId = OperationId(id, SyncOperationType.Delete, state.SyncedTicks, state.Revision),
                 EntityId = id,
                 EntityType = state.EntityType,
                 OperationType = SyncOperationType.Delete,
@@ -205,11 +205,12 @@ public sealed class StoreSyncLocalStore
     }
 
     /// <summary>
-    /// The same change always gets the same id, so a resend after a lost answer is recognised
-    /// by the server as already applied.
+    /// The same change on the same base revision always gets the same id, so a resend after a lost
+    /// answer is recognised by the server as already applied; a change kept in a conflict goes out
+    /// again on the server's revision and so as a new operation.
     /// </summary>
-    private static Guid OperationId(Guid entityId, SyncOperationType type, long ticks)
-        => new(SHA256.HashData(Encoding.UTF8.GetBytes($"{entityId:N}:{type}:{ticks}")).AsSpan(0, 16));
+    private static Guid OperationId(Guid entityId, SyncOperationType type, long ticks, long? baseRevision)
+        => new(SHA256.HashData(Encoding.UTF8.GetBytes($"{entityId:N}:{type}:{ticks}:{baseRevision}")).AsSpan(0, 16));
 
     public async Task ApplyPushResultAsync(SyncOperationResultDto result, CancellationToken ct)
     {
