@@ -12,6 +12,8 @@ using GalneRen.Core.Abstractions.Export;
 using GalneRen.Core.Security;
 using GalneRen.Tests.Servers;
 using GalneRen.Sync.Client;
+using GalneRen.App.Services.Sync;
+using GalneRen.Infrastructure.Persistence.Sync;
 using static GalneRen.Tests.Desktop.AppServicesTest;
 
 namespace GalneRen.Tests.Desktop.Connected;
@@ -23,31 +25,49 @@ public sealed class OrganisationServerTests(StandIn server) : IClassFixture<Stan
     private static Task SyncAsync(ConnectedDesktop desktop) => desktop.SyncBehindTheGateAsync();
 
     [AvaloniaFact]
-    public async Task A_case_saved_on_one_data_folder_arrives_on_a_second_and_a_stale_edit_shows_a_conflict()
+    public async Task Cases_edited_on_two_data_folders_show_conflicts_that_the_settings_resolve_so_a_transfer_is_allowed()
     {
         await using var first = await ConnectedDesktop.StartAsync(server);
         await first.SignInAsync(server);
+        var store = first.Get<IDataStore>();
         var family = new Case { Alias = "Familie Sonnenberg" };
-        await first.Get<IDataStore>().Cases.UpsertAsync(family);
+        var other = new Case { Alias = "Familie Weber" };
+        await store.Cases.UpsertAsync(family);
+        await store.Cases.UpsertAsync(other);
         await SyncAsync(first);
 
         await using var second = await ConnectedDesktop.StartAsync(server);
         await second.SignInAsync(server);
-        var arrived = await second.Get<IDataStore>().Cases.GetAsync(family.Id);
-        Assert.Equal("Familie Sonnenberg", arrived?.Alias);
-
-        arrived!.Alias = "Familie Sonnenberg-Kraus";
-        await second.Get<IDataStore>().Cases.UpsertAsync(arrived);
+        foreach (var id in new[] { family.Id, other.Id })
+        {
+            var arrived = await second.Get<IDataStore>().Cases.GetAsync(id);
+            arrived!.Alias += "-Kraus";
+            await second.Get<IDataStore>().Cases.UpsertAsync(arrived);
+        }
         await SyncAsync(second);
-        family.Alias = "Familie Sonnenberg (alt)";
-        await first.Get<IDataStore>().Cases.UpsertAsync(family);
+        family.Alias += " (alt)";
+        other.Alias += " (alt)";
+        await store.Cases.UpsertAsync(family);
+        await store.Cases.UpsertAsync(other);
         await SyncAsync(first);
 
-        var conflict = Assert.Single(await first.Get<DesktopSyncService>().GetOpenConflictsAsync());
-        Assert.Equal(family.Id, conflict.EntityId);
+        var settings = first.Get<SettingsViewModel>();
+        await settings.LoadAsync();
+        Assert.Equal(["Familie Sonnenberg (alt)", "Familie Weber (alt)"], settings.Conflicts.Select(c => c.Description).Order());
         var shell = first.Get<ShellViewModel>();
         shell.RefreshSyncStatus();
-        Assert.Contains(string.Format(Localizer.T("Conflict_Count"), 1), shell.SyncStatusText);
+        Assert.Contains(string.Format(Localizer.T("Conflict_Count"), 2), shell.SyncStatusText);
+
+        await settings.KeepMineCommand.ExecuteAsync(settings.Conflicts.Single(c => c.EntityId == family.Id));
+        Assert.Equal(1, await ((StoreSyncLocalStore)first.Get<ISyncScopeManager>()).PendingOperationCountAsync());
+        await settings.TakeServerCommand.ExecuteAsync(Assert.Single(settings.Conflicts));
+        Assert.Equal("Familie Weber-Kraus", (await store.Cases.GetAsync(other.Id))?.Alias);
+        Assert.Empty(settings.Conflicts);
+        var sync = first.Get<DesktopSyncService>();
+        Assert.Equal(0, sync.OpenConflictCount);
+
+        var colleague = Assert.Single(await sync.TryGetColleaguesAsync() ?? []);
+        Assert.Equal(CaseTransferOutcome.Transferred, await sync.TryTransferCaseAsync(family.Id, colleague.UserId, keepAccess: false));
     }
 
     [AvaloniaFact]
