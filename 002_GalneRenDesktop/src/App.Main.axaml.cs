@@ -56,6 +56,7 @@ public partial class App
             services.GetRequiredService<GalneRen.Desktop.Services.Updates.DesktopUpdateService>().Start();
             DesktopEvents.RaiseDataChanged();
             StartReminders(services, appLock, shell, main);
+            StartSync(services, main);
         };
         return main;
     }
@@ -91,5 +92,41 @@ public partial class App
         timer.Start();
         main.Closed += (_, _) => timer.Stop();
         Present();
+    }
+
+    /// <summary>
+    /// Syncs with the server after start and then every <c>ServerSyncIntervalSeconds</c>, read
+    /// anew at each turn so that an interval set by the server's policy takes effect.
+    /// </summary>
+    private static void StartSync(IServiceProvider services, MainWindow main)
+    {
+        var sync = services.GetRequiredService<DesktopSyncService>();
+        var state = services.GetRequiredService<AppState>();
+        var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(state.Settings.ServerSyncIntervalSeconds) };
+        timer.Tick += (_, _) =>
+        {
+            timer.Interval = TimeSpan.FromSeconds(state.Settings.ServerSyncIntervalSeconds);
+            _ = SyncWhenDueAsync(sync);
+        };
+        timer.Start();
+        main.Closed += (_, _) => timer.Stop();
+        _ = SyncWhenDueAsync(sync);
+    }
+
+    /// <summary>
+    /// One turn of the background sync: a pass while a server is connected and signed in, skipped
+    /// while the retry backoff after a failed pass is not yet due.
+    /// </summary>
+    internal static async Task SyncWhenDueAsync(DesktopSyncService sync)
+    {
+        if (sync.ServerLabel is null || !sync.IsAuthenticated || !sync.RetryBackoff.IsDue()) return;
+        try
+        {
+            await sync.SyncNowAsync();
+        }
+        catch (Exception ex)
+        {
+            DesktopDiagnostics.Record(ex, "Sync.Interval");
+        }
     }
 }
