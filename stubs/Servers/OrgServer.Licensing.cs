@@ -20,6 +20,8 @@ public sealed partial class OrgServer
 
     private string SigningPublicKeyPem => _signingKey.ExportSubjectPublicKeyInfoPem();
 
+    private string SigningKeyId => OfflineGrantKeyId.TryCompute(SigningPublicKeyPem)!;
+
     private void MapLicensing(RouteGroupBuilder api)
     {
         // The licensing server's address is the one it listens on (set by the start of both servers).
@@ -38,7 +40,7 @@ public sealed partial class OrgServer
         // One key, version 1, signed by itself.
         api.MapGet("/account/offline-grant-keyset", () =>
         {
-            var keyId = OfflineGrantKeyId.TryCompute(SigningPublicKeyPem)!;
+            var keyId = SigningKeyId;
             var (payload, signature) = Signed(new OfflineGrantKeysetPayload(_instanceId, 1,
                 [new OfflineGrantKeysetEntry { KeyId = keyId, PublicKeyPem = SigningPublicKeyPem }]));
             return new OfflineGrantKeysetResponse { Payload = payload, Signature = signature, SignedByKeyId = keyId };
@@ -52,7 +54,7 @@ public sealed partial class OrgServer
                 return DeviceNotFound();
             }
 
-            var keyId = OfflineGrantKeyId.TryCompute(SigningPublicKeyPem)!;
+            var keyId = SigningKeyId;
             var now = DateTimeOffset.UtcNow;
             var (payload, signature) = Signed(new
             {
