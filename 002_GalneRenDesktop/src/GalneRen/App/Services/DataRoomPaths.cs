@@ -21,7 +21,16 @@ public static class DataRoomPaths
             if (Directory.Exists(OfflineDirectory))
             {
                 // Recursive, so the staged files and subfolders go with the directory.
-                Directory.Delete(OfflineDirectory, true);
+                try
+                {
+                    Directory.Delete(OfflineDirectory, true);
+                }
+                catch (IOException)
+                {
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
             }
 
             // The preview cache is cleared even when no offline directory exists.
