@@ -141,6 +141,9 @@ public sealed partial class CasesViewModel : ViewModelBase, IDesktopSection
         if (Detail is not null && Detail.CaseId == row.Id)
             return;
         var c = await _store.Cases.GetAsync(row.Id);
+        // A later selection has replaced this one while the case was being read.
+        if (Selected?.Id != row.Id)
+            return;
         if (c is null)
         {
             Detail = null;
