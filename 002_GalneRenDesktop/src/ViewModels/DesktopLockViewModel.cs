@@ -187,7 +187,7 @@ public sealed partial class DesktopLockViewModel : ViewModelBase
     [RelayCommand]
     private async Task UseBiometric()
     {
-        if (!BiometricAvailable) return;
+        if (!BiometricAvailable || PinResetRequired) return;
         var ok = await DesktopBiometrics.AuthenticateAsync(Localizer.T("Lock_BiometricReason"));
         if (ok)
         {
