@@ -200,6 +200,10 @@ public sealed partial class ShellViewModel : ViewModelBase
         // Color map for the colored file glyphs (search-hit palette).
         var caseColors = (await store.GetCasesAsync(includeArchived: true))
             .ToDictionary(c => c.Id, c => c.ColorHex);
+        if (token != _searchToken)
+        {
+            return; // a newer keystroke superseded this query
+        }
 
         SearchResults.Clear();
         // At most 50 rows are shown, whatever the store returns.
