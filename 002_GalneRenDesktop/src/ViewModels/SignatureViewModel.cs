@@ -141,8 +141,12 @@ public sealed partial class SignatureViewModel : ViewModelBase, IEditorDialog, I
         {
             // Reloading shows the client the current text, and the next attempt is checked against
             // that text.
-            Summary = await _service.BuildSummaryAsync(_caseId, _appointmentId, _entryIds);
-            Error = Localizer.T("Signature_ErrSummaryChanged");
+            try
+            {
+                Summary = await _service.BuildSummaryAsync(_caseId, _appointmentId, _entryIds);
+                Error = Localizer.T("Signature_ErrSummaryChanged");
+            }
+            catch (Exception ex) { Error = ErrorText.For(ex); }
         }
         catch (Exception ex) { Error = ErrorText.For(ex); }
         finally { Busy = false; }
