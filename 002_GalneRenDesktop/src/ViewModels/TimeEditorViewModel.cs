@@ -567,8 +567,8 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         DateOnly newDate = EditorHelpers.ToDate(Date);
 
         // Uses the form's new date and case, so moving an existing entry into a closed period is
-        // refused. New entries skip this check.
-        if (!_isNew && await _locks.FindLockAsync(newDate, caseId) is { } existing)
+        // refused. New entries are checked the same way.
+        if (await _locks.FindLockAsync(newDate, caseId) is { } existing)
         {
             Error = string.Format(Localizer.T("Time_LockedBanner"),
                 existing.ClosedAt.ToLocalTime().ToString("d", System.Globalization.CultureInfo.CurrentCulture),
