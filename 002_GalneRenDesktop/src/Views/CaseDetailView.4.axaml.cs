@@ -120,8 +120,6 @@ public partial class CaseDetailView : UserControl
     {
         base.OnDataContextChanged(e);
 
-        NavigateToLastPage();
-
         switch (DataContext)
         {
             // The same view model drives the upload control, the evidence panel and the tracking
@@ -146,8 +144,6 @@ public partial class CaseDetailView : UserControl
         // Taps whose sender carries no TaskViewModel are ignored.
         if ((sender as Control)?.DataContext is not TaskViewModel task)
             return;
-
-        NavigateToLastPage();
 
         if (DataContext is CaseDetailViewModel vm)
         {
