@@ -290,7 +290,7 @@ public partial class LicenseWindow : Window
         var status = new TextBlock { TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center };
         WithBinding(status, TextBlock.TextProperty, "StatusMessage");
         WithBinding(status, Visual.IsVisibleProperty, "HasStatusMessage");
-        WithResource(status, TextBlock.ForegroundProperty, "TextPrimary");
+        status.Bind(TextBlock.ForegroundProperty, status.GetResourceObservable("TextPrimary"), BindingPriority.Style);
         // BindClass toggles the "error" style class, which recolours the text with ErrorColor; the
         // style setter takes precedence over the TextPrimary resource binding.
         status.BindClass("error", new Binding("IsStatusError"), null!);
