@@ -38,7 +38,7 @@ public sealed class ModelDownloadManager
     {
         // The root is normalised once, so all containment checks compare full paths against the
         // same string.
-        _rootDirectory = Path.GetFullPath(rootDirectory);
+        _rootDirectory = Path.TrimEndingDirectorySeparator(Path.GetFullPath(rootDirectory));
         _http = http ?? SharedHttp;
         // By default, free space is read from the drive that holds the given path.
         _availableFreeSpace = availableFreeSpace ?? (path => new DriveInfo(path).AvailableFreeSpace);
