@@ -182,8 +182,11 @@ public sealed class OnnxGenAiModel : ILocalAiModel
             var directory = _downloads.ModelDirectory(info);
             // Model construction is CPU and IO heavy, so it runs off the calling thread.
             var client = await Task.Run(() => new OnnxGenAiChatClient(directory), ct).ConfigureAwait(false);
+            var replaced = _client;
             _client = client;
             _clientModelId = info.Id;
+            if (replaced is not null && !ReferenceEquals(replaced, client))
+                replaced.Dispose();
             SetState(new AiModelState(AiModelStatus.Ready, info.DisplayName, Progress: 1));
             return _client;
         }
@@ -198,8 +201,11 @@ public sealed class OnnxGenAiModel : ILocalAiModel
             // failure or a completed load.
             lock (_prepareLock)
             {
-                _prepareTask = null;
-                _prepareModelId = null;
+                if (string.Equals(_prepareModelId, info.Id, StringComparison.Ordinal))
+                {
+                    _prepareTask = null;
+                    _prepareModelId = null;
+                }
             }
         }
     }
