@@ -25,9 +25,12 @@ public static class CaseImportRoles
 
         ("pflegemutter", ParticipantRole.FosterCarer, PersonGender.Female),
         ("pflegevater", ParticipantRole.FosterCarer, PersonGender.Male),
+        ("pflegemama", ParticipantRole.FosterCarer, PersonGender.Female),
+        ("pflegepapa", ParticipantRole.FosterCarer, PersonGender.Male),
         ("pflegeeltern", ParticipantRole.FosterCarer, PersonGender.Unspecified),
         ("pflegestelle", ParticipantRole.FosterCarer, PersonGender.Unspecified),
         ("pflegefamilie", ParticipantRole.FosterCarer, PersonGender.Unspecified),
+        ("tagespflegeperson", ParticipantRole.Daycare, PersonGender.Unspecified),
         ("pflegeperson", ParticipantRole.FosterCarer, PersonGender.Unspecified),
         ("bereitschaftspflege", ParticipantRole.FosterCarer, PersonGender.Unspecified),
         ("pflegekind", ParticipantRole.Child, PersonGender.Unspecified),
@@ -62,6 +65,7 @@ public static class CaseImportRoles
         ("freund", ParticipantRole.ParentPartner, PersonGender.Male),
 
         ("tagesmutter", ParticipantRole.Daycare, PersonGender.Female),
+        ("tagesvater", ParticipantRole.Daycare, PersonGender.Male),
         ("kindesmutter", ParticipantRole.Mother, PersonGender.Female),
         ("kindsmutter", ParticipantRole.Mother, PersonGender.Female),
         ("kindesvater", ParticipantRole.Father, PersonGender.Male),
@@ -142,7 +146,7 @@ public static class CaseImportRoles
             if (!key.Contains(word, StringComparison.Ordinal)) continue;
             // Short keywords must be a standalone word; longer ones (compounds) may sit inside
             // another word (e.g. "Pflegemama", "Jugendamtsleiter", "Tagesvater").
-            if (word is "partner" or "freund" or "anbieter" or "beratung" or "einrichtung" or "hort" or "kind" or "arzt" or "asd")
+            if (word is "partner" or "freund" or "anbieter" or "beratung" or "einrichtung" or "hort" or "kind" or "arzt" or "asd" or "oma")
             {
                 // The whole-word check runs on the raw text, not the key, because the key has lost
                 // its word boundaries. "kind" also accepts "kinder", and "partner" also accepts
