@@ -341,7 +341,8 @@ public static class CoverSheetParser
 
         // A label/value row ("Geburtsdatum" | "28.06.2015") is a child card, not a column header – unless the
         // value already names a person field, and apart from the classic two-column header "Role | Name".
-        if (!columns.Values.Contains(ImportField.Name) && !columns.Values.Contains(ImportField.Role))
+        if (!columns.Values.Contains(ImportField.Name) && !columns.Values.Contains(ImportField.Role)
+            && !columns.Values.Contains(ImportField.GivenName) && !columns.Values.Contains(ImportField.FamilyName))
         {
             return false;
         }
