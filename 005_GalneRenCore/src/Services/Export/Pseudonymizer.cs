@@ -239,10 +239,10 @@ public sealed partial class Pseudonymizer : IPseudonymizationService
 		|| k.Contains("Standort", StringComparison.OrdinalIgnoreCase);
 
 	/// <summary>
-	/// Matches forms like "Lindenweg 12a, 12345 Musterstadt": words, house number, optional letter
+	/// Matches forms like "Lindenweg 12a, 12345 Musterstadt": street word, house number, optional letter
 	/// and comma, five-digit postcode, place.
 	/// </summary>
-	[GeneratedRegex(@"[A-Za-zäöüÄÖÜß.\-]+(?:[ ][A-Za-zäöüÄÖÜß.\-]+)*\s+\d+\s*[a-z]?,?\s*\d{5}\s+[A-Za-zäöüÄÖÜß.\-]+")]
+	[GeneratedRegex(@"[A-Za-zäöüÄÖÜß.\-]+\s+\d+\s*[a-z]?,?\s*\d{5}\s+[A-Za-zäöüÄÖÜß.\-]+")]
 	private static partial Regex StreetRegex();
 
 	/// <summary>
