@@ -96,7 +96,7 @@ public static class ActivityPhraseSeeder
     /// </remarks>
     public static bool IsPristineSeed(TemplateText? candidate)
     {
-        if (candidate is null || candidate.Scope != TemplateScope.System)
+        if (candidate is null || candidate.Scope != TemplateScope.Personal)
         {
             return false;
         }
