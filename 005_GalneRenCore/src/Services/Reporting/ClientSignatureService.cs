@@ -128,6 +128,7 @@ public sealed class ClientSignatureService
     private static bool IsUnchanged(WorkTimeEntry loaded, WorkTimeEntry stored)
     {
         return stored.UpdatedAt == loaded.UpdatedAt
+            && stored.SignatureId is null
             && stored.SignatureId == loaded.SignatureId
             && stored.SignatureState == loaded.SignatureState
             && string.Equals(
