@@ -314,7 +314,7 @@ public sealed partial class TripCompletionService
             ? await _store.Trips.GetAsync(tid, ct).ConfigureAwait(false)
             : null;
         // A trip owned by someone other than the entry's owner is left untouched. The entry is
-        // still saved alone, and the result reports Updated with a null trip.
+        // still saved alone unless its period is closed, and the result reports a null trip.
         if (trip is not null && IsOtherOwner(trip.OwnerUserId, entry.OwnerUserId))
             trip = null;
 
@@ -332,6 +332,10 @@ public sealed partial class TripCompletionService
             // The changes are applied before the transaction so that the entry and the trip are
             // written together or not at all.
             ApplyEntry(trip, entry, zone ?? TimeZoneInfo.Local);
+        }
+        else if (await _locks.FindLockAsync(entry.Date, entry.CaseId, ct).ConfigureAwait(false) is { } soloLock)
+        {
+            return new TripUpdateResult(TripUpdateStatus.PeriodClosed, null, entry, false, soloLock);
         }
 
         await _store.RunInTransactionAsync(tx =>
