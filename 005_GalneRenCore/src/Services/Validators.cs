@@ -20,8 +20,8 @@ public static class Validators
         // Alias rules are checked independently, so several messages can be collected in one
         // result.
         if (string.IsNullOrWhiteSpace(c.Alias)) r.Add(Localization.ValidationStrings.Get("Val_CaseAliasRequired"));
-        // A null Alias passes the blank check above and then throws here on Length.
-        if (c.Alias.Length > 120) r.Add(Localization.ValidationStrings.Get("Val_CaseAliasTooLong"));
+        // A null Alias is reported by the blank check above and skipped here.
+        if (c.Alias?.Length > 120) r.Add(Localization.ValidationStrings.Get("Val_CaseAliasTooLong"));
         // An open-ended case (no EndDate) skips the date-order check; equal start and end is
         // allowed.
         if (c.EndDate is { } e && e < c.StartDate) r.Add(Localization.ValidationStrings.Get("Val_CaseEndBeforeStart"));
