@@ -115,7 +115,7 @@ public static class OfflineGrantTrust
             // refreshed retired key still advances the wire body, so compare
             // key ids rather than raw bodies); anything else is a tampered
             // replay.
-            var currentIds = current.Keys.Where(k => k.RetiredAt is null).Select(k => k.KeyId).Order(StringComparer.Ordinal);
+            var currentIds = current.Keys.Where(k => k.RetiredAt is null || k.RetiredAt > now).Select(k => k.KeyId).Order(StringComparer.Ordinal);
             var fetchedIds = ExtractValidKeys(payload, now).Select(k => k.KeyId).Order(StringComparer.Ordinal);
             return currentIds.SequenceEqual(fetchedIds, StringComparer.Ordinal)
                 ? (current, OfflineGrantKeysetResult.Unchanged)
@@ -282,8 +282,8 @@ public static class OfflineGrantTrust
                 continue;
             }
 
-            // The key's added time is set to now and its retirement time to null.
-            keys.Add(new OfflineGrantTrustedKey(computedId, entry.PublicKeyPem, now, null, entry.ValidFrom));
+            // The key's added time is set to now and its retirement time to the scheduled one, if any.
+            keys.Add(new OfflineGrantTrustedKey(computedId, entry.PublicKeyPem, now, entry.RetireAt, entry.ValidFrom));
         }
 
         return keys;
