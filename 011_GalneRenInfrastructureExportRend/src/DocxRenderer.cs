@@ -600,7 +600,7 @@ public sealed class DocxRenderer : IDocumentRenderer
             word.PackageProperties.Subject = TextBlockerRedaction.Mask(subject);
         }
 
-        word.PackageProperties.LastModifiedBy = model.Metadata.Creator;
+        word.PackageProperties.LastModifiedBy = TextBlockerRedaction.Mask(model.Metadata.Creator);
         if (model.Identification is { } identification)
         {
             word.PackageProperties.Identifier = identification.Number;
