@@ -310,12 +310,15 @@ public static class PdfFormFiller
 
     static void SetCheckBox(PdfDictionary field, bool isChecked)
     {
-        // "/Yes" is used only when no widget names an on state in its /AP /N dictionary.
-        var onState = OnStateName(field) ?? "/Yes";
-        var state = isChecked ? onState : "/Off";
-        field.Elements.SetName(ValueKey, state);
+        // "/Yes" is used only for a widget that names no on state in its /AP /N dictionary.
+        string? fieldState = null;
         foreach (var widget in Widgets(field))
+        {
+            var state = isChecked ? OnStateName(widget) ?? "/Yes" : "/Off";
             widget.Elements.SetName(AppearanceStateKey, state);
+            fieldState ??= state;
+        }
+        field.Elements.SetName(ValueKey, fieldState ?? (isChecked ? "/Yes" : "/Off"));
     }
 
     static void SetRadio(PdfDictionary field, string value)
