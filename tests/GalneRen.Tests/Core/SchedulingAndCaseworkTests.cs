@@ -153,4 +153,24 @@ public class SchedulingAndCaseworkTests
         var address = draft.FindAddress(child.AddressKey)!.Address;
         Assert.Equal(("Nordstraße", "14", "44135", "Dortmund"), (address.Street, address.HouseNumber, address.PostalCode, address.City));
     }
+
+    [Fact]
+    public void A_header_row_of_name_fields_lists_one_person_per_following_row()
+    {
+        var table = new CaseImportTable([["Rufname", "Familienname", "Geburtsdatum"], ["Mia", "Nord", "12.05.2016"], ["Leon", "Nord", "01.02.2018"]]);
+
+        var draft = CoverSheetParser.Parse(new CaseImportDocument([CaseImportBlock.FromTable(table)]), new DateOnly(2026, 3, 1));
+
+        Assert.Contains(draft.Persons, p => p.DisplayName == "Mia Nord" && p.BirthDate == new DateOnly(2016, 5, 12));
+        Assert.Contains(draft.Persons, p => p.DisplayName == "Leon Nord");
+    }
+
+    [Fact]
+    public void A_team_line_takes_the_role_of_its_most_specific_term_and_a_short_term_only_as_a_whole_word()
+    {
+        Assert.Equal(ParticipantRole.Daycare, CaseImportRoles.Match("Tagespflegeperson: Frau Klein")!.Role);
+        Assert.Equal(ParticipantRole.FosterCarer, CaseImportRoles.Match("Pflegemama")!.Role);
+        // "Thomas" holds the letters of "Oma".
+        Assert.Equal(ParticipantRole.Father, CaseImportRoles.Match("Vater: Thomas Berg")!.Role);
+    }
 }

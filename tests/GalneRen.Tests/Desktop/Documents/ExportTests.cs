@@ -60,6 +60,30 @@ public sealed class ExportTests : AppServicesTest
         Assert.Equal(files.Values.Select(f => f.FileName).Append("manifest.json").Order(), unpacked.Select(f => f.RelativePath).Order());
     }
 
+    [Fact]
+    public async Task Address_removal_replaces_an_address_inside_a_sentence_and_keeps_the_words_before_it()
+    {
+        var kase = await NewCaseAsync("Familie Roth");
+        var doc = new Documentation { CaseId = kase.Id, Title = "Verlaufsbericht", Type = DocumentationType.Progress, Date = new DateOnly(2024, 2, 1) };
+        await Store.Documentations.UpsertAsync(doc);
+        await Store.DocumentationSections.UpsertAsync(new DocumentationSection { DocumentationId = doc.Id, Heading = "Verlauf", Body = "Die Familie wohnt seit Mai im Lindenweg 12, 12345 Musterstadt." });
+        var request = new ExportRequest
+        {
+            Document = await Get<IExportDocumentBuilder>().BuildDocumentationAsync(doc.Id),
+            Profile = ExportProfileCatalog.StandardProfile,
+            CaseReference = kase.FileNumber!,
+            CaseAlias = kase.Alias,
+            Cleanup = new ExportCleanupOptions { RemoveAddress = true },
+            Formats = [ExportFormat.Json],
+        };
+
+        var json = Assert.Single((await Get<IDocumentExportService>().ExportAsync(request)).Files).Content;
+
+        var text = JsonDocument.Parse(json).RootElement.ToString();
+        Assert.Contains("Die Familie wohnt seit Mai im [Anschrift entfernt]", text);
+        Assert.DoesNotContain("Lindenweg", text);
+    }
+
     [AvaloniaFact]
     public async Task A_form_is_filled_from_the_case_signed_by_the_practitioner_and_filed_in_the_case_file()
     {

@@ -101,4 +101,29 @@ public sealed class TimeAndSignatureTests : AppServicesTest
         Assert.Empty(await store.ClientSignatures.AllAsync());
         Assert.Equal(SignatureState.NotSigned, (await store.WorkTimeEntries.GetAsync(entry.Id))!.SignatureState);
     }
+
+    [AvaloniaFact]
+    public async Task A_new_entry_dated_in_a_closed_period_of_its_case_is_refused()
+    {
+        var store = Get<IDataStore>();
+        var family = new Case { Alias = "Familie Süd" };
+        await store.Cases.UpsertAsync(family);
+        var today = Get<IClock>().Today;
+        // The closure the organisation's server sends once the month's report is closed.
+        await store.ActivityReportClosures.UpsertAsync(new ActivityReportClosure
+        {
+            CaseId = family.Id, Scope = ClosureScope.Case, PeriodKind = ReportPeriodKind.Month,
+            PeriodStart = new DateOnly(today.Year, today.Month, 1), State = ClosureState.Closed, ClosedByName = "Leitung",
+        });
+        var editor = new TimeEditorViewModel(store, [new(Guid.Empty, "—"), new(family.Id, family.Alias)],
+            await ActivityTypeChoices.ForEntryAsync(store, null), null, null);
+        await editor.InitializeAsync();
+        editor.CaseIndex = 1;
+        editor.Minutes = "30";
+
+        await editor.SaveCommand.ExecuteAsync(null);
+
+        Assert.Contains("Leitung", editor.Error);
+        Assert.Empty(await store.WorkTimeEntries.AllAsync());
+    }
 }
