@@ -3,36 +3,24 @@ using GalneRen.Core.Domain.Export;
 namespace GalneRen.Core.Abstractions.Export;
 
 /// <summary>
-/// One captured page: the image bytes, their optional MIME type and the
-/// rotation to apply.
+/// Turns scanned pages into one case-file document. Text recognition is optional
+/// (<see cref="IsOcrAvailable"/>).
 /// </summary>
-public sealed record ScannedPage(
-    byte[] Image,
-    string? MimeType = null,
-    int RotationDegrees = 0);
+public interface ICaseFileScanService
+{
+    /// <summary>
+    /// When false, scans are still imported, just without recognized text.
+    /// </summary>
+    bool IsOcrAvailable { get; }
+    IReadOnlyList<CaseFileSection> Sections { get; }
 
-/// <summary>
-/// How one scan is to be filed: a display name and the section to file
-/// under.
-/// </summary>
-/// <param name="RunOcr">
-/// On by default, so the filed scan's text is recognised unless the caller
-/// deliberately goes image-only.
-/// </param>
-public sealed record CaseFileScanOptions(
-    string? DisplayName = null,
-    CaseFileSection Section = CaseFileSection.Imports,
-    bool RunOcr = true);
-
-/// <summary>
-/// Progress through one scan.
-/// </summary>
-/// <param name="Stage">Which part of the scan this reports on.</param>
-/// <param name="Completed">Items of that stage finished so far.</param>
-/// <param name="Total">
-/// Items in that stage in all; 0 when there are none.
-/// </param>
-public sealed record CaseFileScanProgress(
-    CaseFileScanStage Stage,
-    int Completed,
-    int Total);
+    /// <summary>
+    /// Progress may be null; reports then go nowhere.
+    /// </summary>
+    System.Threading.Tasks.Task<CaseFileScanResult> ImportScanAsync(
+        Guid caseId,
+        IReadOnlyList<ScannedPage> pages,
+        CaseFileScanOptions options,
+        System.IProgress<CaseFileScanProgress>? progress = null,
+        CancellationToken ct = default);
+}
