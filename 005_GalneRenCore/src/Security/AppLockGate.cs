@@ -12,13 +12,13 @@ public enum AppLockGateState
     /// <summary>
     /// The server requires app-lock but this device has none (or has it switched off): granting
     /// access would leave <c>Lock-Signal</c> compliance unachievable, so access is blocked until
-    /// the lock is set up (INTE2-3 · #503).
+    /// the lock is set up.
     /// </summary>
     SetupRequired
 }
 
 /// <summary>
-/// The single guard every API call is collapsed through (INTE2-3 · #503). It exists so the
+/// The single guard every API call is collapsed through. It exists so the
 /// tri-state lives in one place and Core tests can cover the combinations a device is actually
 /// in, without standing up a MAUI front-end.
 /// </summary>

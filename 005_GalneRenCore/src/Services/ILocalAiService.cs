@@ -13,7 +13,7 @@ public interface ILocalAiService
     /// <summary>
     /// Whether a local model is attached. Always available: without one the
     /// draft is built from features with a plain-language notice that no model
-    /// is attached (step 14 scope: "may otherwise remain a clearly marked stub").
+    /// is attached.
     /// </summary>
     bool IsAvailable { get; }
 

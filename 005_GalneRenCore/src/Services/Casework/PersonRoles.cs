@@ -5,7 +5,7 @@ namespace GalneRen.Core.Services.Casework;
 
 /// <summary>
 /// Domain-level vocabulary for the typed participants of a case: which role a person acts in
-/// ([ParticipantRole] replaces the flat <c>IsChild</c> flag of issue #54) and which relative they
+/// ([ParticipantRole] replaces the flat <c>IsChild</c> flag) and which relative they
 /// are on the maternal or paternal line ([FamilyLineage]).
 /// </summary>
 public static class PersonRoles
@@ -90,7 +90,7 @@ public static class PersonRoles
     /// cousin/half sibling) the declared <see cref="Person.Lineage"/>, otherwise
     /// <see cref="FamilyLineage.Unspecified"/>. For every other role the lineage is always
     /// unspecified, whatever the record says — read-time normalisation: roles that never surface a
-    /// lineage control (issue #54) carry none, even on records saved before that fix.
+    /// lineage control carry none, even on records saved before that fix.
     /// </summary>
     public static FamilyLineage EffectiveLineage(Person person)
     {

@@ -1,8 +1,8 @@
 namespace GalneRen.Core.Services.Location;
 
 /// <summary>
-/// The result of evaluating the current position against open cases
-/// (spec Phase 47 step 3).  The service never navigates; callers map the
+/// The result of evaluating the current position against open cases.
+/// The service never navigates; callers map the
 /// outcome and case identifier to a prompt or indicator.
 /// </summary>
 public sealed record CaseAutoOpenDecision(

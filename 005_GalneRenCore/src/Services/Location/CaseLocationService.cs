@@ -3,7 +3,7 @@ using GalneRen.Core.Domain;
 namespace GalneRen.Core.Services.Location;
 
 /// <summary>
-/// Orchestrates location based case detection (spec Phase 47 step 4).
+/// Orchestrates location based case detection.
 ///
 /// The service is the composition point between the platform adapters (which
 /// it never references) and the matching and value logic.  Every failure mode

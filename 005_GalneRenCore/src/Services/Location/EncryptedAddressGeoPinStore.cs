@@ -4,7 +4,7 @@ using GalneRen.Core.Abstractions;
 namespace GalneRen.Core.Services.Location;
 
 /// <summary>
-/// File backed geo pin store (spec Phase 47 step 5).
+/// File backed geo pin store.
 ///
 /// The file is written through the app's encryption service, so household
 /// locations are never written to disk unencrypted.  Pins are kept in a file

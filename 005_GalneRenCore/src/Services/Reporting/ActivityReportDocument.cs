@@ -10,7 +10,7 @@ namespace GalneRen.Core.Services.Reporting;
 /// entry.
 ///
 /// There is one content definition for every format: <see cref="Build"/> produces the document model, the
-/// formatting pipeline (FO · #172) renders it to PDF, the same model is exported as Excel, and <see cref="Subject"/>
+/// formatting pipeline renders it to PDF, the same model is exported as Excel, and <see cref="Subject"/>
 /// derives the archive links. The PDF is therefore a real formatted document — real table headers that repeat on
 /// every page, a page for the activity records, page numbering, provenance — not a snapshot of a screen layout.
 ///
