@@ -180,8 +180,8 @@ public static class DeadlineRadar
             periodEnd = kase.ApprovalPeriodEnd;
             if (periodStart is { } s)
                 entries = entries.Where(e => e.Date >= s);
-            if (periodEnd is { } e2)
-                entries = entries.Where(e => e.Date <= e2);
+            if (periodEnd is { } until)
+                entries = entries.Where(e => e.Date <= until);
         }
         else
         {

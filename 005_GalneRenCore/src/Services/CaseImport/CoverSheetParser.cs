@@ -726,7 +726,7 @@ public static class CoverSheetParser
             DateOnly? death = CaseImportText.ParseDate(slot.First(ImportField.DeathDate), today);
             // A death date after today or before the birth date is dropped with a warning; a death
             // date is not checked when the birth date is missing.
-            if (death is { } died && (died > today || birth is { } born2 && died < born2))
+            if (death is { } died && (died > today || birth is { } bornOn && died < bornOn))
             {
                 draft.Warnings.Add(new CaseImportWarning(CaseImportWarningKind.DateImplausible, slot.First(ImportField.DeathDate), person.Key));
                 death = null;

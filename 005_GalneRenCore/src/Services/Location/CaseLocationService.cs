@@ -315,10 +315,10 @@ public sealed class CaseLocationService
 
             // An invalid or missing point is stored as unresolved with the current time, so the
             // household is not retried in the same pass.
-            results.Add(point is { IsValid: true } point2
+            results.Add(point is { IsValid: true } validPoint
                 ? AddressGeoPin.Resolved(
                     request.HouseholdId, request.AddressHash,
-                    GeoPinSource.Geocoded, point2, _clock.Now)
+                    GeoPinSource.Geocoded, validPoint, _clock.Now)
                 : AddressGeoPin.Unresolved(
                     request.HouseholdId, request.AddressHash, _clock.Now));
         }

@@ -161,8 +161,8 @@ public sealed partial class TripCompletionService
         if (recordingId is { } existingTripId
             && await _store.WorkTimeEntries.GetAsync(DeriveEntryId(existingTripId), ct).ConfigureAwait(false) is { } existingEntry)
         {
-            var trip0 = await _store.Trips.GetAsync(existingTripId, ct).ConfigureAwait(false);
-            return new TripSaveResult(TripSaveStatus.AlreadySaved, trip0, existingEntry, null);
+            var existingTrip = await _store.Trips.GetAsync(existingTripId, ct).ConfigureAwait(false);
+            return new TripSaveResult(TripSaveStatus.AlreadySaved, existingTrip, existingEntry, null);
         }
 
         // Abrechnungssperre: kein nachträglicher Wert in einen abgerechneten Zeitraum.
@@ -201,7 +201,7 @@ public sealed partial class TripCompletionService
         // The trip id must be set before the entry is built, because the entry copies trip.Id into
         // TripId. With a RecordingId the trip takes that id, so a repeated save lands on the same
         // trip and the same derived entry id.
-        if (recordingId is { } rid2) trip.Id = rid2;
+        if (recordingId is { } recordedTripId) trip.Id = recordedTripId;
 
         var entry = new WorkTimeEntry
         {
@@ -246,9 +246,9 @@ public sealed partial class TripCompletionService
         // call, since those were never written.
         if (replay)
         {
-            var trip0 = await _store.Trips.GetAsync(trip.Id, ct).ConfigureAwait(false);
-            var entry0 = await _store.WorkTimeEntries.GetAsync(entry.Id, ct).ConfigureAwait(false);
-            return new TripSaveResult(TripSaveStatus.AlreadySaved, trip0, entry0, null);
+            var storedTrip = await _store.Trips.GetAsync(trip.Id, ct).ConfigureAwait(false);
+            var storedEntry = await _store.WorkTimeEntries.GetAsync(entry.Id, ct).ConfigureAwait(false);
+            return new TripSaveResult(TripSaveStatus.AlreadySaved, storedTrip, storedEntry, null);
         }
         return new TripSaveResult(TripSaveStatus.Saved, trip, entry, null);
     }
