@@ -68,7 +68,7 @@ public static class AppointmentCaptures
                 medium.Title,
                 medium.Kind == MediaKind.Video && medium.DurationSeconds > 0
                     ? medium.DurationSeconds
-                    : (int?)null));
+                    : null));
         }
 
         // Memos and sketches are fetched per case and then filtered by appointment, so with an

@@ -72,7 +72,7 @@ public static class PracticeDashboardCalculator
             // single-currency draft falls back on its Currency and TotalAmount columns.
             var contributions = draft.Totals.Count > 0
                 ? draft.Totals
-                : (IReadOnlyList<InvoiceDraftCurrencyTotal>)(draft.TotalAmount is { } total && !string.IsNullOrWhiteSpace(draft.Currency)
+                : (draft.TotalAmount is { } total && !string.IsNullOrWhiteSpace(draft.Currency)
                     ? [new InvoiceDraftCurrencyTotal(draft.Currency!, total)]
                     : []);
             // A draft's Totals are trusted as they are; a draft that has both Totals and

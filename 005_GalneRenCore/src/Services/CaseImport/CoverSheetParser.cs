@@ -358,7 +358,7 @@ public static class CoverSheetParser
         // membership is kept from the block, or left open when there was no block.
         if (state.Section is ImportSection.None or ImportSection.Child or ImportSection.Parents)
         {
-            state.EnterSection(ImportSection.Siblings, state.Section != ImportSection.None ? state.InHousehold : (bool?)null);
+            state.EnterSection(ImportSection.Siblings, state.Section != ImportSection.None ? state.InHousehold : null);
         }
 
         state.ListColumns = columns;

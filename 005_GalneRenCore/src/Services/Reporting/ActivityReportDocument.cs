@@ -182,7 +182,7 @@ public static class ActivityReportDocument
         => period.Kind == ReportPeriodKind.Total ? CoreStrings.Get("Rep_Total") : period.Label(De);
 
     /// <summary>Fractional hour display ("1,25"), decimal comma and two decimals — the established report format.</summary>
-    public static string Hours(int minutes) => ((decimal)minutes / 60m).ToString("0.00", De);
+    public static string Hours(int minutes) => (minutes / 60m).ToString("0.00", De);
 
     /// <summary>Clock-hour display "h:mm" for the duration column.</summary>
     public static string Duration(int minutes) => $"{minutes / 60}:{minutes % 60:00}";
