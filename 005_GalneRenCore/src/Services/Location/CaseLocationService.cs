@@ -3,7 +3,7 @@ using GalneRen.Core.Domain;
 namespace GalneRen.Core.Services.Location;
 
 /// <summary>
-/// Orchestrates location based case detection (spec Phase 47 step 4).
+/// Orchestrates location based case detection.
 ///
 /// The service is the composition point between the platform adapters (which
 /// it never references) and the matching and value logic.  Every failure mode
@@ -315,10 +315,10 @@ public sealed class CaseLocationService
 
             // An invalid or missing point is stored as unresolved with the current time, so the
             // household is not retried in the same pass.
-            results.Add(point is { IsValid: true } point2
+            results.Add(point is { IsValid: true } validPoint
                 ? AddressGeoPin.Resolved(
                     request.HouseholdId, request.AddressHash,
-                    GeoPinSource.Geocoded, point2, _clock.Now)
+                    GeoPinSource.Geocoded, validPoint, _clock.Now)
                 : AddressGeoPin.Unresolved(
                     request.HouseholdId, request.AddressHash, _clock.Now));
         }

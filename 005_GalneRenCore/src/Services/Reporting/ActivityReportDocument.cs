@@ -10,7 +10,7 @@ namespace GalneRen.Core.Services.Reporting;
 /// entry.
 ///
 /// There is one content definition for every format: <see cref="Build"/> produces the document model, the
-/// formatting pipeline (FO · #172) renders it to PDF, the same model is exported as Excel, and <see cref="Subject"/>
+/// formatting pipeline renders it to PDF, the same model is exported as Excel, and <see cref="Subject"/>
 /// derives the archive links. The PDF is therefore a real formatted document — real table headers that repeat on
 /// every page, a page for the activity records, page numbering, provenance — not a snapshot of a screen layout.
 ///
@@ -182,7 +182,7 @@ public static class ActivityReportDocument
         => period.Kind == ReportPeriodKind.Total ? CoreStrings.Get("Rep_Total") : period.Label(De);
 
     /// <summary>Fractional hour display ("1,25"), decimal comma and two decimals — the established report format.</summary>
-    public static string Hours(int minutes) => ((decimal)minutes / 60m).ToString("0.00", De);
+    public static string Hours(int minutes) => (minutes / 60m).ToString("0.00", De);
 
     /// <summary>Clock-hour display "h:mm" for the duration column.</summary>
     public static string Duration(int minutes) => $"{minutes / 60}:{minutes % 60:00}";
