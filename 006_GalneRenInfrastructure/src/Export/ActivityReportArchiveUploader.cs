@@ -27,7 +27,7 @@ public sealed record ActivityReportArchiveRunResult(int Uploaded, int Dropped, i
 /// draining rotations; the <c>FailureCode</c> field is the surface's why. Transient failures (network, 429,
 /// server 5xx) only log an attempt — the copy is retried on the next trigger. Such a code never contains
 /// data/case content, only the fixed <c>report_export.*</c> names.</para>
-/// <para>Case keys: for private cases (FOK-603) and personal reports the server only accepts an upload from
+/// <para>Case keys: for private cases and personal reports the server only accepts an upload from
 /// <b>participants</b> — it never stores the worker's path/content beyond that. If the case-participant call
 /// fails for a local-only case, the upload is skipped then (fails safe); the case may appear remotely shared
 /// later. Personal files without a case use the worker's own key and need no membership.</para>
@@ -224,7 +224,7 @@ public sealed class ActivityReportArchiveUploader
     /// <summary>
     /// For a case key the owner only chooses between "family" and "private" — the server decides the
     /// rest: a file can only go to a case the worker is a participant of (no membership → resend is
-    /// silently dropped). Personal copies use the worker's own key (FOK-603). If we cannot tell whether
+    /// silently dropped). Personal copies use the worker's own key. If we cannot tell whether
     /// the participant list is private, the copy is not sent now — it will be retried later.
     /// </summary>
     private async Task<CasePrivacy> CheckCasePrivacyAsync(

@@ -69,7 +69,7 @@ public sealed class ActivityReportExportJournalFile
     public string FileSha256 { get; set; } = string.Empty;
 
     /// <summary>
-    /// The copy's body for upload, outside the journal: FOK-661 made uploads take a snapshot of the
+    /// The copy's body for upload, outside the journal: uploads take a snapshot of the
     /// frozen file instead of the mutable case root. Null means the copy is already uploaded
     /// (<see cref="UploadedAt"/> is set) or was recovered from the ZIP — then the body is not needed
     /// and only the journal record remains.
