@@ -122,7 +122,7 @@ public static class OfflineGrantTrust
                 : (current, OfflineGrantKeysetResult.RejectedDowngrade);
         }
 
-        // v17 wire rule: a strictly greater version's Keys IS the complete
+        // Wire rule: a strictly greater version's Keys IS the complete
         // current key set. The verified self-signed keyset is adopted
         // wholesale — no merging, so the client converges to exactly the
         // server's non-retired keys and stops accumulating or force-fetching
