@@ -1,9 +1,8 @@
 namespace GalneRen.Server.Contracts;
 
 /// <summary>
-/// Registry entry for a globally visible organisational template
-/// (BSH-316 / BSH-318 / BSH-319 / BSH-320 / BSH-333 / BSH-334 /
-/// BSH-335). Carries the minimum metadata the client needs to
+/// Registry entry for a globally visible organisational template.
+/// Carries the minimum metadata the client needs to
 /// locate / fetch / render / print / send a Global template and to
 /// re-resolve team overrides.
 ///
@@ -36,8 +35,8 @@ public sealed record OrgTemplateDto
 
     /// <summary>
     /// Visibility scope. Valid values: <c>"Global"</c> (the only
-    /// scope the server accepts at BSH-316 / BSH-318 / BSH-319).
-    /// <c>"Team"</c> and <c>"Owner"</c> are reserved for BSH-319
+    /// scope the server accepts).
+    /// <c>"Team"</c> and <c>"Owner"</c> are reserved
     /// and will be validated separately when those write paths
     /// land. Defaults to <c>"Global"</c>.
     /// </summary>
@@ -64,7 +63,7 @@ public sealed record OrgTemplateDto
     /// The schema and editor must allow team/owner override scopes later,
     /// but the current reconciliation story does not yet cover local-vs-
     /// server precedence for document templates. The seeder skips any
-    /// non-Global row server-side (BSH-321.1).
+    /// non-Global row server-side.
     /// </summary>
     public string? DocumentTypeId { get; init; }
 
