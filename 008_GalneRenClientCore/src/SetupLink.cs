@@ -5,7 +5,7 @@ using System.Text.Json;
 namespace GalneRen.Client.Core;
 
 /// <summary>
-/// Manual account-setup handoff (#772): the operator generates a `galneren://connect`
+/// Manual account-setup handoff: the operator generates a `galneren://connect`
 /// link on the server and the app scans it here. The credentials ride a one-time claim
 /// so they never land in the URL.
 /// </summary>
