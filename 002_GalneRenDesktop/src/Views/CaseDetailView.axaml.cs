@@ -23,9 +23,9 @@ public partial class CaseDetailView : UserControl
 
     /// <summary>Row templates the layout uses, built in code.</summary>
     public static IDataTemplate GoalTemplate { get; } =
-        new FuncDataTemplate<GoalRow>((_, _) => (Control)XamlClosure_6.Build_10(null!));
+        new FuncDataTemplate<GoalRow>((_, _) => (Control)RowTemplates.BuildGoalCard(null!));
     public static IDataTemplate CaseFileEntryTemplate { get; } =
-        new FuncDataTemplate<CaseFileEntryRow>((_, _) => (Control)XamlClosure_6.Build_19(null!));
+        new FuncDataTemplate<CaseFileEntryRow>((_, _) => (Control)RowTemplates.BuildCaseFileEntryRow(null!));
     public static IDataTemplate DelegationTemplate { get; } =
         new FuncDataTemplate<DelegationRow>((_, _) => BuildShareDelegationRow(null!));
 

@@ -16,13 +16,13 @@ namespace GalneRen.Desktop.Views
 {
     public partial class CaseDetailView : UserControl
     {
-        private partial class XamlClosure_6
+        private partial class RowTemplates
         {
             /// <summary>
             /// Builds one case file entry row. Row visuals and bindings resolve against the row's
             /// own data context; the commands come from the row's Actions.
             /// </summary>
-            public static object Build_19(IServiceProvider serviceProvider)
+            public static object BuildCaseFileEntryRow(IServiceProvider serviceProvider)
             {
                 var root = new Border();
                 root.Classes.Add("row");
@@ -36,21 +36,21 @@ namespace GalneRen.Desktop.Views
                 var header = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto,Auto") };
                 content.Children.Add(header);
 
-                var titleBadge = new Border
+                var formatBadge = new Border
                 {
                     CornerRadius = new CornerRadius(7),
                     Padding = new Thickness(8, 4, 8, 4),
                     Margin = new Thickness(0, 0, 10, 0),
                     VerticalAlignment = VerticalAlignment.Center
                 };
-                Grid.SetColumn(titleBadge, 0);
-                BindResource(titleBadge, Border.BackgroundProperty, "BrandSoft");
-                header.Children.Add(titleBadge);
+                Grid.SetColumn(formatBadge, 0);
+                BindResource(formatBadge, Border.BackgroundProperty, "BrandSoft");
+                header.Children.Add(formatBadge);
 
-                var titleText = new TextBlock { FontSize = 11 };
-                titleText.Bind(TextBlock.TextProperty, new Binding("Format"));
-                BindResource(titleText, TextBlock.ForegroundProperty, "Brand");
-                titleBadge.Child = titleText;
+                var formatText = new TextBlock { FontSize = 11 };
+                formatText.Bind(TextBlock.TextProperty, new Binding("Format"));
+                BindResource(formatText, TextBlock.ForegroundProperty, "Brand");
+                formatBadge.Child = formatText;
 
                 // Clipping keeps the trimmed subtitle and meta text inside the star column when
                 // the row is narrower than its content.
@@ -65,19 +65,19 @@ namespace GalneRen.Desktop.Views
 
                 // The subtitle takes the remaining width, so it is trimmed with an ellipsis before
                 // the signed badge in the Auto column is pushed out.
-                var subtitleRow = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
-                details.Children.Add(subtitleRow);
+                var titleRow = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
+                details.Children.Add(titleRow);
 
-                var subtitleText = new TextBlock
+                var titleText = new TextBlock
                 {
                     FontWeight = FontWeight.SemiBold,
                     TextTrimming = TextTrimming.CharacterEllipsis,
                     VerticalAlignment = VerticalAlignment.Center
                 };
-                Grid.SetColumn(subtitleText, 0);
-                subtitleText.Bind(TextBlock.TextProperty, new Binding("Title"));
-                BindResource(subtitleText, TextBlock.ForegroundProperty, "TextPrimary");
-                subtitleRow.Children.Add(subtitleText);
+                Grid.SetColumn(titleText, 0);
+                titleText.Bind(TextBlock.TextProperty, new Binding("Title"));
+                BindResource(titleText, TextBlock.ForegroundProperty, "TextPrimary");
+                titleRow.Children.Add(titleText);
 
                 var signedBadge = new Border
                 {
@@ -90,33 +90,33 @@ namespace GalneRen.Desktop.Views
                 BindResource(signedBadge, Border.BackgroundProperty, "BrandSoft");
                 // The badge shows only for a signed entry.
                 signedBadge.Bind(Visual.IsVisibleProperty, new Binding("IsSigned"));
-                subtitleRow.Children.Add(signedBadge);
+                titleRow.Children.Add(signedBadge);
 
                 var signedText = new TextBlock { FontSize = 10 };
                 BindTranslation(serviceProvider, signedText, TextBlock.TextProperty, "CaseFile_Signed");
                 BindResource(signedText, TextBlock.ForegroundProperty, "Brand");
                 signedBadge.Child = signedText;
 
-                var metaText = new TextBlock
+                var provenanceText = new TextBlock
                 {
                     FontSize = 12,
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
-                metaText.Bind(TextBlock.TextProperty, new Binding("Provenance"));
-                BindResource(metaText, TextBlock.ForegroundProperty, "TextMuted");
-                details.Children.Add(metaText);
+                provenanceText.Bind(TextBlock.TextProperty, new Binding("Provenance"));
+                BindResource(provenanceText, TextBlock.ForegroundProperty, "TextMuted");
+                details.Children.Add(provenanceText);
 
-                var notesText = new TextBlock
+                var statusText = new TextBlock
                 {
                     FontSize = 12,
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
-                notesText.Bind(TextBlock.TextProperty, new Binding("Status"));
+                statusText.Bind(TextBlock.TextProperty, new Binding("Status"));
                 // The notes line is hidden rather than left as an empty line when "HasNotes" is
                 // false, so the row does not keep a blank gap.
-                notesText.Bind(Visual.IsVisibleProperty, new Binding("HasStatus"));
-                BindResource(notesText, TextBlock.ForegroundProperty, "Brand");
-                details.Children.Add(notesText);
+                statusText.Bind(Visual.IsVisibleProperty, new Binding("HasStatus"));
+                BindResource(statusText, TextBlock.ForegroundProperty, "Brand");
+                details.Children.Add(statusText);
 
                 var openButton = new Button
                 {
@@ -160,18 +160,18 @@ namespace GalneRen.Desktop.Views
                 actionsFlyout.Items.Add(CreateMenuItem(serviceProvider, "Common_Delete", "Actions.Delete", null));
                 moreButton.Flyout = actionsFlyout;
 
-                var evidenceExpander = new Expander { HorizontalAlignment = HorizontalAlignment.Stretch };
+                var historyExpander = new Expander { HorizontalAlignment = HorizontalAlignment.Stretch };
                 // The header names the earlier versions and their count.
-                evidenceExpander.Bind(HeaderedContentControl.HeaderProperty, new Binding("HistoryHeader"));
-                evidenceExpander.Bind(Visual.IsVisibleProperty, new Binding("HasHistory"));
-                content.Children.Add(evidenceExpander);
+                historyExpander.Bind(HeaderedContentControl.HeaderProperty, new Binding("HistoryHeader"));
+                historyExpander.Bind(Visual.IsVisibleProperty, new Binding("HasHistory"));
+                content.Children.Add(historyExpander);
 
-                var evidenceList = new ItemsControl
+                var historyList = new ItemsControl
                 {
-                    ItemTemplate = new FuncDataTemplate<CaseFileEntryRow>((_, _) => (Control)Build_19(serviceProvider))
+                    ItemTemplate = new FuncDataTemplate<CaseFileEntryRow>((_, _) => (Control)BuildCaseFileEntryRow(serviceProvider))
                 };
-                evidenceList.Bind(ItemsControl.ItemsSourceProperty, new Binding("History"));
-                evidenceExpander.Content = evidenceList;
+                historyList.Bind(ItemsControl.ItemsSourceProperty, new Binding("History"));
+                historyExpander.Content = historyList;
 
                 return root;
             }

@@ -12,13 +12,13 @@ namespace GalneRen.Desktop.Views;
 
 public partial class CaseDetailView : UserControl
 {
-    private partial class XamlClosure_6
+    private partial class RowTemplates
     {
         /// <summary>
         /// Builds one history entry card whose DataContext is the entry item; Color, Title,
         /// StatusDisplay and the other paths are resolved against that item.
         /// </summary>
-        public static object Build_10(IServiceProvider serviceProvider)
+        public static object BuildGoalCard(IServiceProvider serviceProvider)
         {
             var card = new Border
             {
@@ -81,21 +81,21 @@ public partial class CaseDetailView : UserControl
             statusBadge.Child = statusText;
             statusRow.Children.Add(statusBadge);
 
-            var createdAt = new TextBlock { FontSize = 12, VerticalAlignment = VerticalAlignment.Center };
-            createdAt.Bind(TextBlock.TextProperty, new Binding("Range"));
-            createdAt.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextMuted"));
-            statusRow.Children.Add(createdAt);
+            var range = new TextBlock { FontSize = 12, VerticalAlignment = VerticalAlignment.Center };
+            range.Bind(TextBlock.TextProperty, new Binding("Range"));
+            range.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextMuted"));
+            statusRow.Children.Add(range);
 
-            var endedAt = new TextBlock
+            var achieved = new TextBlock
             {
                 FontSize = 12,
                 Foreground = new ImmutableSolidColorBrush(0xFF3BA55D)
             };
-            endedAt.Bind(TextBlock.TextProperty, new Binding("Achieved"));
+            achieved.Bind(TextBlock.TextProperty, new Binding("Achieved"));
             // The end date line takes no vertical space while HasEndedAt is false, because
             // StackPanel skips invisible children.
-            endedAt.Bind(Visual.IsVisibleProperty, new Binding("HasAchieved"));
-            content.Children.Add(endedAt);
+            achieved.Bind(Visual.IsVisibleProperty, new Binding("HasAchieved"));
+            content.Children.Add(achieved);
 
             var notes = new TextBlock { FontSize = 12, TextWrapping = TextWrapping.Wrap };
             notes.Bind(TextBlock.TextProperty, new Binding("Description"));
