@@ -27,7 +27,7 @@ public partial class CaseImportWindow : Window
         InitializeComponent();
         TabNavigation.Enable(this);
         // The review lists' rows are built in code.
-        PersonsList.ItemTemplate = new FuncDataTemplate<CaseImportPersonRow>((_, _) => (Control)XamlClosure_10.Build_3(null!));
+        PersonsList.ItemTemplate = new FuncDataTemplate<CaseImportPersonRow>((_, _) => (Control)RowTemplates.BuildPersonRow(null!));
         QuestionsList.ItemTemplate = FieldTemplate;
         WarningsList.ItemTemplate = MessageTemplate;
         DataContextChanged += (_, _) =>

@@ -15,9 +15,9 @@ namespace GalneRen.Desktop.Views
 {
     public partial class CaseImportWindow : Window
     {
-        private partial class XamlClosure_10
+        private partial class RowTemplates
         {
-            public static object Build_3(IServiceProvider serviceProvider)
+            public static object BuildPersonRow(IServiceProvider serviceProvider)
             {
                 // First line: include flag, raw text and the AI badge.
                 var includeCheckBox = new CheckBox
@@ -29,13 +29,13 @@ namespace GalneRen.Desktop.Views
                 ApplyTranslation(includeCheckBox, ToolTip.TipProperty, "Import_Include", serviceProvider);
                 ApplyTranslation(includeCheckBox, AutomationProperties.NameProperty, "Import_Include", serviceProvider);
 
-                var rawTextBox = new TextBox
+                var displayNameBox = new TextBox
                 {
                     CornerRadius = new CornerRadius(8)
                 };
-                Grid.SetColumn(rawTextBox, 1);
-                rawTextBox.Bind(TextBox.TextProperty, new Binding("DisplayName"));
-                rawTextBox.Bind(InputElement.IsEnabledProperty, new Binding("Include"));
+                Grid.SetColumn(displayNameBox, 1);
+                displayNameBox.Bind(TextBox.TextProperty, new Binding("DisplayName"));
+                displayNameBox.Bind(InputElement.IsEnabledProperty, new Binding("Include"));
 
                 var aiBadgeText = new TextBlock
                 {
@@ -62,7 +62,7 @@ namespace GalneRen.Desktop.Views
                     ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto")
                 };
                 headerGrid.Children.Add(includeCheckBox);
-                headerGrid.Children.Add(rawTextBox);
+                headerGrid.Children.Add(displayNameBox);
                 headerGrid.Children.Add(aiBadge);
 
                 // Second line: role, child and optional birth date.
@@ -74,14 +74,14 @@ namespace GalneRen.Desktop.Views
                 roleComboBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("RoleOptions"));
                 roleComboBox.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("RoleIndex"));
 
-                var childComboBox = new ComboBox
+                var lineageComboBox = new ComboBox
                 {
                     HorizontalAlignment = HorizontalAlignment.Stretch
                 };
-                Grid.SetColumn(childComboBox, 1);
-                childComboBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("LineageOptions"));
-                childComboBox.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("LineageIndex"));
-                childComboBox.Bind(Visual.IsVisibleProperty, new Binding("ShowLineage"));
+                Grid.SetColumn(lineageComboBox, 1);
+                lineageComboBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("LineageOptions"));
+                lineageComboBox.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("LineageIndex"));
+                lineageComboBox.Bind(Visual.IsVisibleProperty, new Binding("ShowLineage"));
 
                 var useBirthDateCheckBox = new CheckBox();
                 ApplyTranslation(useBirthDateCheckBox, ContentControl.ContentProperty, "PersonEditor_BirthDate", serviceProvider);
@@ -108,12 +108,12 @@ namespace GalneRen.Desktop.Views
                 };
                 detailsGrid.Bind(InputElement.IsEnabledProperty, new Binding("Include"));
                 detailsGrid.Children.Add(roleComboBox);
-                detailsGrid.Children.Add(childComboBox);
+                detailsGrid.Children.Add(lineageComboBox);
                 detailsGrid.Children.Add(birthDatePanel);
 
                 // Hint lines.
-                var birthDateHint = CreateHintText("AddressText", "HasAddress");
-                var classificationHint = CreateHintText("Details", "HasDetails");
+                var addressHint = CreateHintText("AddressText", "HasAddress");
+                var detailsHint = CreateHintText("Details", "HasDetails");
 
                 var rowPanel = new StackPanel
                 {
@@ -121,8 +121,8 @@ namespace GalneRen.Desktop.Views
                 };
                 rowPanel.Children.Add(headerGrid);
                 rowPanel.Children.Add(detailsGrid);
-                rowPanel.Children.Add(birthDateHint);
-                rowPanel.Children.Add(classificationHint);
+                rowPanel.Children.Add(addressHint);
+                rowPanel.Children.Add(detailsHint);
 
                 var row = new Border
                 {
