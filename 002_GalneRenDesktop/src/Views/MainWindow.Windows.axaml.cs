@@ -16,7 +16,7 @@ public partial class MainWindow : Window
 {
     /// <summary>The search hits are drawn by the compiled item template (a tag with the kind, title and second line).</summary>
     private static IDataTemplate SearchResultTemplate { get; } =
-        new FuncDataTemplate<SearchResultRow>((_, _) => (Control)XamlClosure_19.Build_3(null!), supportsRecycling: true);
+        new FuncDataTemplate<SearchResultRow>((_, _) => (Control)RowTemplates.BuildSearchResultRow(null!), supportsRecycling: true);
 
     private static IServiceProvider Services => App.Services!;
 

@@ -10,9 +10,9 @@ namespace GalneRen.Desktop.Views
 {
     public partial class MainWindow : Window
     {
-        private partial class XamlClosure_19
+        private partial class RowTemplates
         {
-            public static object Build_3(IServiceProvider serviceProvider)
+            public static object BuildSearchResultRow(IServiceProvider serviceProvider)
             {
                 // The Auto column fits the badge, and the star column takes the remaining width.
                 // That bounded width is what lets the text trim with an ellipsis instead of
@@ -26,7 +26,7 @@ namespace GalneRen.Desktop.Views
                     }
                 };
 
-                var initials = new TextBlock
+                var kindLabel = new TextBlock
                 {
                     [!TextBlock.TextProperty] = new Binding("KindLabel"),
                     FontSize = 11,
@@ -45,7 +45,7 @@ namespace GalneRen.Desktop.Views
                     VerticalAlignment = VerticalAlignment.Center,
                     Margin = new Thickness(0, 0, 13, 0),
                     MinWidth = 64,
-                    Child = initials
+                    Child = kindLabel
                 };
                 Grid.SetColumn(badge, 0);
                 grid.Children.Add(badge);
