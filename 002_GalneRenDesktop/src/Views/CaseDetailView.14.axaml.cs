@@ -13,7 +13,7 @@ using GalneRen.Localization;
 namespace GalneRen.Desktop.Views;
 
 /// <summary>
-/// ORD-027 — detail page of a single <see cref="HealthCase"/>: header (name, status,
+/// Detail page of a single <see cref="HealthCase"/>: header (name, status,
 /// facility, doctor), a list of linked documents (the case's scoped
 /// <see cref="DocumentBrowserView"/>), notes, and open/close/edit actions. Loaded into
 /// the frame by <see cref="Navigation.NavigationService.ShowCaseDetail"/>; the
@@ -36,7 +36,7 @@ public partial class CaseDetailView : UserControl
     {
         if (DataContext is CaseDetailViewModel vm)
         {
-            // ORD-030 T11 — a document-parent case's only action opens its
+            // A document-parent case's only action opens its
             // referenced document (incl. the download fallback).
             if (vm.IsDocumentOnly)
             {
@@ -59,7 +59,7 @@ public partial class CaseDetailView : UserControl
         }
     }
 
-    // ORD-032 — a file-entry row opens its scanned <see cref="CaseFileEntry"/> in a
+    // A file-entry row opens its scanned <see cref="CaseFileEntry"/> in a
     // viewer window (the device-gated view-only shell, resolved from the nav state).
     private void OnFileEntryRowClick(object? sender, RoutedEventArgs e)
     {

@@ -9,7 +9,7 @@ public partial class TemplateTextsView : UserControl
     {
         // Must run before Attach, which needs SplitLayout and ListSplitter set here.
         InitializeComponent();
-        // MRU-15 — persistenter Splitter zwischen Vorlagenliste und Editor.
+        // Persistenter Splitter zwischen Vorlagenliste und Editor.
         ResizableColumn.Attach(SplitLayout, ListSplitter, "templates.list");
     }
 }

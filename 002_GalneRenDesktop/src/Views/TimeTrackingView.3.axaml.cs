@@ -33,7 +33,7 @@ public partial class TimeTrackingView : UserControl
 
     /// <summary>
     /// Die Kind-Zelle einer Zeit-Zeile: normaler Name in dunkler Schrift (Default-TextPrimary der Zeile)
-    /// f&#252;rs pausierende/ruhende Kind, grün + "(aktiv)" f&#252;rs aktuell erfasste Kind (issue #145).
+    /// f&#252;rs pausierende/ruhende Kind, grün + "(aktiv)" f&#252;rs aktuell erfasste Kind.
     /// </summary>
     public static (string Text, bool IstAktiv) KindZelle(TimeEntry eintrag, string kindName,
         ProcessingEntryList liste)
@@ -41,7 +41,7 @@ public partial class TimeTrackingView : UserControl
         // The same flag drives both the suffix and the returned IstAktiv, so text and highlight
         // cannot disagree.
         var istAktiv = liste.IstAktiv(eintrag);
-        // Trennzeichen " / ..." (inkl. ASCII "/", issue #220) vor der Ausgabe auf " - " normalisieren.
+        // Trennzeichen " / ..." (inkl. ASCII "/") vor der Ausgabe auf " - " normalisieren.
         // Pfleger-only entschieden.
         var text = Formatting.RelationLabelNormalizer.Normalize(kindName);
         if (istAktiv)
