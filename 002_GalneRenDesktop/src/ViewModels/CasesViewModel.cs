@@ -54,8 +54,8 @@ public sealed partial class CasesViewModel : ViewModelBase, IDesktopSection
         await ActivateAsync();
     }
 
-    // M26: Fall aus einem Scan-Deckblatt anlegen (Lokal.2 §6.3) — dünne Hülle um
-    // den 6.2-Importdialog; der Erstkontakt landet im Protokoll.
+    // Fall aus einem Scan-Deckblatt anlegen — dünne Hülle um
+    // den Importdialog; der Erstkontakt landet im Protokoll.
     [RelayCommand]
     private async Task NewCaseFromCoverSheetAsync()
     {
@@ -76,14 +76,14 @@ public sealed partial class CasesViewModel : ViewModelBase, IDesktopSection
         var result = vm.Result;
         // No result means nothing was imported, so there is no sync and no reload.
         if (result is null) return;
-        DesktopSyncTrigger.Request("CaseImport.Sync", sp); // 2.3-Auto-Sync; null im isolierten Test
+        DesktopSyncTrigger.Request("CaseImport.Sync", sp); // Auto-Sync; null im isolierten Test
         DesktopEvents.RaiseDataChanged();
         await ActivateAsync();
         // Runs after ActivateAsync so the imported case is already in the rebuilt list.
         SelectById(result.Case.Id);
     }
 
-    // M27a: Die Fallliste lebt links ähnlich wie die Aufgabenleiste; Einklappen
+    // Die Fallliste lebt links ähnlich wie die Aufgabenleiste; Einklappen
     // gibt dem Detailbereich die volle Breite zurück.
     public ObservableCollection<CaseRow> Cases { get; }
     public bool ListExpanded => !ListCollapsed;
@@ -91,7 +91,7 @@ public sealed partial class CasesViewModel : ViewModelBase, IDesktopSection
     [RelayCommand]
     private void ToggleList() => ListCollapsed = !ListCollapsed;
 
-    // M27b: Der Fall-Schalter bietet dieselben Fälle in der oberen Zeile an.
+    // Der Fall-Schalter bietet dieselben Fälle in der oberen Zeile an.
     public ObservableCollection<CaseRow> SwitcherCases { get; }
     public string CurrentCaseTitle => Selected?.Title ?? Localizer.T("Cases_NoneSelected");
 
@@ -161,7 +161,7 @@ public sealed partial class CasesViewModel : ViewModelBase, IDesktopSection
     private Task ReloadListKeepingSelectionAsync() => ActivateAsync();
 
     /// <summary>
-    /// Programmaktiv beim Hauptnavi-Wechsel (Architektur §6.5).
+    /// Programmaktiv beim Hauptnavi-Wechsel.
     /// </summary>
     public async Task ActivateAsync()
     {

@@ -139,12 +139,12 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
     /// <summary>A signature can be collected for an entry that may be edited and has a case.</summary>
     public bool CanSign => IsEditable && SelectedCaseId is not null;
 
-    // Snapshot without the navigation properties (the store rejects them), so "unchanged" (12f) works.
+    // Snapshot without the navigation properties (the store rejects them), so "unchanged" works.
     private static WorkTimeEntry Snapshot(WorkTimeEntry e) => SignatureGuard.Snapshot(e);
 
     public Guid EntityId => _entity.Id;
 
-    /// <summary>Signature facts for the detail view (Nov. 27): error "Rejected" instead of "Unsigned",
+    /// <summary>Signature facts for the detail view: error "Rejected" instead of "Unsigned",
     /// and role/summary/image/integrity for a completed signature.</summary>
     public bool HasSignatureImage => SignatureImage is not null;
     public bool HasSignatureSummary => !string.IsNullOrWhiteSpace(SignatureSummaryText);
@@ -206,7 +206,7 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         OnPropertyChanged(nameof(CanSign));
     }
 
-    /// <summary>Signature status per case: shown only while the entry carries a signature (Nov. 12 point 25).</summary>
+    /// <summary>Signature status per case: shown only while the entry carries a signature.</summary>
     private void RefreshSignatureState()
     {
         IsSigned = _entity.SignatureState == SignatureState.Signed;
@@ -332,30 +332,30 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         _contactModeManual = false;
     }
 
-    /// <summary>Standard texts (Nov. 66): another snippet row per choice, no separator logic to maintain.</summary>
+    /// <summary>Standard texts: another snippet row per choice, no separator logic to maintain.</summary>
     [RelayCommand]
     private async Task ChoosePhraseAsync()
     {
         if (!IsEditable) { return; }
         WorkspaceSettings settings = await _store.GetSettingsAsync();
         var context = new TemplateTextUserContext(settings.ServerUserId, settings.ServerTeamIds);
-        // Seeder (Nov. 68): if the working set is still empty, it gets filled from the standard catalog.
+        // Seeder: if the working set is still empty, it gets filled from the standard catalog.
         await ActivityPhraseSeeder.EnsureSeededAsync(_store.TemplateTexts, settings.ServerUserId, DateTimeOffset.UtcNow);
         IReadOnlyList<TemplateText> templates = await _store.GetTemplateTextsAsync();
-        // Nov. 64: the my-texts filter decides what is on offer; catalog and error order stay alphabetical.
+        // The my-texts filter decides what is on offer; catalog and error order stay alphabetical.
         IReadOnlyList<string> existing = ActivityPhraseCatalog.Split(ActivityDescription);
         var vm = new ActivityPhrasePickerViewModel(templates, context, existing);
         await DesktopDialogs.ShowAsync(new ActivityPhrasePickerWindow { DataContext = vm }, OwnerWindow);
         IReadOnlyList<string> result = vm.Result;
-        if (result is null) { return; }   // Nov. 64 point 7: break off → text unchanged
+        if (result is null) { return; }   // break off → text unchanged
 
-        // Nov. 86: real behaviour change — phrases that are in no catalog stay untouched.
+        // Phrases that are in no catalog stay untouched.
         var known = new HashSet<string>(vm.KnownTexts, StringComparer.Ordinal);
         IEnumerable<string> kept = existing.Where(p => !known.Contains(p));
         // Kept unknown phrases come first, followed by the picked ones.
         ActivityDescription = ActivityPhraseCatalog.Join(kept.Concat(result));
 
-        // Last use tracked per snippet (Nov. 62/65).
+        // Last use tracked per snippet.
         foreach (TemplateText picked in vm.PickedTemplates)
         {
             TemplateTextService.MarkUsed(picked, DateTimeOffset.UtcNow);
@@ -375,7 +375,7 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         if (!await PersistAsync()) { return; }
         var services = App.Services;
         if (services is null) { return; }
-        // Nov. 23/Comparison: the entry comes from Edit Time, so the new signature is linked to it (12e).
+        // The entry comes from Edit Time, so the new signature is linked to it.
         var vm = new SignatureViewModel(_store, services.GetRequiredService<IClock>(), services.GetRequiredService<DesktopBlobPaths>(),
             services.GetRequiredService<AttachmentProtectorProvider>(), caseId, null, entryIds: [_entity.Id]);
         await vm.InitializeAsync();
@@ -383,7 +383,7 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         await ReloadSignatureAsync();
     }
 
-    /// <summary>"Mark as Rejected" (Nov. 27): marks the entry deliberately unsigned.</summary>
+    /// <summary>"Mark as Rejected": marks the entry deliberately unsigned.</summary>
     [RelayCommand]
     private async Task DeclineSignatureAsync()
     {
@@ -393,7 +393,7 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         await ReloadSignatureAsync();
     }
 
-    /// <summary>"Reset Signature": the signature leaves the project file (12e).</summary>
+    /// <summary>"Reset Signature": the signature leaves the project file.</summary>
     [RelayCommand]
     private async Task ResetSignatureAsync()
     {
@@ -418,11 +418,11 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         // unsaved edit.
         _original = Snapshot(_entity);        // signature actions count as saved (no save hint on close)
         SignatureRemovedHint = "";
-        RefreshSignatureState();             // Nov. 12 pt. 25: show the signature status
+        RefreshSignatureState();             // show the signature status
         await RefreshSignatureDetailAsync();
     }
 
-    /// <summary>Deliberately deletes the entry (Nov. 8). The linked trip goes too (ADR 0056);
+    /// <summary>Deliberately deletes the entry. The linked trip goes too (ADR 0056);
     /// a lock is honoured exactly like in saving.</summary>
     [RelayCommand]
     private async Task DeleteAsync()
@@ -546,7 +546,7 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         if (!await PersistAsync()) { return; }
         // PersistAsync sets the hint on every successful run, so it is never null here. A
         // non-empty hint keeps the window open for one more save.
-        if (SignatureRemovedHint.Length > 0) { return; }   // Nov. 71: show the hint first, close on the next save
+        if (SignatureRemovedHint.Length > 0) { return; }   // show the hint first, close on the next save
         _timer?.Stop();
         RequestClose?.Invoke();
     }
@@ -596,8 +596,8 @@ public sealed partial class TimeEditorViewModel : ViewModelBase, IEditorDialog
         // Set only once, on the first save of a new entry, and never overwritten afterwards.
         if (_isNew && _entity.OwnerUserId is null) { _entity.OwnerUserId = _currentUserId; }   // fix the creator (ADR 0058)
 
-        // Nov. 12 point 3: every change after the creation revokes the signature (needs a new
-        // signature). The hint is displayed up here (Nov. 71).
+        // Every change after the creation revokes the signature (needs a new
+        // signature). The hint is displayed up here.
         bool signatureRemoved = SignatureGuard.ApplyOnEdit(_original, _entity);
 
         if (_isNew)
