@@ -11,7 +11,7 @@ public sealed partial class CaseFileFillViewModel
 {
     // ---- Speichern -------------------------------------------------------
 
-    /// <summary>Fingerprint of the content the captured signatures were bound to (REVIEW #3).</summary>
+    /// <summary>Fingerprint of the content the captured signatures were bound to.</summary>
     private async Task<string> FingerprintAsync(CaseFileFillRequest request)
     {
         // The fingerprint ignores signatures and the expected fingerprint. So a practitioner and
@@ -32,7 +32,7 @@ public sealed partial class CaseFileFillViewModel
     }
 
     /// <summary>
-    /// Changed content drops the captured signatures instead of blocking the edit (REVIEW #3):
+    /// Changed content drops the captured signatures instead of blocking the edit:
     /// a signature certifies the exact content it saw, so a different document needs a new one.
     /// </summary>
     private void InvalidateSignatures()
@@ -133,7 +133,7 @@ public sealed partial class CaseFileFillViewModel
         var request = CanSubmit ? BuildRequest() : null;
         if (request is null) return;
 
-        // REVIEW #3: never preview stale signatures - confirm they still match first
+        // Never preview stale signatures - confirm they still match first
         if (await SignaturesStillMatchAsync(request) is false) return;
 
         Busy = true;
@@ -177,14 +177,14 @@ public sealed partial class CaseFileFillViewModel
     }
 
     /// <summary>
-    /// Speichert (Prompt K). Testbar ohne die UI.
+    /// Speichert. Testbar ohne die UI.
     /// </summary>
     public async Task<bool> SaveInternalAsync()
     {
         var request = CanSubmit ? BuildRequest() : null;
         if (request is null) return false;
 
-        // REVIEW #3: never save stale signatures - confirm they still match first
+        // Never save stale signatures - confirm they still match first
         if (await SignaturesStillMatchAsync(request) is false) return false;
 
         if (_draft is not null)
@@ -219,7 +219,7 @@ public sealed partial class CaseFileFillViewModel
     }
 
     /// <summary>
-    /// Revision saves (§ 5.10): the fingerprint bound to signatures is the content proof.
+    /// Revision saves: the fingerprint bound to signatures is the content proof.
     /// An actually changed document that holds signatures asks <b>before</b> they are discarded.
     /// </summary>
     private async Task<bool> ReviseInternalAsync(CaseFileRevisionDraft draft, CaseFileFillRequest request)

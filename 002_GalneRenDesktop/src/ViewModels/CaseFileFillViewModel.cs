@@ -13,7 +13,7 @@ using GalneRen.Desktop.Services;
 namespace GalneRen.Desktop.ViewModels;
 
 /// <summary>
-/// «Neues Ausfüllen» (§ 5.10, Prompt I). Wählt eine Vorlage, benennt das Ergebnis, füllt die Felder aus,
+/// «Neues Ausfüllen». Wählt eine Vorlage, benennt das Ergebnis, füllt die Felder aus,
 /// erfasst Signaturen und speichert das Formular. Im Revisionsmodus wird ein bestehendes Formular überarbeitet.
 /// </summary>
 public sealed partial class CaseFileFillViewModel : ViewModelBase, IEditorDialog
@@ -75,13 +75,13 @@ public sealed partial class CaseFileFillViewModel : ViewModelBase, IEditorDialog
     [ObservableProperty] private bool _formSignsInPlace;
     [ObservableProperty] private bool _schemaReady;
 
-    /// <summary>Die veränderbaren Inhaltsfelder der Vorlage (Prompt J).</summary>
+    /// <summary>Die veränderbaren Inhaltsfelder der Vorlage.</summary>
     public ObservableCollection<CaseFileFormFieldRow> Fields { get; } = new();
 
     /// <summary>Nicht-blockierendes Hinweisband: z. B. die Überarbeitung enthält keine Änderungen.</summary>
     [ObservableProperty] private string _notice = "";
 
-    /// <summary>Generation guard for the schema fetch (REVIEW #4): rapid template re-selection must
+    /// <summary>Generation guard for the schema fetch: rapid template re-selection must
     /// not let an older fetch overwrite a newer one.</summary>
     private int _fieldGeneration;
 
@@ -98,8 +98,8 @@ public sealed partial class CaseFileFillViewModel : ViewModelBase, IEditorDialog
     public bool IsRevision { get; }
 
     /// <summary>
-    /// Prompt L: the selection is disabled only in <b>revision</b>. In a fresh form the user may
-    /// still change the template before saving (REVIEW #5) - disabling it would drop that capability.
+    /// The selection is disabled only in <b>revision</b>. In a fresh form the user may
+    /// still change the template before saving - disabling it would drop that capability.
     /// </summary>
     public bool CanChooseTemplate => HasTemplates && !IsRevision;
 
@@ -161,7 +161,7 @@ public sealed partial class CaseFileFillViewModel : ViewModelBase, IEditorDialog
 
     /// <summary>
     /// Recomputes whether the captured signatures would still discard - called whenever the
-    /// revision inputs change, so the warning is visible <b>before</b> the user saves (REVIEW #4).
+    /// revision inputs change, so the warning is visible <b>before</b> the user saves.
     /// </summary>
     public async Task RefreshRevisionCheckAsync()
     {
@@ -270,11 +270,11 @@ public sealed partial class CaseFileFillViewModel : ViewModelBase, IEditorDialog
         try
         {
             var schema = await _filler.GetFormAsync(_caseId, row.Template);
-            if (generation != _fieldGeneration) return; // REVIEW #4: stale schema load ignored
+            if (generation != _fieldGeneration) return; // stale schema load ignored
             ClearFields();
             foreach (var field in schema.Fields.Where(f => f.IsEditable))
             {
-                // Revision: the current saved values are the starting point (§ 5.10)
+                // Revision: the current saved values are the starting point
                 CaseFileFormFieldInfo descriptor;
                 // Draft values are matched by field name. A field the draft does not hold keeps
                 // the schema's value.
@@ -295,7 +295,7 @@ public sealed partial class CaseFileFillViewModel : ViewModelBase, IEditorDialog
             HasFields = Fields.Count > 0;
             // Whether the form shows the signers a signature field.
             FormSignsInPlace = schema.HasSignatureFields;
-            // REVIEW #7: set only after the real schema landed - keeps CanSubmit false until then.
+            // Set only after the real schema landed - keeps CanSubmit false until then.
             SchemaReady = true;
         }
         catch (Exception ex)
