@@ -15,7 +15,7 @@ using GalneRen.Desktop.Views;
 
 namespace GalneRen.Desktop.ViewModels;
 
-/// Import and oversight of a person's calendars and the external commitments they carry (#62/#66).
+/// Import and oversight of a person's calendars and the external commitments they carry.
 public sealed partial class PersonCalendarsViewModel : ViewModelBase
 {
     /// <summary>

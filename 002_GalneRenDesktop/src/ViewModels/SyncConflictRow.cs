@@ -6,7 +6,7 @@ namespace GalneRen.Desktop.ViewModels;
 
 /// <summary>Sync-Konflikt in der Härtung-Ansicht (ADR 0029) als Anzeige-Eintrag. Die zu schützenden Entitäten
 /// (geschlossene Periode, Signatur-Beleg) sind hier markiert — in Anzeige und Dialog (ADR 0029,
-/// Vertragssperre 2; PH-F21-04).</summary>
+/// Vertragssperre 2).</summary>
 public sealed record SyncConflictRow(
     Guid EntityId, string EntityType, string TypeLabel, string Description, string Explanation,
     bool IsPeriodClosed, bool IsSignatureEvidence, bool HasServerVersion, bool IsRecreateDenied = false,
@@ -31,7 +31,7 @@ public sealed record SyncConflictRow(
     /// <summary>Label des Verwerfen-Knopfs — beim lokal gelöschten Fall die Wiederherstellung des Server-Stands;
     /// sonst beim geschlossenen Zeiterfassungstag und bei der abgelehnten Wiederbelebung das Verwerfen des
     /// lokalen Stands und bei ungültigem Signatur-Beleg ohne Server-Gegenstück das Ablösen der ungültigen
-    /// Signatur (PH-F21-04).</summary>
+    /// Signatur.</summary>
     public string DiscardLabel => Localizer.T(
         IsDeletedLocally ? "Conflict_RestoreServer"
             : IsPeriodClosed || IsRecreateDenied ? "Conflict_Discard"
@@ -85,7 +85,7 @@ public sealed record SyncConflictRow(
             localDeletion);
     }
 
-    /// <summary>Sprechender Typ-Name statt des internen Typnamens (Havarie-Beweis H55).</summary>
+    /// <summary>Sprechender Typ-Name statt des internen Typnamens.</summary>
     private static string TypeLabelFor(string type) => type switch
     {
         "WorkTimeEntry" => Localizer.T("ConflictType_WorkTimeEntry"),

@@ -8,7 +8,7 @@ using GalneRen.Desktop.Services;
 
 namespace GalneRen.Desktop.ViewModels;
 
-/// <summary>Modales (nicht-blockierendes) Auswahl-Dialog für Inhalt-Textbausteine (PH-F21a): einfügt in den Editor der Aufrufergrenze.</summary>
+/// <summary>Modales (nicht-blockierendes) Auswahl-Dialog für Inhalt-Textbausteine: einfügt in den Editor der Aufrufergrenze.</summary>
 public sealed partial class TemplateTextPickerViewModel : ViewModelBase, IEditorDialog, IUnsavedChangesSource
 {
     private readonly IReadOnlyList<TemplateText> _all;

@@ -8,7 +8,7 @@ using System.Windows.Input;
 
 namespace GalneRen.Desktop.ViewModels;
 
-/// <summary>Listen-Zeile mit Scope-Label (lokalisierter Meta-Text, v0.1.9). <paramref name="displayTitle"/> ist der Titel inklusive
+/// <summary>Listen-Zeile mit Scope-Label (lokalisierter Meta-Text). <paramref name="displayTitle"/> ist der Titel inklusive
 /// Zuständigkeits-/Namensraum-Disambiguierung, <paramref name="duplicate"/> markiert persönliche Duplikate.</summary>
 public sealed class TemplateTextRow(TemplateText model, TemplateTextsViewModel? owner = null, string? displayTitle = null, bool duplicate = false)
     : ObservableObject
@@ -53,12 +53,12 @@ public sealed class TemplateTextRow(TemplateText model, TemplateTextsViewModel? 
         }
     }
 
-    /// <summary>Stern-Glyph für den Personal-Picker (★/☆ — v0.1.15, #26: vorher ✦/✧, vom Font nicht dargestellt).</summary>
+    /// <summary>Stern-Glyph für den Personal-Picker (★/☆ — vorher ✦/✧, vom Font nicht dargestellt).</summary>
     public string FavoriteGlyph => Model.IsFavorite ? "★" : "☆";
 
     public static string ScopeName(TemplateScope scope) => Strings.Get("TmplScope_" + ((int)scope), Localizer.Instance.LanguageIndex);
 
-    /// <summary>Globale Textbausteine (v0.1.15, #26): nur persönliche sind direkt ein-/ausblendbar — gemeinsame/vorgegebene
+    /// <summary>Globale Textbausteine: nur persönliche sind direkt ein-/ausblendbar — gemeinsame/vorgegebene
     /// nur per Verbergen durch Administratoren (ADR 0040: intern/Admin-Wunsch, kein RBAC).</summary>
     public bool IsPersonal => Model.Scope == TemplateScope.Personal;
 

@@ -23,7 +23,7 @@ using Localizer = GalneRen.Desktop.Localization.Localizer;
 namespace GalneRen.Desktop.ViewModels;
 
 /// <summary>
-/// Arbeitszeit-Schreibtisch (FF-55, Konzeptdok. §14.8): Übersicht,
+/// Arbeitszeit-Schreibtisch: Übersicht,
 /// Erfassung und Berichte.
 ///
 /// Übersicht = Kennzahlen der Woche und des Monats. Erfassung = Liste
@@ -130,7 +130,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
     private bool _isEmpty;
 
     /// <summary>
-    /// Übersicht / Erfassung / Berichte (FF-55).
+    /// Übersicht / Erfassung / Berichte.
     /// </summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsOverview), nameof(IsEntries), nameof(IsReports))]
@@ -151,7 +151,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
             _ = RefreshReportAsync();
     }
 
-    /// <summary>Wechselt den Teilbereich (XAML-Accessor, FF-55).</summary>
+    /// <summary>Wechselt den Teilbereich (XAML-Accessor).</summary>
     public void SelectSegment(int index)
     {
         // Out-of-range indexes are ignored.
@@ -293,7 +293,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
         WeekTotal = Duration(week.Sum(e => e.Minutes));
         MonthTotal = Duration(month.Sum(e => e.Minutes));
 
-        // Geld ist geschützt: Beträge entstehen nur mit dem Recht dazu (FF-56).
+        // Geld ist geschützt: Beträge entstehen nur mit dem Recht dazu.
         bool canViewAmounts = await BillingAccess.CanViewAmountsAsync(_store);
         WorkspaceSettings settings = await _store.GetSettingsAsync();
         RefreshEInvoiceAccess(settings);
@@ -304,7 +304,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
         AmountContext? pricing = null;
         if (canViewAmounts)
         {
-            // Reise über die Dokumentationsart (§10.6) und dieselbe
+            // Reise über die Dokumentationsart und dieselbe
             // Abrechnungsgrundlage wie im Bericht — keine zweite Rechenregel.
             IReadOnlySet<Guid> travelIds = BillingTravel.TravelActivityTypeIds(activities.Values);
             WorkspaceSettings s = await _store.GetSettingsAsync();
@@ -331,7 +331,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
             ByActivity.Add(new ActivitySummaryRow(label, Duration(minutes), amount));
         }
         // Fahrtbeträge ohne Eintrag dieses Monats stehen in einer eigenen
-        // Zeile — Fahrt und Leistung sind getrennte Posten (§10.6).
+        // Zeile — Fahrt und Leistung sind getrennte Posten.
         if (pricing is not null)
         {
             // Trip charges that have no anchor entry, or whose anchor is not one of this month's
@@ -394,7 +394,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
     private async Task OpenPendingSignatureAsync(PendingSignatureRow? row)
     {
         if (row is null) return;
-        // Öffnet den Eintrag zur Unterschrift im Erfassungsdialog (FF-30).
+        // Öffnet den Eintrag zur Unterschrift im Erfassungsdialog.
         if (await _store.WorkTimeEntries.GetAsync(row.Id) is { } entry)
             await OpenEditorAsync(entry);
     }
@@ -409,7 +409,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
         var activities = activityList.ToDictionary(a => a.Id);
         var cases = (await _store.GetCasesAsync(includeArchived: true))
             .ToDictionary(c => c.Id, c => c.Alias);
-        // Gesperrte und fremde Einträge werden in der Zeile markiert (L16).
+        // Gesperrte und fremde Einträge werden in der Zeile markiert.
         var locked = await new TimeEntryLockService(_store).LockedEntryIdsAsync(items);
         Guid? me = (await _store.GetSettingsAsync()).ServerUserId;
         var trips = items.Any(e => e.TripId is not null)
@@ -434,13 +434,13 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
             // detail line so it is still shown.
             if (!string.IsNullOrWhiteSpace(e.ActivityDescription)) detailParts.Add(activityName);
             if (caseName.Length > 0) detailParts.Add(caseName);
-            // FF-67 §18.1/§18.4: die Fahrt eines Fahrtenbuch-Eintrags ist am
+            // Die Fahrt eines Fahrtenbuch-Eintrags ist am
             // Eintrag sichtbar.
             if (e.TripId is { } tid && trips.TryGetValue(tid, out var trip))
                 detailParts.Add(string.Format(CultureInfo.CurrentCulture,
                     Localizer.T("Trip_ListBadge"), trip.Kilometers.ToString("0.0", CultureInfo.CurrentCulture)));
             if (!string.IsNullOrWhiteSpace(e.Note)) detailParts.Add(e.Note!);
-            // Der *wirksame* Kontakt (§9.3).
+            // Der *wirksame* Kontakt.
             ContactMode contact = ContactModeResolver.Effective(e, activity?.TechnicalCode);
             Entries.Add(new TimeEntryRow(
                 e.Id,
@@ -469,12 +469,12 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
     {
         if (row is null) return;
         // Bearbeiten öffnet den bestehenden Eintrag im selben Dialog wie die
-        // Neuerfassung (L13/FF-55).
+        // Neuerfassung.
         if (await _store.WorkTimeEntries.GetAsync(row.Id) is { } existing)
             await OpenEditorAsync(existing);
     }
 
-    // ---- Berichte (Abschnitt 3: Wahlfelder, kein Datumsprosa) ---------
+    // ---- Berichte (Wahlfelder, kein Datumsprosa) ---------
 
     private void RefreshIfReady()
     {
@@ -747,7 +747,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
         return $"{minutes / 60} h {minutes % 60} min";
     }
 
-    // ---- Export und Vorbereitung (§13.7, FF-65/66) --------------------
+    // ---- Export und Vorbereitung --------------------
 
     /// <summary>Gibt die E-Rechnung nur frei, wenn die Rolle des
     /// Rechnungsstellers passt.</summary>
@@ -825,9 +825,9 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
         }
     }
 
-    // ---- Berichtsunterschriften (§13.3, B4) ----------------------------
+    // ---- Berichtsunterschriften ----------------------------
 
-    /// <summary>Unterschriften für den aktuellen Bericht (B4).</summary>
+    /// <summary>Unterschriften für den aktuellen Bericht.</summary>
     public DocumentSignatureCollector ReportSignatures { get; }
 
     public bool HasReportSignatures => ReportSignatures.HasAny;
@@ -841,7 +841,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
     }
 
     /// <summary>«Als Praxis unterschreiben» — der Name kommt aus den
-    /// Praxisangaben (B1).</summary>
+    /// Praxisangaben.</summary>
     [RelayCommand]
     private async Task SignReportAsPractitionerAsync()
     {
@@ -875,7 +875,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
 
     /// <summary>
     /// Export des angezeigten Berichts. <i>Ein</i> Dokument mit <i>einem</i>
-    /// Hash für Anzeige und Datei (§13.7). Archivkopie nur im Fallbezug (§11.16).
+    /// Hash für Anzeige und Datei. Archivkopie nur im Fallbezug.
     /// </summary>
     private async Task ExportAsync(ExportFormat format)
     {
@@ -885,7 +885,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
         // report selection that was shown when the export started.
         var request = _report.Request;
         // Ein nicht abgeschlossener Bericht fragt, ob endgültig oder als
-        // Entwurf exportiert wird (§13.7).
+        // Entwurf exportiert wird.
         bool unstamped = false;
         // Only a PDF of a report that is not closed asks the question. Other formats, and closed
         // reports, always render with unstamped false.
@@ -942,7 +942,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
 
     /// <summary>
     /// Stellt die erzeugte Datei bereit: Speichern-unter und, im Fallbezug,
-    /// die Kopie in der Dokumentenablage des Falls (§13.7). Ohne
+    /// die Kopie in der Dokumentenablage des Falls. Ohne
     /// Speicherauswahl wird die Kopie trotzdem abgelegt.
     /// </summary>
     /// <param name="bytes">Die zu speichernden Bytes.</param>
@@ -959,7 +959,7 @@ public sealed partial class TimeTrackingViewModel : ViewModelBase, IDesktopSecti
         bool succeeded = savedPath is not null;
         if (savedPath is not null)
             messages.Add(string.Format(Localizer.T("Report_Exported"), savedPath));
-        // Die Kopie kommt aus derselben erzeugten Datei (§13.7) — dieselben
+        // Die Kopie kommt aus derselben erzeugten Datei — dieselben
         // Bytes wie die Speicherdatei.
         if (report.Request.CaseId is { } caseId
             && (savedPath is not null || !PickerAvailable))
