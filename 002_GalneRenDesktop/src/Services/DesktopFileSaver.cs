@@ -8,7 +8,7 @@ namespace GalneRen.Desktop.Services;
 /// <summary>
 /// Shows the platform save panel for an artifact the app already produced. The native panel
 /// is the consent surface: choosing a path is the user's explicit sanctioning of the file
-/// leaving the app's control (§4.6).
+/// leaving the app's control.
 /// </summary>
 public static class DesktopFileSaver
 {

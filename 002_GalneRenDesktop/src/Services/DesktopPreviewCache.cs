@@ -57,7 +57,7 @@ public static class DesktopPreviewCache
     /// The lock-screen / case-switch copy: the member has logged out and must
     /// re-authenticate, so every PLAINTEXT copy of a decrypted document — the
     /// session cache AND the just-in-time attachment temps — goes with the
-    /// session (§4.7 "clear on lock + on exit").
+    /// session ("clear on lock + on exit").
     /// </summary>
     public static void ClearSession()
     {

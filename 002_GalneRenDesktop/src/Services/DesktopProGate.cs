@@ -54,7 +54,7 @@ public static class DesktopProGate
             return;
         }
 
-        // managed (MDM) ⇒ note + no Activate (§6.1.2); the account binds the IPC path
+        // managed (MDM) ⇒ note + no Activate; the account binds the IPC path
         // when the MDM policy carries one, so "is managed" is deployment-authoritative.
         var managed = false;
         // Without a registered DesktopProAccount, managed stays false and the prompt offers

@@ -16,7 +16,7 @@ public sealed record DesktopReminderItem(
 
 /// <summary>
 /// Ermittelt, was jetzt dran ist — der Abgleich selbst kommt aus dem C#-Kern,
-/// hier geht es um die Darstellungsseite (APP-SIN-044) — und merkt sich, <b>was</b>
+/// hier geht es um die Darstellungsseite — und merkt sich, <b>was</b>
 /// schon gezeigt wurde.
 ///
 /// Der Schutz ist kein Sicherheitsgewinn: wer den App-Ordner lesen kann, kann die

@@ -182,11 +182,11 @@ public sealed class ServerBackedUserIdentityProvider : IUserIdentityProvider
     private const string OrgIdKey = "ffl.org.id";
     // Issuer is server_settings-controlled (EffectiveFflicenseBaseUri),
     // never a build constant - a dev server's own licensing instance
-    // must be reachable straight after sign-in (Plan 75d-44-0 Korrektur K3, K14).
+    // must be reachable straight after sign-in.
     private const string OrgLicensingUriKey = "ffl.org.licensing.uri";
 
     /// <summary>
-    /// Plan 75d-41: in Server mode the app never holds a signing key - the user
+    /// In Server mode the app never holds a signing key - the user
     /// id comes from TheServer's licensing assertion. The id is cached in the
     /// local KV store once a connection has run, so edit/comment/assignment
     /// flows keep working for a cached organization member while offline.

@@ -3,8 +3,8 @@ using GalneRen.Client.Core;
 namespace GalneRen.App.Services.OwnPro;
 
 /// <summary>
-/// The single <see cref="ILicenseService"/> registered app-wide (Plan
-/// 75d-39): it merges the primary TheServer-based <see cref="LicenseService"/>
+/// The single <see cref="ILicenseService"/> registered app-wide:
+/// it merges the primary TheServer-based <see cref="LicenseService"/>
 /// with the app-owned <see cref="OwnProLicense"/>, which is a genuinely SEPARATE
 /// licence (own slot "Pro (App)", own cache) - never a second source launched
 /// from the same slot. Gates everywhere read a feature set, not a provider name.
@@ -53,7 +53,7 @@ public sealed class CompositeLicenseService : ILicenseService
     }
 
     /// <summary>
-    /// Plan 75d-44-0 Korrektur K39/K50: after linking, one single personal
+    /// After linking, one single personal
     /// entitlement surface must refresh uniformly - the primary, organization
     /// and personal identities all drop their own cached lease and only EXACTLY
     /// their respective holder lease is merged back. TheServer's link API

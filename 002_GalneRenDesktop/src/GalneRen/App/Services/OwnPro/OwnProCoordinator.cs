@@ -88,7 +88,7 @@ public sealed class OwnProCoordinator : IOwnProLinkGate
     /// OwnChecker. Proactive, confidentiality and encrypted marketing capabilities
     /// never count: OwnChecker is exclusively ManagedActivity + ManagedGroupware,
     /// provider-neutral. A locally expired lease is no local-lock decision
-    /// either way - the server is re-asked per request (Plan 75d-41 §C/D).
+    /// either way - the server is re-asked per request.
     /// </summary>
     public bool PersonalProActive
         => _ownPro.Current.Has(LicenseFeature.OwnChecker);
@@ -106,7 +106,7 @@ public sealed class OwnProCoordinator : IOwnProLinkGate
         => EnsureLinkedAsync(explicitRequest: false, ct);
 
     /// <summary>
-    /// Plan 75d-44-0 Korrektur K24/K28: <paramref name="explicitRequest"/>
+    /// <paramref name="explicitRequest"/>
     /// is true only when the user pressed "Request / link now" - the sole
     /// path that may hand the server an unauthorized link request. Ambient
     /// recheck/refresh flows keep the default <c>false</c> (pure no-op when

@@ -6,7 +6,7 @@ namespace GalneRen.App.Services.OwnPro;
 /// <summary>
 /// The app-owned "Pro" licence (<c>ManagedActivity</c> + <c>ManagedGroupware</c>)
 /// - completely separate from the TheServer connection licence, with its OWN
-/// slot selector and license cache. Built on the very same Plan-1
+/// slot selector and license cache. Built on the very same
 /// <see cref="LicenseService"/>, so it carries no second licence implementation,
 /// no second cache, no box allowlist.
 /// </summary>

@@ -5,8 +5,7 @@ namespace GalneRen.App.Services.OwnPro;
 /// <summary>
 /// The single standalone/server-connected decision the Pro modules hang on:
 /// a configured, successfully connected TheServer workspace. Connecting is
-/// what enables these modules; there is no cached feature state to drift
-/// (Plan 75d-39).
+/// what enables these modules; there is no cached feature state to drift.
 /// </summary>
 public static class ServerConnection
 {

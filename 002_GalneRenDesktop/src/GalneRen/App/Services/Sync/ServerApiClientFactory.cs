@@ -6,7 +6,7 @@ namespace GalneRen.App.Services.Sync;
 
 /// <summary>
 /// Supplies a shared <see cref="IServerApiClient"/> for the configured TheServer
-/// base URL (Plan 75d-37 - delta refresh on the MappingPage). The HttpClient is
+/// base URL (delta refresh on the MappingPage). The HttpClient is
 /// rebuilt when the base URL changes, and reuses the same secure-store-backed
 /// bearer provider as the sync managers, so no second token store exists.
 /// Inactive (returns null) in Standalone mode.
