@@ -1426,7 +1426,7 @@ public static partial class Strings
         ("Pro_DeadlineNotifications_Title", "Przypomnienia o terminach"),
         ("Pro_DeadlineNotifications_Body", "Przypomina powiadomieniem z wyprzedzeniem o końcu okresów przyznania i nadchodzących spotkaniach ds. planu pomocy."),
         ("Pro_DeadlineNotifications_Benefits", "4 tygodnie i 1 tydzień przed końcem okresu przyznania\n1 tydzień i 1 dzień przed spotkaniem ds. planu pomocy\nBez nazw spraw na ekranie blokady\nPrzegląd w widoku „Dzisiaj” pozostaje bezpłatny"),
-        // Children protection (Phase 1) – Polish.
+        // Children protection – Polish.
         ("DocType_ChildProtection", "Ocena zagrożenia (§ 8a)"),
         ("DocType_DevelopmentReport", "Raport rozwoju"),
         ("Case_Tools", "Narzędzia"),
@@ -1487,7 +1487,7 @@ public static partial class Strings
         ("Deadline_Today", "dzisiaj"),
         ("Deadline_Tomorrow", "jutro"),
         ("Deadline_InDaysFormat", "za {0} dni"),
-        // Development report (Phase 2).
+        // Development report.
         ("DR_Entry", "Utwórz raport rozwoju"),
         ("DR_PageTitle", "Raport rozwoju"),
         ("DR_Intro", "Aplikacja zestawia ramy, przebieg, cele i ustalenia z danego okresu i tworzy na ich podstawie edytowalny projekt raportu w dokumentacji sprawy. Ocenę i rekomendację specjalista uzupełnia samodzielnie."),
@@ -1500,7 +1500,7 @@ public static partial class Strings
         ("DR_Collecting", "Zestawianie danych…"),
         ("DR_Composing", "Tworzenie raportu…"),
         ("DR_Writing", "AI offline formułuje raport…"),
-        // Easy language (Phase 2).
+        // Easy language.
         ("EL_Entry", "Ustalenia w tekście łatwym do czytania"),
         ("EL_PageTitle", "Tekst łatwy do czytania"),
         ("EL_Intro", "Otwarte cele i ustalenia prostymi słowami – do przekazania rodzinie. Każdy tekst można dostosować przed eksportem."),
@@ -1513,7 +1513,7 @@ public static partial class Strings
         ("EL_Goal", "Cel"),
         ("EL_Export", "Eksportuj jako arkusz dla rodziny"),
         ("EL_Footnote", "Eksport używa profilu „Rodzina”: notatki wewnętrzne i oceny nie są przenoszone."),
-        // Family map (Phase 2).
+        // Family map.
         ("FM_Entry", "Genogram i mapa sieci"),
         ("FM_PageTitle", "Genogram i mapa sieci"),
         ("FM_ShowNames", "Pokaż imiona i nazwiska"),
@@ -1525,7 +1525,7 @@ public static partial class Strings
         ("FM_AddedToMedia", "Mapa znajduje się teraz jako obraz w multimediach sprawy. Można ją tam uzupełnić rysikiem."),
         ("FM_OpenMedia", "Otwórz multimedia sprawy"),
         ("FM_MediaTitleFormat", "Genogram {0}"),
-        // Case vignette (Phase 2).
+        // Case vignette.
         ("VG_Entry", "Winieta przypadku na superwizję"),
         ("VG_PageTitle", "Winieta przypadku"),
         ("VG_Intro", "Tworzy spseudonimizowany krótki opis: imiona i nazwiska są zastępowane rolami, dane kontaktowe i dokładne daty usuwane, a oceny w zakresie ochrony dzieci pomijane."),
@@ -1534,7 +1534,7 @@ public static partial class Strings
         ("VG_EntriesLabel", "Ostatnie kontakty w przebiegu"),
         ("VG_Create", "Utwórz winietę"),
         ("VG_Footnote", "Eksport używa profilu „Superwizja / konsultacja” z dodatkową pseudonimizacją. Przed przekazaniem należy sprawdzić, czy rodzinę nadal można rozpoznać."),
-        // Practice dashboard (Phase 2).
+        // Practice dashboard.
         ("PD_Entry", "Przegląd praktyki"),
         ("PD_PageTitle", "Przegląd praktyki"),
         ("PD_PreviousMonth", "Poprzedni miesiąc"),
@@ -1556,7 +1556,7 @@ public static partial class Strings
         ("PD_TopCases", "Sprawy z największą liczbą godzin"),
         ("PD_ChangeFormat", "{0} % w porównaniu z poprzednim miesiącem"),
         ("PD_NoComparison", "Brak porównania z poprzednim miesiącem"),
-        // E-invoice (Phase 3).
+        // E-invoice.
         ("EI_Action", "Utwórz e-fakturę (XRechnung, ZUGFeRD)"),
         ("EI_PageTitle", "E-faktura"),
         ("EI_IssuerTitle", "Wystawca e-faktur"),
@@ -1667,7 +1667,7 @@ public static partial class Strings
         ("EI_EditIssuer", "Edytuj wystawcę faktury"),
         ("Tools_ProHint", "Narzędzia oznaczone jako PRO są częścią subskrypcji Professional."),
         ("CP_SavedDesktop", "Ocena została zapisana jako dokumentacja."),
-        // Import of a cover sheet as a new case (Phase 4).
+        // Import of a cover sheet as a new case.
         ("DocTypeId_CaseCoverSheet", "Karta tytułowa akt"),
         ("DocTypeId_ScanContract", "Skan: umowa/zgoda"),
         ("DocTypeId_ScanReport", "Skan: raport"),
@@ -1687,7 +1687,7 @@ public static partial class Strings
         ("CoverSheet_Saved", "Zapisano plików: {0}."),
         ("CoverSheet_Filed", "Karta tytułowa akt znajduje się w e-akcie."),
         ("CoverSheet_Failed", "Nie udało się utworzyć karty tytułowej akt."),
-        // Document template revision (Phase 5).
+        // Document template revision.
         ("CaseFile_Revise_Title", "Edytuj formularz"),
         ("CaseFile_Revise_Intro", "Pola są wstępnie wypełnione zapisaną wersją. Zapisanie tworzy nową wersję; poprzednia pozostaje zachowana jako historia."),
         ("CaseFile_Revise_Save", "Zapisz nową wersję"),
@@ -1702,7 +1702,7 @@ public static partial class Strings
         ("CaseFile_Revise_TemplateChanged", "Szablon zmienił się od czasu wypełnienia. Nowa wersja używa aktualnego szablonu."),
         ("CaseFile_History", "Starsze wersje ({0})"),
         ("CaseFile_VersionFormat", "Wersja {0} · {1}"),
-        // Importing scans (Phase 6).
+        // Importing scans.
         ("Scan_Entry", "Wczytaj obrazy jako dokument…"),
         ("Scan_Title", "Wczytaj obrazy jako dokument"),
         ("Scan_Intro", "Zdjęcia lub zeskanowane strony (JPG, PNG) są łączone w wybranej kolejności w jeden plik PDF i zapisywane w e-akcie."),
@@ -1735,7 +1735,7 @@ public static partial class Strings
         ("Scan_Ocr_2", "Zapisano stron: {0}, rozpoznawanie tekstu niedostępne."),
         ("Scan_Ocr_3", "Zapisano stron: {0}, bez rozpoznawania tekstu."),
         ("Scan_Failed", "Nie udało się zapisać obrazów."),
-        // Case participants with data-room access (Phase 7).
+        // Case participants with data-room access.
         ("Share_ParticipantsTitle", "Specjaliści z dostępem"),
         ("Share_Responsible", "odpowiedzialny"),
         ("Share_ViaTeam", "przez zespół"),
