@@ -145,8 +145,8 @@ public sealed partial class CaseDetailViewModel : ViewModelBase
         var colleagues = sync == null ? null : await sync.TryGetColleaguesAsync();
         var caseId = _case.Id;
         // Participants are only fetched when the colleague list came back.
-        var participants2 = sync == null || colleagues == null ? null : await sync.TryGetCaseParticipantsAsync(caseId);
-        var wasPrivate = CaseOwnership.IsPrivate(participants2);
+        var participants = sync == null || colleagues == null ? null : await sync.TryGetCaseParticipantsAsync(caseId);
+        var wasPrivate = CaseOwnership.IsPrivate(participants);
         var vm = new CaseTransferViewModel(Title, colleagues,
             (userId, keep) => sync == null
                 ? Task.FromResult(CaseTransferOutcome.Offline)

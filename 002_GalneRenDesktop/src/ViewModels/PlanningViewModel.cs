@@ -308,7 +308,7 @@ public sealed partial class PlanningViewModel : ViewModelBase, IDesktopSection
         return new PlanningRowVm
         {
             Id = t.Id, IsTask = true,
-            Time = t.DueTime is { } due2 ? due2.ToString("HH\\:mm") : "",
+            Time = t.DueTime is { } dueTime ? dueTime.ToString("HH\\:mm") : "",
             Title = t.Title,
             Meta = $"{Localizer.T("Planning_TypeTask")}" + (caseName.Length > 0 ? $" · {caseName}" : "") + $" · {due}",
             TypeLabel = Localizer.T("Planning_TypeTask"),
