@@ -34,7 +34,7 @@ public static class DesktopLayoutState
             return Load().TryGetValue(key, out var value)
                 && double.IsFinite(value)
                 && value > 0
-                ? value : (double?)null;
+                ? value : null;
         }
     }
 

@@ -201,7 +201,7 @@ public sealed class BoolFg : IValueConverter
 {
     public static readonly BoolFg Instance = new();
     public object Convert(object? value, Type t, object? p, System.Globalization.CultureInfo c) =>
-        value is true ? (IBrush)new SolidColorBrush(Colors.White) : BoolBrush.Resolve("TextPrimary") ?? new SolidColorBrush(Colors.Black);
+        value is true ? new SolidColorBrush(Colors.White) : BoolBrush.Resolve("TextPrimary") ?? new SolidColorBrush(Colors.Black);
 
     public object ConvertBack(object? value, Type t, object? p, System.Globalization.CultureInfo c) =>
         throw new NotSupportedException();
