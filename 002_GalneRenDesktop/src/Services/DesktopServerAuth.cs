@@ -40,7 +40,7 @@ public sealed class DesktopServerAuth : IAuthenticationService, IAccessTokenProv
         // The shared client has no cookie container and is used only for the token endpoint.
         _http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         _proofSigner = new DeviceProofSigner(new SecureStoreDeviceProofKeyStorage(secureStore));
-        BrowserTimeout = TimeSpan.FromMinutes(5);
+        BrowserTimeout = TimeSpan.FromMinutes(DesktopAuthConfig.BrowserTimeoutMinutes);
         LoopbackPorts = DesktopAuthConfig.LoopbackPorts;
         // UseShellExecute hands the URL to the OS, which opens it in the default browser.
         OpenBrowser = url => Process.Start(new ProcessStartInfo { FileName = url, UseShellExecute = true });

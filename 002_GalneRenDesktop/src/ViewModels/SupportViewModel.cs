@@ -126,7 +126,7 @@ public sealed partial class SupportViewModel : ObservableObject
         ? SupportMail.FullText(draft) : string.Empty;
 
     public string MailtoUrl => Draft is { } draft && _context.IsAllowed
-        ? SupportMail.MailtoUrl(draft, 1900) : string.Empty;
+        ? SupportMail.MailtoUrl(draft, SupportMail.MaxMailtoLength) : string.Empty;
 
     public static string PrivacyUrl(string culture)
     {
