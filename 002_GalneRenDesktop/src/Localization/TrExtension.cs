@@ -1,31 +1,45 @@
-using Avalonia;
+using System;
+using System.Globalization;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Markup.Xaml;
 
 namespace GalneRen.Desktop.Localization;
 
 /// <summary>
-/// XAML markup extension: {loc:Tr Save_Label} resolves text from the LocalizationManager and
-/// refreshes automatically on language change (shared LanguageService.Revision trigger).
+/// Ein Binding auf den Key, das bei jedem Sprachwechsel neu liest.
+/// In XAML gebraucht mit <c>Text="{t:Tr Key=App_Ok}"</c>.
 /// </summary>
-public class TrExtension : MarkupExtension
+public sealed class TrExtension : MarkupExtension
 {
-    public string Key { get; set; } = null!;
+    public string Key { get; set; } = "";
 
-    public override object? ProvideValue(IServiceProvider serviceProvider)
-    {
-        const string revision = nameof(LanguageService.Revision);
-        // The revision value is only a trigger: when it changes, the multibinding runs again and
-        // rereads the indexer for Key.
-        return new MultiBinding
+    public TrExtension() { }
+    public TrExtension(string key) { Key = key; }
+
+    /// <summary>
+    /// "Tick" is bound only to be notified of language changes. The converter ignores the bound
+    /// value and looks Key up again, so Key is captured here once.
+    /// </summary>
+    public override object ProvideValue(IServiceProvider serviceProvider) =>
+        new Binding("Tick", BindingMode.Default)
         {
+            Source = Localizer.Instance,
+            Converter = new TrConverter(Key),
             Mode = BindingMode.OneWay,
-            Bindings =
-            [
-                new Binding(revision) { Source = LocalizationManager.Instance.Language },
-                new Binding("[" + Key + "]") { Source = LocalizationManager.Instance }
-            ],
-            Converter = TrConverter.Instance
         };
-    }
+}
+
+internal sealed class TrConverter : IValueConverter
+{
+    private readonly string key;
+    public TrConverter(string key) { this.key = key; }
+
+    public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+        Localizer.Instance[key];
+
+    /// <summary>
+    /// With the binding fixed to OneWay, this is never called, so there is nothing to write back.
+    /// </summary>
+    public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => null;
 }
