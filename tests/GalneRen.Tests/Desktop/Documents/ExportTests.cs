@@ -28,24 +28,31 @@ namespace GalneRen.Tests.Desktop.Documents;
 [Collection(AppServicesCollection.Name)]
 public sealed class ExportTests : AppServicesTest
 {
-    [Fact]
-    public async Task A_case_documentation_exports_to_each_format_and_as_a_package_that_opens_with_its_password()
+    /// <summary>The export request for a new case's progress report with one section saying <paramref name="body"/>.</summary>
+    private static async Task<ExportRequest> ProgressReportRequestAsync(string body, ExportCleanupOptions cleanup, params ExportFormat[] formats)
     {
         var kase = await NewCaseAsync("Familie Roth");
         var doc = new Documentation { CaseId = kase.Id, Title = "Verlaufsbericht", Type = DocumentationType.Progress, Date = new DateOnly(2024, 2, 1) };
         await Store.Documentations.UpsertAsync(doc);
-        await Store.DocumentationSections.UpsertAsync(new DocumentationSection { DocumentationId = doc.Id, Heading = "Verlauf", Body = "Die Familie hält die Absprachen ein." });
-        var request = new ExportRequest
+        await Store.DocumentationSections.UpsertAsync(new DocumentationSection { DocumentationId = doc.Id, Heading = "Verlauf", Body = body });
+        return new ExportRequest
         {
             Document = await Get<IExportDocumentBuilder>().BuildDocumentationAsync(doc.Id),
             Profile = ExportProfileCatalog.StandardProfile,
             CaseReference = kase.FileNumber!,
             CaseAlias = kase.Alias,
-            Cleanup = ExportCleanupOptions.None,
-            Formats = [ExportFormat.Pdf, ExportFormat.Docx, ExportFormat.Xlsx, ExportFormat.Json],
+            Cleanup = cleanup,
+            Formats = formats,
         };
-        var export = Get<IDocumentExportService>();
+    }
+
+    [Fact]
+    public async Task A_case_documentation_exports_to_each_format_and_as_a_package_that_opens_with_its_password()
+    {
         const string said = "Die Familie hält die Absprachen ein.";
+        var request = await ProgressReportRequestAsync(said, ExportCleanupOptions.None,
+            ExportFormat.Pdf, ExportFormat.Docx, ExportFormat.Xlsx, ExportFormat.Json);
+        var export = Get<IDocumentExportService>();
 
         var files = (await export.ExportAsync(request)).Files.ToDictionary(f => Path.GetExtension(f.FileName));
         Assert.Contains(said, PdfText.Of(files[".pdf"].Content));
@@ -63,19 +70,8 @@ public sealed class ExportTests : AppServicesTest
     [Fact]
     public async Task Address_removal_replaces_an_address_inside_a_sentence_and_keeps_the_words_before_it()
     {
-        var kase = await NewCaseAsync("Familie Roth");
-        var doc = new Documentation { CaseId = kase.Id, Title = "Verlaufsbericht", Type = DocumentationType.Progress, Date = new DateOnly(2024, 2, 1) };
-        await Store.Documentations.UpsertAsync(doc);
-        await Store.DocumentationSections.UpsertAsync(new DocumentationSection { DocumentationId = doc.Id, Heading = "Verlauf", Body = "Die Familie wohnt seit Mai im Lindenweg 12, 12345 Musterstadt." });
-        var request = new ExportRequest
-        {
-            Document = await Get<IExportDocumentBuilder>().BuildDocumentationAsync(doc.Id),
-            Profile = ExportProfileCatalog.StandardProfile,
-            CaseReference = kase.FileNumber!,
-            CaseAlias = kase.Alias,
-            Cleanup = new ExportCleanupOptions { RemoveAddress = true },
-            Formats = [ExportFormat.Json],
-        };
+        var request = await ProgressReportRequestAsync("Die Familie wohnt seit Mai im Lindenweg 12, 12345 Musterstadt.",
+            new ExportCleanupOptions { RemoveAddress = true }, ExportFormat.Json);
 
         var json = Assert.Single((await Get<IDocumentExportService>().ExportAsync(request)).Files).Content;
 

@@ -17,7 +17,8 @@ namespace GalneRen.Tests.Desktop.Workday;
 [Collection(AppServicesCollection.Name)]
 public sealed class TimeAndSignatureTests : AppServicesTest
 {
-    private static async Task<WorkTimeEntry> RecordAsync(Case kase, string minutes, string activity)
+    /// <summary>The time editor on a new entry with the case chosen.</summary>
+    private static async Task<TimeEditorViewModel> NewEntryEditorAsync(Case kase)
     {
         var store = Get<IDataStore>();
         List<CaseOption> cases = [new(Guid.Empty, "—"), new(kase.Id, kase.Alias)];
@@ -25,6 +26,13 @@ public sealed class TimeAndSignatureTests : AppServicesTest
             (await store.GetSettingsAsync()).ServerUserId);
         await editor.InitializeAsync();
         editor.CaseIndex = 1;
+        return editor;
+    }
+
+    private static async Task<WorkTimeEntry> RecordAsync(Case kase, string minutes, string activity)
+    {
+        var store = Get<IDataStore>();
+        var editor = await NewEntryEditorAsync(kase);
         editor.Minutes = minutes;
         editor.ActivityDescription = activity;
         await editor.SaveCommand.ExecuteAsync(null);
@@ -115,10 +123,7 @@ public sealed class TimeAndSignatureTests : AppServicesTest
             CaseId = family.Id, Scope = ClosureScope.Case, PeriodKind = ReportPeriodKind.Month,
             PeriodStart = new DateOnly(today.Year, today.Month, 1), State = ClosureState.Closed, ClosedByName = "Leitung",
         });
-        var editor = new TimeEditorViewModel(store, [new(Guid.Empty, "—"), new(family.Id, family.Alias)],
-            await ActivityTypeChoices.ForEntryAsync(store, null), null, null);
-        await editor.InitializeAsync();
-        editor.CaseIndex = 1;
+        var editor = await NewEntryEditorAsync(family);
         editor.Minutes = "30";
 
         await editor.SaveCommand.ExecuteAsync(null);
