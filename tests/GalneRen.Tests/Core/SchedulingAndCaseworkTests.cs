@@ -155,14 +155,17 @@ public class SchedulingAndCaseworkTests
     }
 
     [Fact]
-    public void A_header_row_of_name_fields_lists_one_person_per_following_row()
+    public void A_header_row_of_name_fields_lists_one_person_per_following_row_of_its_table()
     {
         var table = new CaseImportTable([["Rufname", "Familienname", "Geburtsdatum"], ["Mia", "Nord", "12.05.2016"], ["Leon", "Nord", "01.02.2018"]]);
+        var caseTable = new CaseImportTable([["Aktenzeichen", "AZ 4711"]]);
 
-        var draft = CoverSheetParser.Parse(new CaseImportDocument([CaseImportBlock.FromTable(table)]), new DateOnly(2026, 3, 1));
+        var draft = CoverSheetParser.Parse(new CaseImportDocument([CaseImportBlock.FromTable(table), CaseImportBlock.FromTable(caseTable)]), new DateOnly(2026, 3, 1));
 
         Assert.Contains(draft.Persons, p => p.DisplayName == "Mia Nord" && p.BirthDate == new DateOnly(2016, 5, 12));
         Assert.Contains(draft.Persons, p => p.DisplayName == "Leon Nord");
+        Assert.Equal(2, draft.Persons.Count);
+        Assert.Equal("AZ 4711", draft.FileNumber);
     }
 
     [Fact]

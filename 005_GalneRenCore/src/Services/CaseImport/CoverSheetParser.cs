@@ -37,8 +37,10 @@ public static class CoverSheetParser
                     {
                         ProcessRow(state, row);
                     }
-                    // A table cannot carry a pending label from a preceding paragraph.
+                    // A table cannot carry a pending label from a preceding paragraph, nor its list
+                    // header into the next table.
                     state.PendingLabel = null;
+                    state.ListColumns = null;
                     break;
             }
         }
