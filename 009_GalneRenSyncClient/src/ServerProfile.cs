@@ -55,10 +55,9 @@ public static class ServerProfileCommitment
         // Null settings throw instead of reading as uncommitted, so a missing settings object can
         // never unlock a server change.
         ArgumentNullException.ThrowIfNull(settings);
-        // Both conditions must hold: a device id without a Connected binding still counts as
-        // committed, so a leftover token blocks a change just as an active binding does.
-        return settings.ServerBinding == ServerBindingState.None
-            && settings.ServerDeviceId is null;
+        // Only the binding counts: a device id left without a binding comes from the old server
+        // and does not block a change.
+        return settings.ServerBinding == ServerBindingState.None;
     }
 
     /// <summary>Ob der Server noch gewechselt werden darf.</summary>
