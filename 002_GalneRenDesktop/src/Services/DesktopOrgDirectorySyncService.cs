@@ -21,8 +21,8 @@ namespace GalneRen.Desktop.Services
         public DesktopOrgDirectorySyncService(IDataStore store) => _store = store;
 
         /// <summary>
-        /// Runs the four steps in order. Any exception, cancellation included, ends the run without
-        /// a report, and whatever earlier steps already wrote stays in the store.
+        /// Runs the four steps in order. Any exception, cancellation included, ends the run and is
+        /// recorded in the diagnostics log; whatever earlier steps already wrote stays in the store.
         /// </summary>
         public async Task ApplyAsync(IServerApiClient api, CancellationToken ct = default)
         {
@@ -37,9 +37,9 @@ namespace GalneRen.Desktop.Services
                 // written.
                 await ReportActivityTypeAliasesAsync(api, ct).ConfigureAwait(false);
             }
-            catch
+            catch (Exception ex)
             {
-                // ignorieren
+                DesktopDiagnostics.Record(ex, "DesktopSync.OrgDirectoryRefresh");
             }
         }
 
