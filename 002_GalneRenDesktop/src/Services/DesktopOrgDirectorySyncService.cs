@@ -21,26 +21,19 @@ namespace GalneRen.Desktop.Services
         public DesktopOrgDirectorySyncService(IDataStore store) => _store = store;
 
         /// <summary>
-        /// Runs the four steps in order. Any exception, cancellation included, ends the run and is
-        /// recorded in the diagnostics log; whatever earlier steps already wrote stays in the store.
+        /// Runs the four steps in order. Any exception, cancellation included, ends the run and
+        /// reaches the caller, which records it; whatever earlier steps already wrote stays in the store.
         /// </summary>
         public async Task ApplyAsync(IServerApiClient api, CancellationToken ct = default)
         {
-            try
-            {
-                // One fetch serves all three catalogs; each step filters the list by its own Kind.
-                var all = await api.GetOrgTemplatesAsync(ct).ConfigureAwait(false);
-                await ApplyInstitutionsAsync(all, ct).ConfigureAwait(false);
-                await ApplyMeasureCatalogAsync(all, ct).ConfigureAwait(false);
-                await ApplyActivityTypesAsync(all, ct).ConfigureAwait(false);
-                // Runs after the catalogs are applied, so the aliases are read from the state just
-                // written.
-                await ReportActivityTypeAliasesAsync(api, ct).ConfigureAwait(false);
-            }
-            catch (Exception ex)
-            {
-                DesktopDiagnostics.Record(ex, "DesktopSync.OrgDirectoryRefresh");
-            }
+            // One fetch serves all three catalogs; each step filters the list by its own Kind.
+            var all = await api.GetOrgTemplatesAsync(ct).ConfigureAwait(false);
+            await ApplyInstitutionsAsync(all, ct).ConfigureAwait(false);
+            await ApplyMeasureCatalogAsync(all, ct).ConfigureAwait(false);
+            await ApplyActivityTypesAsync(all, ct).ConfigureAwait(false);
+            // Runs after the catalogs are applied, so the aliases are read from the state just
+            // written.
+            await ReportActivityTypeAliasesAsync(api, ct).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -146,7 +139,7 @@ namespace GalneRen.Desktop.Services
         {
             var current = await _store.GetInstitutionsAsync(ct).ConfigureAwait(false);
             // ToDictionary throws if two local institutions share a ServerId, and that ends the
-            // whole run through the catch in ApplyAsync.
+            // whole run.
             var byServerId = current.Where(i => i.ServerId != null)
                 .ToDictionary(i => i.ServerId!.Value, i => i);
 
