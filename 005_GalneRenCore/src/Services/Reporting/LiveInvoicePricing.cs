@@ -61,7 +61,7 @@ public sealed class LiveInvoicePricing : IInvoicePricing
     /// <inheritdoc />
     public InvoiceRateMatch? Resolve(ActivityReportEntry entry, Guid? effectiveMeasureId)
     {
-        // A rightVersion of true means the entry's own rate item was found; the selection fallback
+        // A Pinned of true means the entry's own rate item was found; the selection fallback
         // below always reports false.
         ArgumentNullException.ThrowIfNull(entry);
 
